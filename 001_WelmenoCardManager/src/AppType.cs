@@ -1,0 +1,20 @@
+namespace Welmeno.CardManager
+{
+    /// <summary>
+    /// Application variant; the names match ApplicationBrand.
+    /// </summary>
+    public enum AppType
+    {
+        Eop,
+        ProId
+    }
+}
+
+namespace Welmeno.CardManager.Infrastructure
+{
+    public enum ApplicationBrand
+    {
+        Eop,
+        ProId
+    }
+}

@@ -1,0 +1,10 @@
+namespace Welmeno.CardManager.Net
+{
+    /// <summary>
+    /// Selects which configured HTTP client to hand out.
+    /// </summary>
+    public enum HttpClientPurpose
+    {
+        SupportServiceClient
+    }
+}

@@ -1,0 +1,10 @@
+namespace Welmeno.CardManager.Net
+{
+    public interface IHttpClientProvider
+    {
+        /// <summary>
+        /// Returns the client configured for the given purpose.
+        /// </summary>
+        IHttpClient GetHttpClient(HttpClientPurpose clientPurpose);
+    }
+}

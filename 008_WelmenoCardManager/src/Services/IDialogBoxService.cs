@@ -1,0 +1,33 @@
+using System.Windows;
+
+namespace Welmeno.CardManager.Services
+{
+    /// <summary>
+    /// Message boxes with an owner given as a Window or as a dialog view host.
+    /// </summary>
+    public interface IDialogBoxService
+    {
+        /// <summary>
+        /// The default result is the button chosen by default.
+        /// </summary>
+        MessageBoxResult Show(
+            Window owner,
+            string messageText, 
+            MessageBoxButton button, 
+            MessageBoxImage icon,
+            MessageBoxResult defaultResult);
+        
+        MessageBoxResult Show(
+            Views.IDialogViewHost owner,
+            string messageText, 
+            MessageBoxButton button, 
+            MessageBoxImage icon,
+            MessageBoxResult defaultResult);
+
+        /// <summary>
+        /// Shows the text as an error message.
+        /// </summary>
+        void ShowError(Window owner, string errorText);
+        void ShowError(Views.IDialogViewHost owner, string errorText);
+    }
+}

@@ -1,0 +1,176 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using Welmeno.CardManager.Commands;
+using Welmeno.CardManager.Views;
+
+namespace Welmeno.CardManager.ViewModels
+{
+    /// <summary>
+    /// Holds the commands of the diagnostics report view and hands them out by name through
+    /// INamedCommandResolver, so a view can look up a command by its property name.
+    /// </summary>
+    public class ReportDiagnosticsViewModelCommands : INotifyPropertyChanged, INamedCommandResolver
+    {
+        private IDictionary<string, Func<System.Windows.Input.ICommand>> commandByNames;
+
+        public ReportDiagnosticsViewModelCommands()
+        {
+            InitializeCommands();
+        }
+
+        /// <inheritdoc />
+        public event PropertyChangedEventHandler? PropertyChanged = delegate { };
+
+        private void InitializeCommands()
+        {
+            // Each entry stores a getter rather than the command itself, so GetCommand returns
+            // whatever instance the property holds at call time. A command assigned after
+            // construction is still found, and one still unset comes back as null.
+            commandByNames = new Dictionary<string, Func<System.Windows.Input.ICommand>>
+            {
+                {nameof(CancelButtonCommand), () => CancelButtonCommand}, 
+                {nameof(SendDiagnosticsCommand), () => SendDiagnosticsCommand}, 
+                {nameof(OpenFileCommand), () => OpenFileCommand}, 
+                {nameof(OpenDiagnosticFileCommand), () => OpenDiagnosticFileCommand}, 
+                {nameof(OpenOperationalFileCommand), () => OpenOperationalFileCommand}, 
+            };
+        }
+
+        /// <summary>
+        /// Asks every assigned command to re-query CanExecute. The null-conditional calls let this
+        /// run before any command has been set.
+        /// </summary>
+        public void RaiseCanExecutedChanged()
+        {
+            CancelButtonCommand?.RaiseCanExecuteChanged();
+            SendDiagnosticsCommand?.RaiseCanExecuteChanged();
+            OpenFileCommand?.RaiseCanExecuteChanged();
+            OpenDiagnosticFileCommand?.RaiseCanExecuteChanged();
+            OpenOperationalFileCommand?.RaiseCanExecuteChanged();
+        }
+        
+        private RelayCommand? asx;
+
+        #region CancelButtonCommand
+        public RelayCommand? CancelButtonCommand
+        {
+            get { return asx; }
+            set
+            {
+                // Setting the same instance again raises no PropertyChanged, so bindings are not
+                // refreshed needlessly.
+                if (Equals(asx, value))
+                {
+                    return;
+                }
+
+                asx = value;
+                RaisePropertyChanged(nameof(CancelButtonCommand));
+            }
+        }
+        #endregion
+
+        private AsyncRelayCommand? asy;
+
+        #region SendDiagnosticsCommand
+        public AsyncRelayCommand? SendDiagnosticsCommand
+        {
+            get { return asy; }
+            set
+            {
+                if (Equals(asy, value))
+                {
+                    return;
+                }
+
+                asy = value;
+                RaisePropertyChanged(nameof(SendDiagnosticsCommand));
+            }
+        }
+        #endregion
+
+        private RelayCommand<string>? asz;
+
+        #region OpenFileCommand
+        public RelayCommand<string>? OpenFileCommand
+        {
+            get { return asz; }
+            set
+            {
+                if (Equals(asz, value))
+                {
+                    return;
+                }
+
+                asz = value;
+                RaisePropertyChanged(nameof(OpenFileCommand));
+            }
+        }
+        #endregion
+
+        private RelayCommand? ata;
+
+        #region OpenDiagnosticFileCommand
+        public RelayCommand? OpenDiagnosticFileCommand
+        {
+            get { return ata; }
+            set
+            {
+                if (Equals(ata, value))
+                {
+                    return;
+                }
+
+                ata = value;
+                RaisePropertyChanged(nameof(OpenDiagnosticFileCommand));
+            }
+        }
+        #endregion
+
+        private RelayCommand? atb;
+
+        #region OpenOperationalFileCommand
+        public RelayCommand? OpenOperationalFileCommand
+        {
+            get { return atb; }
+            set
+            {
+                if (Equals(atb, value))
+                {
+                    return;
+                }
+
+                atb = value;
+                RaisePropertyChanged(nameof(OpenOperationalFileCommand));
+            }
+        }
+        #endregion
+
+        /// <summary>
+        /// Looks up a command by its property name, for example "SendDiagnosticsCommand". A null or
+        /// empty name fails the guard, and a name not in the map throws
+        /// ArgumentOutOfRangeException.
+        /// </summary>
+        public System.Windows.Input.ICommand GetCommand(string name)
+        {
+            Guard.ThrowIfNullOrEmpty(name, nameof(name));
+            if (!commandByNames.ContainsKey(name))
+            {
+                throw new ArgumentOutOfRangeException("Unknown command name - " + name);
+            }
+
+            // The result is null if the matching property has not been assigned yet.
+            return commandByNames[name].Invoke();
+        }
+
+        /// <summary>
+        /// PropertyChanged starts out with an empty delegate, so the null check matters only if
+        /// every handler is later removed.
+        /// </summary>
+        protected void RaisePropertyChanged(string propertyName)
+        {
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+        }
+    }
+}

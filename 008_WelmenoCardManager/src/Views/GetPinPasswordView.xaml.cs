@@ -1,0 +1,42 @@
+using System.Security;
+using System.Windows.Controls;
+
+namespace Welmeno.CardManager.Views;
+
+using ViewModels;
+
+public partial class GetPinPasswordView : UserControl, IHavePassword, IDialogView<IGetPinPasswordViewModel>
+{
+    /// <summary>
+    /// Holds the view model only; the PIN is never stored in a field here.
+    /// </summary>
+    private IGetPinPasswordViewModel? viewModel;
+
+    public GetPinPasswordView()
+    {
+      this.InitializeComponent();
+    }
+
+    public IGetPinPasswordViewModel? ViewModel
+    {
+        get => this.viewModel;
+        set => this.SetViewModel(value);
+    }
+
+    /// <summary>
+    /// Binds LayoutRoot rather than the control itself, so the control's own DataContext stays
+    /// inherited from its parent.
+    /// </summary>
+    private void SetViewModel(IGetPinPasswordViewModel? value)
+    {
+        this.viewModel = value;
+        this.LayoutRoot.DataContext = value;
+    }
+
+    /// <summary>
+    /// Read from the box each time it is asked for, as a SecureString.
+    /// </summary>
+    public SecureString Password => this.PinPasswordBox.SecurePassword;
+
+    IDialogViewModel IDialogView.ViewModel => ViewModel;
+}

@@ -1,0 +1,11 @@
+using Welmeno.CardManager.ViewModels;
+
+namespace Welmeno.CardManager.Views;
+
+/// <summary>
+/// Typed form of IDialogView, bound to a given view model type.
+/// </summary>
+public interface IDialogView<T> : IView where T: IDialogViewModel
+{
+    T ViewModel { get; }
+}
