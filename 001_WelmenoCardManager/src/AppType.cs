@@ -6,7 +6,10 @@ namespace Welmeno.CardManager
     public enum AppType
     {
         Eop,
-        ProId
+        ProId,
+        VerifyPIV,
+        VerifyCAC,
+        CardManagerPlus
     }
 }
 

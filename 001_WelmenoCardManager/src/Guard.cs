@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.CompilerServices;
 
 namespace Welmeno.CardManager
 {
@@ -11,10 +12,12 @@ namespace Welmeno.CardManager
         /// Throws if null.
         /// </summary>
         /// <param name="value">The value.</param>
-        /// <param name="name">The name.</param>
-        public static void ThrowIfNull(object value, string name)
+        /// <param name="name">The name; when left out, the expression passed as the value.</param>
+        /// <returns>The value.</returns>
+        public static T ThrowIfNull<T>(T value, [CallerArgumentExpression(nameof(value))] string name = null)
         {
             if (value == null) throw new ArgumentNullException(name);
+            return value;
         }
 
         /// <summary>

@@ -3482,6 +3482,9 @@ namespace Welmeno.CardManager.Card
 			}
 		}
 
+		public CardAuthStatus RemoteUnblockPin(MinidriverTransaction transaction, PinInfo unblockPinInfo, byte[] cryptogram, PinInfo newPinInfo, byte[] newPinData, UnblockFlag flags, out int attemptsRemaining, IntPtr window)
+			=> RemoteUnblockPin(transaction, unblockPinInfo, cryptogram, newPinInfo, newPinData, (int)flags, out attemptsRemaining, window);
+
 		public CardAuthStatus VerifyPin(MinidriverTransaction transaction, PinInfo pinInfo, byte[] pinData, out int attemptsRemaining, IntPtr hwndParent)
 		{
 			ThrowIfDisposed();

@@ -41,7 +41,7 @@ namespace Welmeno.CardManager
 
         public IMainWindowViewModel ViewModel => _viewModel;
 
-        bool IMainWindow.IsEnabled { set => base.IsEnabled = value; }
+        bool IMainWindow.IsEnabled { get => base.IsEnabled; set => base.IsEnabled = value; }
 
         private void MainWindow_OnClosing(object sender, CancelEventArgs e)
         {
@@ -58,6 +58,19 @@ namespace Welmeno.CardManager
                 nodeClicked.IsSelected = true; // klik pravým tlačítkem myši vybere položku v TreeView
                 e.Handled = true;
             }
+        }
+
+        /// <summary>
+        /// The nearest element of type T at or above source in the visual tree, or null.
+        /// </summary>
+        private static T? VisualUpwardSearch<T>(DependencyObject? source) where T : DependencyObject
+        {
+            while (source is not null and not T)
+            {
+                source = System.Windows.Media.VisualTreeHelper.GetParent(source);
+            }
+
+            return source as T;
         }
 
         /// <summary>

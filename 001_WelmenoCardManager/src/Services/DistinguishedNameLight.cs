@@ -57,7 +57,7 @@ namespace Welmeno.CardManager.Services
             // Default and Network both keep the input order. Alphabetical sorts by type, then by
             // escaped value, using the default culture-aware string comparison. Any other value
             // throws.
-            var components = order switch
+            IEnumerable<RelativeDistinguishedName> components = order switch
             {
                 RelativeDistinguishedNameOrder.Default or RelativeDistinguishedNameOrder.Network => this.Components,
                 RelativeDistinguishedNameOrder.Alphabetical => this.Components.OrderBy(c => c.Type).ThenBy(c => c.EscapedValue),
@@ -313,7 +313,7 @@ namespace Welmeno.CardManager.Services
 
         internal String ToString(RelativeDistinguishedNameOrder order)
         {
-            var components = order switch
+            IEnumerable<RelativeDistinguishedName> components = order switch
             {
                 RelativeDistinguishedNameOrder.Default or RelativeDistinguishedNameOrder.Network => this.Components,
                 RelativeDistinguishedNameOrder.Alphabetical => this.Components.OrderBy(c => c.Type).ThenBy(c => c.UnescapedValue),

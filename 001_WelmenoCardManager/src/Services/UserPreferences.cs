@@ -1,5 +1,3 @@
-using Welmeno.CardManager.Data;
-using Welmeno.CardManager.Enum;
 using System;
 
 namespace Welmeno.CardManager.Services

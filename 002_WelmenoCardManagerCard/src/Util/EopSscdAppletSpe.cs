@@ -1,5 +1,6 @@
 using Welmeno.CardManager.Card.Logging;
 using Welmeno.CardManager.Card.SPE;
+using Welmeno.CardManager.Card.Setting;
 using Welmeno.CardManager.Card.Win32.MD;
 using Welmeno.CardManager.Card.Win32.PCSC;
 

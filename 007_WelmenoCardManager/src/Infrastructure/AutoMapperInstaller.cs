@@ -4,7 +4,6 @@ using AutoMapper;
 using Castle.MicroKernel.Registration;
 using Castle.MicroKernel.SubSystems.Configuration;
 using Castle.Windsor;
-using Microsoft.Extensions.Logging.Abstractions;
 
 using Welmeno.CardManager;
 using Welmeno.CardManager.Services;
@@ -56,7 +55,7 @@ namespace Welmeno.CardManager.Infrastructure
                                                                                                  configuration.
                                                                                                      AddProfile);
                                                                                        
-                                                                                   }, NullLoggerFactory.Instance))
+                                                                                   }))
                                    .LifestyleSingleton());
 
             // Mapper has the default transient lifestyle but shares the singleton configuration.

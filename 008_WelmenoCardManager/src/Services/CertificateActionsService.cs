@@ -57,7 +57,7 @@ namespace Welmeno.CardManager.Services
 		/// <value>
 		/// The logger.
 		/// </value>
-		public Castle.Core.Logging.ILogger Logger { get; set; }
+		public global::Castle.Core.Logging.ILogger Logger { get; set; }
 
 		/// <summary>
 		/// Constructor.
@@ -86,7 +86,7 @@ namespace Welmeno.CardManager.Services
 			this.certificateTextService = certificateTextService;
 			this.dialogBoxService = dialogBoxService;
 			this.pinActionsService = pinActionsService;
-			Logger = Castle.Core.Logging.NullLogger.Instance;
+			Logger = global::Castle.Core.Logging.NullLogger.Instance;
 		}
 
 		/// <inheritdoc />

@@ -24,7 +24,7 @@ namespace Welmeno.CardManager.Services
 		/// <value>
 		/// The logger.
 		/// </value>
-		public Castle.Core.Logging.ILogger Logger { get; set; }
+		public global::Castle.Core.Logging.ILogger Logger { get; set; }
 
 		public const string FileNameReplaceChar = "_";
 
@@ -33,7 +33,7 @@ namespace Welmeno.CardManager.Services
 		/// </summary>
 		public CertificateTextService()
 		{
-			Logger = Castle.Core.Logging.NullLogger.Instance;
+			Logger = global::Castle.Core.Logging.NullLogger.Instance;
 		}
 
 		/// <inheritdoc />

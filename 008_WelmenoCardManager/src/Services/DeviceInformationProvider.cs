@@ -22,7 +22,7 @@ namespace Welmeno.CardManager.Services
             Guard.ThrowIfNull(appVersionProvider, nameof(appVersionProvider));
 
             this.appVersionProvider = appVersionProvider;
-            Logger = Castle.Core.Logging.NullLogger.Instance;
+            Logger = global::Castle.Core.Logging.NullLogger.Instance;
         }
 
         /// <summary>
@@ -31,7 +31,7 @@ namespace Welmeno.CardManager.Services
         /// <value>
         /// The logger.
         /// </value>
-        public Castle.Core.Logging.ILogger Logger { get; set; }
+        public global::Castle.Core.Logging.ILogger Logger { get; set; }
 
         /// <summary>
         /// The application id is fixed and the device id is the machine name, so two machines with

@@ -16,6 +16,11 @@ namespace Welmeno.CardManager.Services
             MessageBoxButton button, 
             MessageBoxImage icon,
             MessageBoxResult defaultResult);
+
+        /// <summary>
+        /// No button is chosen by default; without a button the box shows OK.
+        /// </summary>
+        MessageBoxResult Show(Window owner, string messageText, MessageBoxButton button = MessageBoxButton.OK, MessageBoxImage messageBoxImage = MessageBoxImage.None);
         
         MessageBoxResult Show(
             Views.IDialogViewHost owner,

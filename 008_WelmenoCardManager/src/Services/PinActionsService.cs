@@ -3,7 +3,6 @@ using System.Windows;
 using Castle.Core.Logging;
 using Welmeno.Castle.Extensions.Aspects;
 using Welmeno.CardManager.Card;
-using Welmeno.CardManager.Card.Hash;
 using Welmeno.CardManager.Card.Info;
 using Welmeno.CardManager.Card.SPE;
 using Welmeno.CardManager.Card.Win32.MD;

@@ -1,6 +1,7 @@
 using System.Linq;
 using Welmeno.CardManager.Card.Info;
 using Welmeno.CardManager.Card.Win32.MD;
+using Welmeno.CardManager.Extensions;
 using Welmeno.Castle.Extensions.Aspects;
 
 namespace Welmeno.CardManager.Services;

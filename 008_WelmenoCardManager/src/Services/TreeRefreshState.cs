@@ -9,6 +9,13 @@ namespace Welmeno.CardManager.Services
         NotLoaded,
         UserCanceled,
         CardError,
-        GeneralError
+        GeneralError,
+
+        // The names the main window view model sets.
+        Refreshing = NotLoaded,
+        Completed = Success,
+        CompletedWithErrors = CardError,
+        Canceled = UserCanceled,
+        CriticalError = GeneralError
     }
 }

@@ -8,8 +8,8 @@ namespace Welmeno.CardManager.ViewModels
 	using System.Threading.Tasks;
 	using System.Windows;
 
-	using Castle.Core;
-	using Castle.Core.Logging;
+	using global::Castle.Core;
+	using global::Castle.Core.Logging;
 	using Castle.Extensions;
 
 	using Welmeno.CardManager.Commands;
@@ -17,7 +17,7 @@ namespace Welmeno.CardManager.ViewModels
 	using Welmeno.CardManager.Security.Cryptography.X509Certificates;
 	using Welmeno.CardManager.Services;
 
-	public class CaCertificateDetailViewModel : ViewModelBase, ICaCertificateDetailViewModel
+	public class CaCertificateDetailViewModel : ViewModelBase, ICaCertificateDetailViewModel, IActivateAwareViewModel
 	{
 		private readonly IMainWindowContext mainWindowContext;
 		private readonly IGlobalCommandHolder globalCommandHolder;

@@ -27,7 +27,7 @@ namespace Welmeno.CardManager.ViewModels
     /// copied from the navigation context and refreshed whenever that context or the main window
     /// context changes.
     /// </summary>
-    public class CertificateDetailViewModel : ViewModelBase, ICertificateDetailViewModel
+    public class CertificateDetailViewModel : ViewModelBase, ICertificateDetailViewModel, IActivateAwareViewModel
     {
         private readonly IMainWindowContext mainWindowContext;
         private readonly IDialogBoxService dialogBoxService;

@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using CardDirectorManager.Validation;
 using Castle.Core.Logging;
 using FluentValidation;
 using Welmeno.CardManager.Card;
@@ -23,7 +22,7 @@ using Welmeno.CardManager.Views;
 namespace Welmeno.CardManager.ViewModels
 {
 
-    public class ChangePinViewModel : ViewModelBase, IChangePinViewModel
+    public class ChangePinViewModel : ViewModelBase, IChangePinViewModel, IActivateAwareViewModel
     {
         #region field definitions
 

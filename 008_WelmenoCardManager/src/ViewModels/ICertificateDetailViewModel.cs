@@ -2,7 +2,6 @@ using System;
 using System.Security.Cryptography.X509Certificates;
 using System.Windows;
 using Welmeno.CardManager.Commands;
-using Welmeno.CardManager.Core.Extensions;
 using Welmeno.CardManager.Views;
 
 namespace Welmeno.CardManager.ViewModels;

@@ -51,7 +51,7 @@ public interface ISpeEventViewModel : IDialogViewModel
 
     SpeMode SpeMode { get;set; }
 
-    ActualSpeInput? ActualInput { get;set; }
+    ActualSpeInput ActualInput { get;set; }
 
     /// <summary>
     /// Null when no cancel handler has been given.

@@ -17,13 +17,11 @@ using Welmeno.CardManager.Commands;
 using Welmeno.CardManager.Extensions;
 using Welmeno.CardManager.Services;
 using Welmeno.CardManager.Views;
-using static Welmeno.CardManager.Card.Win32.MD.ConstV2;
-using static Welmeno.CardManager.Card.Win32.MD.ConstV3;
 using PropertyChangedEventArgs = System.ComponentModel.PropertyChangedEventArgs;
 
 namespace Welmeno.CardManager.ViewModels;
 
-public class InitializePinViewModel : ViewModelBase, IInitializePinViewModel
+public class InitializePinViewModel : ViewModelBase, IInitializePinViewModel, IActivateAwareViewModel
 {
     public ILogger Logger
     {

@@ -17,7 +17,7 @@ namespace Welmeno.CardManager.ViewModels
     /// Activate/Deactivate tie it to main-window changes. Each action runs through a RelayCommand
     /// whose CanExecute also looks at the shared busy state.
     /// </summary>
-    public class KeyDetailViewModel : ViewModelBase, IKeyDetailViewModel
+    public class KeyDetailViewModel : ViewModelBase, IKeyDetailViewModel, IActivateAwareViewModel
     {
         private readonly IMainWindowContext mainWindowContext;
         private readonly IGlobalCommandHolder globalCommandHolder;
@@ -964,7 +964,7 @@ namespace Welmeno.CardManager.ViewModels
         /// </summary>
         private async System.Threading.Tasks.Task RefreshTree()
         {
-            await mainWindowContext.RefreshTree().ConfigureAwait(true);
+            await mainWindowContext.RefreshTree(true).ConfigureAwait(true);
         }
 
         /// <summary>
@@ -1094,7 +1094,7 @@ namespace Welmeno.CardManager.ViewModels
                     // The navigation id is built from the pre-import certificate info, and the
                     // refresh selects that node itself. No separate navigation follows.
                     string newCertificateId = navigationIdGeneratorService.GetCertificateInfoId(certificateInfo, keyInfo, cardInfo);
-                    await mainWindowContext.RefreshTree(newSelectedItemId: newCertificateId).ConfigureAwait(true);
+                    await mainWindowContext.RefreshTree(true, newCertificateId).ConfigureAwait(true);
                 }
                 ShowSuccess(localizationService.GetLocalizedText("Messages_Info_CertificateImportSuccess"));
             }

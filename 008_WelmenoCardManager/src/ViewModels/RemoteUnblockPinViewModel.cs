@@ -6,6 +6,8 @@ using Welmeno.CardManager.Configuration;
 using Welmeno.CardManager.Extensions;
 using Welmeno.CardManager.Services;
 using Welmeno.CardManager.Views;
+using LocalizationKeys = Welmeno.CardManager.Resources.StringResourceKeys;
+using ViewModelParameterKeys = Welmeno.CardManager.Services.NavigationParameterNames;
 
 using System.ComponentModel;
 using System.ComponentModel.DataAnnotations;
@@ -28,7 +30,7 @@ namespace Welmeno.CardManager.ViewModels;
 ///         <br />
 ///     </remarks>
 /// </summary>
-public class RemoteUnblockPinViewModel : ViewModelBase, IRemoteUnblockPinViewModel
+public class RemoteUnblockPinViewModel : ViewModelBase, IRemoteUnblockPinViewModel, IActivateAwareViewModel
 {
   private readonly IConfigurationManager configurationManager;
 
@@ -83,7 +85,7 @@ public class RemoteUnblockPinViewModel : ViewModelBase, IRemoteUnblockPinViewMod
 
     // Starts with a no-op logger so logging calls never need a null check. A container can replace
     // it later through the Logger property setter.
-    Logger = Castle.Core.Logging.NullLogger.Instance;
+    Logger = global::Castle.Core.Logging.NullLogger.Instance;
     ViewTitle = localizationService.GetLocalizedText("RemoteUnblockPinView_Title");
 
     this.InitializeProperties();
@@ -100,12 +102,12 @@ public class RemoteUnblockPinViewModel : ViewModelBase, IRemoteUnblockPinViewMod
     this.RaiseCanExecuteChanged();
   }
 
-  private Castle.Core.Logging.ILogger logger;
+  private global::Castle.Core.Logging.ILogger logger;
 
   /// <summary>
   /// Gets or sets the logger instance used for logging messages and events.
   /// </summary>
-  public Castle.Core.Logging.ILogger Logger
+  public global::Castle.Core.Logging.ILogger Logger
   {
     get => this.logger;
     set
@@ -883,7 +885,7 @@ public class RemoteUnblockPinViewModel : ViewModelBase, IRemoteUnblockPinViewMod
         this.ChallengeSession = challengeSession;
         // The challenge bytes are shown as hex split by SplitBy(4), making the text easier for the
         // user to read out or copy to the operator.
-        this.ChallengeText = this.ChallengeSession.Challenge.ToHex().SplitBy(4);
+        this.ChallengeText = this.ChallengeSession.Challenge.ToHex().SplitBy(4, " ");
         // The challenge panel is shown only after a session exists. ClearPinInputs hides it again.
         this.IsChallengeInfoVisible = true;
       }

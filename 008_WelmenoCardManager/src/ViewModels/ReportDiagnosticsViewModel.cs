@@ -20,7 +20,7 @@ namespace Welmeno.CardManager.ViewModels;
 /// Backs the support dialog. It gathers contact details, shows the diagnostics text, and sends a
 /// ticket with zipped logs to the support service.
 /// </summary>
-public class ReportDiagnosticsViewModel : ViewModelBase, IReportDiagnosticsViewModel, IRunnableViewModel
+public class ReportDiagnosticsViewModel : ViewModelBase, IReportDiagnosticsViewModel, IRunnableViewModel, IActivateAwareViewModel
 {
     /// <summary>
     ///     Titulek titlebaru

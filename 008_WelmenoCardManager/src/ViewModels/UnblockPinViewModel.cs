@@ -12,7 +12,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using Castle.Core.Logging;
 using Welmeno.CardManager.Card;
-using Welmeno.CardManager.Card.Helpers;
 using Welmeno.CardManager.Card.Info;
 using Welmeno.CardManager.Card.SPE;
 using Welmeno.CardManager.Card.Win32.MD;
@@ -29,7 +28,7 @@ namespace Welmeno.CardManager.ViewModels
     /// the command or the error handlers are used, because they read the card context and the PIN
     /// objects it stores.
     /// </summary>
-    public class UnblockPinViewModel : ViewModelBase, IUnblockPinViewModel
+    public class UnblockPinViewModel : ViewModelBase, IUnblockPinViewModel, IActivateAwareViewModel
     {
         private readonly IMainWindowContext mainWindowContext;
         private readonly INavigationService navigationService;

@@ -1,6 +1,7 @@
 using AutoMapper;
 using Welmeno.CardManager.Services;
 using Welmeno.CardManager.Card.Info;
+using Welmeno.CardManager.Card.Win32.MD;
 using Welmeno.CardManager.Extensions;
 using System.Linq;
 

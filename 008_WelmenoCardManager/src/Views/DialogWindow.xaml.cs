@@ -7,7 +7,7 @@ namespace Welmeno.CardManager.Views
     /// A dialog box that has no content of any interest. The actual content dialog is provided as an input
     /// to the constructor of this class (dependency injection).
     /// </summary>
-    public partial class DialogWindow : IDialogWindow
+    public partial class DialogWindow : IDialogWindow, IDialogViewHost
     {
         private readonly IDialogWindowViewModel viewModel;
 

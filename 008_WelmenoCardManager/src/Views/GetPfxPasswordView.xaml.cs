@@ -3,7 +3,7 @@ using Welmeno.CardManager.ViewModels;
 
 namespace Welmeno.CardManager.Views
 {
-    public partial class GetPfxPasswordView : IHavePassword
+    public partial class GetPfxPasswordView : IHavePassword, IDialogView<IGetPfxPasswordViewModel>
     {
         public GetPfxPasswordView()
         {

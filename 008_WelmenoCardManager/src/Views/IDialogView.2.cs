@@ -5,7 +5,7 @@ namespace Welmeno.CardManager.Views;
 /// <summary>
 /// Typed form of IDialogView, bound to a given view model type.
 /// </summary>
-public interface IDialogView<T> : IView where T: IDialogViewModel
+public interface IDialogView<T> : IDialogView where T: IDialogViewModel
 {
-    T ViewModel { get; }
+    new T ViewModel { get; }
 }

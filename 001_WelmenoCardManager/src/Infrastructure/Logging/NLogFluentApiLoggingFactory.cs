@@ -14,6 +14,7 @@ using NLog.Config;
 using NLog.Layouts;
 using NLog.Targets;
 using NLog.Targets.Wrappers;
+using ILogger = Castle.Core.Logging.ILogger;
 
 namespace Welmeno.CardManager.Infrastructure.Logging
 {

@@ -1,3 +1,6 @@
+using System.Runtime.InteropServices;
+using Welmeno.CardManager.Infrastructure;
+
 namespace Welmeno.CardManager.Services.Diagnostics
 {
     /// <summary>

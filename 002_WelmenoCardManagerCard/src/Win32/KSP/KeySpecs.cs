@@ -12,6 +12,8 @@ namespace Welmeno.CardManager.Card.Win32.KSP
         AT_ECDSA_P521 = 0x00000005,
         AT_ECDHE_P256 = 0x00000006,
         AT_ECDHE_P384 = 0x00000007,
-        AT_ECDHE_P521 = 0x00000008
+        AT_ECDHE_P521 = 0x00000008,
+        KeyExchange = AT_KEYEXCHANGE,
+        Signature = AT_SIGNATURE
     }
 }

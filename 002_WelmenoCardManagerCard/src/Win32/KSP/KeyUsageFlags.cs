@@ -13,5 +13,8 @@ namespace Welmeno.CardManager.Card.Win32.KSP
         /// Sets every bit in the low 24 bits, so it covers every flag above.
         /// </summary>
         NCRYPT_ALLOW_ALL_USAGES = 0xffffff,
+
+        KEY_USAGE_SIGNING = NCRYPT_ALLOW_SIGNING_FLAG,
+        KEY_USAGE_ALL = NCRYPT_ALLOW_ALL_USAGES,
     }
 }

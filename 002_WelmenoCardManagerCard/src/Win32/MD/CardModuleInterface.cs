@@ -44,6 +44,10 @@ public enum PIN_ID : uint
     /// </summary>
     SA_ROLE_IOK = 100001,
     SA_ROLE_DOK = 100002,
+    /// <summary>
+    /// Transport PIN of a TPM virtual card's personal key; like the applet roles, outside 0..7.
+    /// </summary>
+    TRANSPORT = 100003,
 }
 
 public enum PinType : int
@@ -55,6 +59,44 @@ public enum PinType : int
     QPIN = 4,
     IOK = 5,
     DOK = 6,
+    /// <summary>
+    /// The callers' other names for the types above; each is the same value, except Ps and
+    /// PersonalKey, which have no counterpart. ToString() of a value with several names returns
+    /// the one the runtime's binary search over its sorted names hits first; this order makes that
+    /// the card's own name (PIN, AdminKey, PUK, QPIN, IOK, DOK), which the UI shows.
+    /// </summary>
+    PersonNumberPin = PUK,
+    Admin = AdminKey,
+    QualifiedPin = QPIN,
+    PinUnblockKeyDigitalSignature = DOK,
+    Qpin = QPIN,
+    AdminPin = AdminKey,
+    AuthenticationPin = AdminKey,
+    PinHex = AdminKey,
+    Ps = 7,
+    SystemAdminPin = IOK,
+    Par2 = AdminKey,
+    IokSecond = IOK,
+    UserPin = PIN,
+    GlobalPin = PIN,
+    AdministratorKey = AdminKey,
+    Administration = AdminKey,
+    PinTypeCCapiPuk = PUK,
+    QualifiedSignPin = QPIN,
+    PinUnblockKeyIosAuth = IOK,
+    Iok = IOK,
+    PersonalKey = 8,
+    GP = AdminKey,
+    Dok = DOK,
+    CAdmin = AdminKey,
+    Puk = PUK,
+    ProductionSupportPin = DOK,
+    Pin = PIN,
+    QPin = QPIN,
+    LocalSignaturePin = IOK,
+    SecurePin = QPIN,
+    PinUnblockKey = PUK,
+    Number = AdminKey,
 }
 
 public enum PinName : int

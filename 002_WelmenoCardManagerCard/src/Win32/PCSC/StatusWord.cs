@@ -23,6 +23,19 @@ namespace Welmeno.CardManager.Card.Win32.PCSC
         public const ushort SW_SPE_ENTRY_TOO_SHORT_OR_LONG = 0x6403;
         public const ushort SW_SPE_CANCEL_BY_APP = 0x6480;
         public const ushort SW_SPE_INVALID_PARAMETER = 0x6B80;
+        // Names the SPE providers and the SSCD applet use for the values above.
+        public const ushort SW_SUCCESS = SW_OK;
+        public const ushort SW_SPE_CANCEL = SW_SPE_CANCEL_BY_USER;
+        public const ushort SW_SPE_NOT_MATCH = SW_SPE_ENTRIES_NOT_MATCH;
+        public const ushort SW_Change_PIN_NO_MATCH = SW_SPE_ENTRIES_NOT_MATCH;
+        public const ushort SW_SPE_VALIDATION_BOUNDARY = SW_SPE_ENTRY_TOO_SHORT_OR_LONG;
+        public const ushort SW_Change_PIN_TOO_SHORT_OR_LONG = SW_SPE_ENTRY_TOO_SHORT_OR_LONG;
+        /// <summary>
+        /// 63Cx: the PIN was wrong and x tries remain; the mask keeps SW1 and the high nibble of SW2.
+        /// </summary>
+        public const ushort SW_Check_PIN_VERIFICATION_NOT_SUCCESSFUL = SW_WRONG_PIN;
+        public const ushort SW_Check_PIN_VERIFICATION_NOT_SUCCESSFUL_MASK = 0xFFF0;
+        public const ushort SW_REMAINING_COUNTER = 0x000F;
 
         /// <summary>
         /// Initializes a new instance of the <see cref="StatusWord" /> struct.

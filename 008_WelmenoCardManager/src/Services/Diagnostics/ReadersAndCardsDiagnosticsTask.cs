@@ -10,7 +10,6 @@ using Welmeno.CardManager.Card.Info;
 using Welmeno.CardManager.Infrastructure;
 using Welmeno.CardManager.Security.Cryptography.X509Certificates;
 using Welmeno.CardManager.Services;
-using Welmeno.CardManager.Services.IO;
 using Welmeno.CardManager.ViewModels;
 
 namespace Welmeno.CardManager.Services.Diagnostics;

@@ -8,12 +8,10 @@ using Welmeno.CardManager.Card.Info;
 using Welmeno.CardManager.Card.Win32;
 using Welmeno.CardManager.Card.Win32.MD;
 using Welmeno.CardManager.Extensions;
-using Welmeno.CardManager.Logging;
 using Welmeno.CardManager.Resources;
 using Welmeno.CardManager.Services;
 using Welmeno.CardManager.ViewModels;
 using FeatureToggle;
-using FeatureToggle.Common;
 
 namespace Welmeno.CardManager.Services.Issues
 {

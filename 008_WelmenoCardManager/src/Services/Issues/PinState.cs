@@ -28,6 +28,17 @@ namespace Welmeno.CardManager.Services.Issues
         /// <summary>
         /// Temporary PIN (PUK)
         /// </summary>
-        Temporary
+        Temporary,
+
+        /// <summary>
+        /// PIN object doesn't exist
+        /// </summary>
+        NonExist,
+
+        /// <summary>
+        /// No condition on the PIN object: the names the EOP tasks use for None
+        /// </summary>
+        Ignore = None,
+        Undefined = None
     }
 }

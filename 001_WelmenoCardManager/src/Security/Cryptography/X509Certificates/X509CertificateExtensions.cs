@@ -99,7 +99,7 @@ namespace Welmeno.CardManager.Security.Cryptography.X509Certificates
       {
         // The extension's own parser reads the SID; null is returned when the certificate has no
         // such extension.
-        NtdsCaSecurityExtension objectSidExtension = new NtdsCaSecurityExtension(nextExtension);
+        NtdsCaSecurityExtension objectSidExtension = new NtdsCaSecurityExtension(nextExtension.RawData, nextExtension.Critical);
         sid = objectSidExtension.ObjectSid; 
       }
 

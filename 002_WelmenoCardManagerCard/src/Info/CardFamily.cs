@@ -1,0 +1,40 @@
+using System;
+
+namespace Welmeno.CardManager.Card.Info
+{
+    /// <summary>
+    /// Card families. Used also as a filter of supported families, where <see cref="Unknown"/>
+    /// means no filter. The callers' other names for a family are aliases of the same value.
+    /// </summary>
+    [Flags]
+    public enum CardFamily
+    {
+        Unknown = 0,
+        Undefined = Unknown,
+
+        Eop = 0x1,
+        EOP = Eop,
+        EopV2 = Eop,
+        EpassportFolder = Eop,
+
+        ProIdPlus = 0x2,
+        ProId = ProIdPlus,
+
+        MsVirtualCard = 0x4,
+        MsWindowsHello = 0x8,
+
+        WinMSPS = 0x10,
+        PKCS15 = 0x20,
+        GenericMicrosoftSeCle = 0x40,
+        MicrosoftSeCle = 0x80,
+        Tpm = 0x100,
+        NGDI = 0x200,
+        Turing = 0x400,
+        macOs = 0x800,
+        OTP = 0x1000,
+        PIV = 0x2000,
+        CAC = 0x4000,
+        GemalotoCPX = 0x8000,
+        GemaltoDotNET = 0x10000
+    }
+}

@@ -1,0 +1,10 @@
+namespace Welmeno.CardManager.Card.SPE
+{
+    public enum SpeEventType
+    {
+        Start,
+        Restart,
+        KeyPress,
+        Finish
+    }
+}

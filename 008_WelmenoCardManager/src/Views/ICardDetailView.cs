@@ -1,0 +1,8 @@
+namespace Welmeno.CardManager.Views;
+
+/// <summary>
+/// Detail page of a card.
+/// </summary>
+public interface ICardDetailView : IRunnableView
+{
+}

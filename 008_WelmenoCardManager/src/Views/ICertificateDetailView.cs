@@ -1,0 +1,8 @@
+namespace Welmeno.CardManager.Views;
+
+/// <summary>
+/// Detail page of a certificate.
+/// </summary>
+public interface ICertificateDetailView : IRunnableView
+{
+}

@@ -1,0 +1,8 @@
+namespace Welmeno.CardManager.Views;
+
+/// <summary>
+/// Detail page of a key container.
+/// </summary>
+public interface IKeyDetailView : IRunnableView
+{
+}

@@ -1,0 +1,8 @@
+namespace Welmeno.CardManager.Views;
+
+/// <summary>
+/// Dialog with the user's preferences.
+/// </summary>
+public interface IUserPreferencesView : IRunnableView, IDialogView
+{
+}
