@@ -1,49 +1,52 @@
 namespace Welmeno.CardManager.Card
 {
     /// <summary>
-    /// Result of a PIN verification, change or unblock. The callers' other names for a result are
-    /// aliases of the same value.
+    /// Result of a PIN verification, change or unblock.
     /// </summary>
     public enum CardAuthStatus
     {
         OK = 0,
-        Ok = OK,
-        Success = OK,
-        Verified = OK,
-        OperationSuccessful = OK,
 
         /// <summary>
         /// Wrong PIN; tries remain.
         /// </summary>
         WrongEntry = 1,
-        WrongPin = WrongEntry,
-        VerificationError = WrongEntry,
-        Forbidden = WrongEntry,
-        KeyNotFoundOrCredentialsNotEmptyOrAuthenticationFailed = WrongEntry,
 
         /// <summary>
         /// No tries remain (the authenticating PIN is blocked).
         /// </summary>
         Blocked = 2,
-        Locked = Blocked,
-        SystemPinLocked = Blocked,
-        BlockedDuringUnblocking = Blocked,
-        KeyNotFoundOrCredentialsEmptyOrAuthenticationNotAllowed = Blocked,
 
         /// <summary>
         /// The user cancelled the PIN entry.
         /// </summary>
         CancelByUser = 3,
-        CancelledByUser = CancelByUser,
-        Failed = CancelByUser,
-        Deactivated = CancelByUser,
-        UnknownUnblockPinMode = CancelByUser,
-        UnknownResponse = CancelByUser,
 
         /// <summary>
         /// The PIN entry timed out.
         /// </summary>
         CancelByTimeout = 4,
-        Timeout = CancelByTimeout
+
+        // The callers' other names for the results above; each is the same value. ToString() of a
+        // value with several names returns the one the runtime's binary search over its sorted
+        // names hits first; this order makes that the name above, which logs and messages show.
+        Verified = OK,
+        OperationSuccessful = OK,
+        Ok = OK,
+        Deactivated = CancelByUser,
+        CancelledByUser = CancelByUser,
+        KeyNotFoundOrCredentialsNotEmptyOrAuthenticationFailed = WrongEntry,
+        Failed = CancelByUser,
+        UnknownUnblockPinMode = CancelByUser,
+        Timeout = CancelByTimeout,
+        WrongPin = WrongEntry,
+        SystemPinLocked = Blocked,
+        Locked = Blocked,
+        BlockedDuringUnblocking = Blocked,
+        Forbidden = WrongEntry,
+        KeyNotFoundOrCredentialsEmptyOrAuthenticationNotAllowed = Blocked,
+        UnknownResponse = CancelByUser,
+        VerificationError = WrongEntry,
+        Success = OK,
     }
 }

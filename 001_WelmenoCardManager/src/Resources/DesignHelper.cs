@@ -6,7 +6,7 @@ namespace Welmeno.CardManager.Resources;
 /// <summary>
 /// Helper class to detect in design mode
 /// </summary>
-static class DesignHelper
+public static class DesignHelper
 {
   /// <summary>
   /// Is in design mode?

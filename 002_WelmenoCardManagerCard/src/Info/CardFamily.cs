@@ -4,25 +4,16 @@ namespace Welmeno.CardManager.Card.Info
 {
     /// <summary>
     /// Card families. Used also as a filter of supported families, where <see cref="Unknown"/>
-    /// means no filter. The callers' other names for a family are aliases of the same value.
+    /// means no filter.
     /// </summary>
     [Flags]
     public enum CardFamily
     {
         Unknown = 0,
-        Undefined = Unknown,
-
         Eop = 0x1,
-        EOP = Eop,
-        EopV2 = Eop,
-        EpassportFolder = Eop,
-
         ProIdPlus = 0x2,
-        ProId = ProIdPlus,
-
         MsVirtualCard = 0x4,
         MsWindowsHello = 0x8,
-
         WinMSPS = 0x10,
         PKCS15 = 0x20,
         GenericMicrosoftSeCle = 0x40,
@@ -35,6 +26,15 @@ namespace Welmeno.CardManager.Card.Info
         PIV = 0x2000,
         CAC = 0x4000,
         GemalotoCPX = 0x8000,
-        GemaltoDotNET = 0x10000
+        GemaltoDotNET = 0x10000,
+
+        // The callers' other names for the families above; each is the same value. ToString() of
+        // a value with several names returns the one the runtime's binary search over its sorted
+        // names hits first; this order makes that the name above.
+        EpassportFolder = Eop,
+        Undefined = Unknown,
+        ProId = ProIdPlus,
+        EOP = Eop,
+        EopV2 = Eop,
     }
 }

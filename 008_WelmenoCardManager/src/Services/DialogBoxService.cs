@@ -47,7 +47,7 @@ namespace Welmeno.CardManager.Services
             return result;
         }
 
-        public MessageBoxResult Show(System.Windows.Window owner, string messageText, MessageBoxButton button = MessageBoxButton.OK, MessageBoxImage messageBoxImage = MessageBoxImage.None) => Show(owner, messageText, button, messageBoxImage, MessageBoxResult.None);
+        public MessageBoxResult Show(System.Windows.Window owner, string messageText, MessageBoxButton button = MessageBoxButton.OK, MessageBoxImage messageBoxImage = MessageBoxImage.Information) => Show(owner, messageText, button, messageBoxImage, MessageBoxResult.None);
 
         /// <summary>
         /// The owner must be a Window, otherwise the cast throws InvalidCastException.

@@ -18,9 +18,9 @@ namespace Welmeno.CardManager.Services
             MessageBoxResult defaultResult);
 
         /// <summary>
-        /// No button is chosen by default; without a button the box shows OK.
+        /// No button is chosen by default; without a button and an image it shows OK and the information icon.
         /// </summary>
-        MessageBoxResult Show(Window owner, string messageText, MessageBoxButton button = MessageBoxButton.OK, MessageBoxImage messageBoxImage = MessageBoxImage.None);
+        MessageBoxResult Show(Window owner, string messageText, MessageBoxButton button = MessageBoxButton.OK, MessageBoxImage messageBoxImage = MessageBoxImage.Information);
         
         MessageBoxResult Show(
             Views.IDialogViewHost owner,

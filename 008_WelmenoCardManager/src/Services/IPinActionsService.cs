@@ -64,14 +64,14 @@ namespace Welmeno.CardManager.Services
         /// <summary>
         /// Unblocks a Pin
         /// </summary>
-        Task<UnblockPinResult> UnblockPinAsync(ReaderInfo readerInfo, PinInfo unblockedByPinInfo, byte[] unblockedByPinData, PinInfo newPinInfo,
-            byte[] newPinData, int retryCount);
+        Task<UnblockPinResult> UnblockPinAsync(ReaderInfo readerInfo, PinInfo unblockingPin, byte[] unblockingPinValue, PinInfo unblockedPin,
+            byte[] unblockedPinValue, int retryCount);
 
         /// <summary>
         /// Unblocks a Pin
         /// </summary>
-        Task<UnblockPinResult> UnblockPinAsync(ReaderInfo readerInfo, PinInfo unblockedByPinInfo, byte[] unblockedByPinData, PinInfo newPinInfo,
-            byte[] newPinData, int retryCount, SpeEventDelegate speDelegate);
+        Task<UnblockPinResult> UnblockPinAsync(ReaderInfo readerInfo, PinInfo unblockingPin, byte[] unblockingPinValue, PinInfo unblockedPin,
+            byte[] unblockedPinValue, int retryCount, SpeEventDelegate speDelegate);
 
         /// <summary>
         /// Initializes a Pin

@@ -7,6 +7,7 @@ namespace Welmeno.CardManager.ViewModels
     {
         Info,
         Warning,
-        Error
+        Error,
+        Success
     }
 }

@@ -40,7 +40,7 @@ public class IssueListTests
             "PIN of {action command=\"NavigateCardCommand\" text=\"card 12\" parameter=\"#12#\"} is {bold text=\"blocked\"}.{lineBreak}Unblock it.").ToList();
 
         Assert.Equal(
-            "Text:PIN of |Action:card 12|Bold:blocked|Text:." + Environment.NewLine + "Unblock it.",
+            "Text:PIN of |Action:card 12|Text: is |Bold:blocked|Text:." + Environment.NewLine + "Unblock it.",
             string.Join("|", items.Select(i => $"{i.TextItemType}:{i.Text}")));
         var link = Assert.IsType<ActionResourceTextItem>(items[1]);
         Assert.Equal(("NavigateCardCommand", "#12#"), (link.CommandName, link.CommandParameter));

@@ -8,7 +8,7 @@ using Welmeno.Castle.Extensions.Aspects;
 using Welmeno.Castle.Extensions.Interceptors;
 using Xunit;
 
-namespace Welmeno.CardManager.Tests.Castle;
+namespace Welmeno.CardManager.Tests.CastleExtensions;
 
 public class CastleExtensionsTests
 {
