@@ -14,14 +14,11 @@ namespace Welmeno.CardManager.Card.Info
         ProIdPlus = 0x2,
         MsVirtualCard = 0x4,
         MsWindowsHello = 0x8,
-        WinMSPS = 0x10,
-        PKCS15 = 0x20,
         GenericMicrosoftSeCle = 0x40,
         MicrosoftSeCle = 0x80,
         Tpm = 0x100,
         NGDI = 0x200,
         Turing = 0x400,
-        macOs = 0x800,
         OTP = 0x1000,
         PIV = 0x2000,
         CAC = 0x4000,
@@ -31,10 +28,13 @@ namespace Welmeno.CardManager.Card.Info
         // The callers' other names for the families above; each is the same value. ToString() of
         // a value with several names returns the one the runtime's binary search over its sorted
         // names hits first; this order makes that the name above.
-        EpassportFolder = Eop,
+        macOs = ProIdPlus,
+        PKCS15 = Eop,
+        EopV2 = Eop,
         Undefined = Unknown,
+        WinMSPS = ProIdPlus,
         ProId = ProIdPlus,
         EOP = Eop,
-        EopV2 = Eop,
+        EpassportFolder = Eop,
     }
 }

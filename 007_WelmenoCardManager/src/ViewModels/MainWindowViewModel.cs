@@ -27,7 +27,6 @@ using Welmeno.CardManager.Resources;
 using Welmeno.CardManager.Security.Cryptography.X509Certificates;
 using Welmeno.CardManager.Services;
 using Welmeno.CardManager.Services.Issues;
-using Welmeno.CardManager.Services.Logging;
 using Welmeno.CardManager.Views;
 using VisibilityType = System.Windows.Visibility;
 

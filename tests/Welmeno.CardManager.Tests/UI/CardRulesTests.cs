@@ -10,7 +10,7 @@ namespace Welmeno.CardManager.Tests.UI;
 
 /// <summary>
 /// Rules 008 applies to the card data read from a card: which PIN to unblock next, whether a PFX
-/// fits the card, and retrying a card read after a PC/SC error.
+/// fits the card, and which errors a card read is retried after.
 /// </summary>
 public class CardRulesTests
 {
@@ -39,7 +39,6 @@ public class CardRulesTests
         PinInfo startPin = start == PinType.PUK ? Pin(card, PinType.PUK, startBlocked) : null!;
         if (pin != "-") { var p = Pin(card, PinType.PIN, pin == "blocked"); if (start == PinType.PIN) startPin = p; }
         if (qpin != "-") { var q = Pin(card, PinType.QPIN, qpin == "blocked"); if (start == PinType.QPIN) startPin = q; }
-        if (startBlocked) startPin.IsBlocked = true;
 
         var next = new UnblockPinObjectChainService().GetNextPinInfoToUnblock(card, startPin);
 
@@ -83,15 +82,12 @@ public class CardRulesTests
     }
 
     [Fact]
-    public void CardReadIsRetriedAfterAPcscErrorOnly()
+    public void OnlyPcscErrorsAreRetried()
     {
-        var policy = new RetryPolicyProvider().GetDefaultRetryPolicy<string, WinscardException>();
+        // A PC/SC error retried is part of CardReadingTests; any other error ends the read at once.
+        var policy = new RetryPolicyProvider().GetDefaultRetryPolicy<CardInfo, WinscardException>();
         var calls = 0;
 
-        var result = policy.Execute(() => ++calls == 1 ? throw new WinscardException(unchecked((int)0x80100069)) : "card");
-
-        Assert.Equal(("card", 2), (result, calls));
-        calls = 0;
         Assert.Throws<InvalidOperationException>(() => policy.Execute(() => { calls++; throw new InvalidOperationException(); }));
         Assert.Equal(1, calls);
     }

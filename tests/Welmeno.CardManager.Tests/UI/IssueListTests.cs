@@ -1,4 +1,10 @@
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
+using System.Text.RegularExpressions;
+using Welmeno.CardManager.Card.Info;
+using Welmeno.CardManager.Card.Win32.MD;
 using Welmeno.CardManager.Models;
+using Welmeno.CardManager.Resources;
 using Welmeno.CardManager.Services;
 using Welmeno.CardManager.Services.Issues;
 using Xunit;
@@ -6,31 +12,62 @@ using Xunit;
 namespace Welmeno.CardManager.Tests.UI;
 
 /// <summary>
-/// The issue list: the service gathers the issues of every task the provider holds, hides the
-/// extended-view ones in the standard view, and an issue's text is split into text, links and bold.
+/// The issue list: IssueResolveService with its tasks over the tree the main window read, and an
+/// issue's text split into text, links and bold.
 /// </summary>
 public class IssueListTests
 {
-    private sealed class Task(params IssueResolveInfo[] issues) : IIssueResolveTask
+    private static ReaderInfo Reader(bool card) => new() { Name = "Reader", IsCardPresent = card, IsCardSupported = card };
+
+    private static CardInfo ProIdCard(bool pinBlocked, DateTime? certificateExpires = null)
     {
-        public IEnumerable<IssueResolveInfo> GetIssueResolve(CancellationToken cancellationToken) => issues;
+        var card = new CardInfo { Family = CardFamily.ProId, Type = CardType.ProIdPlus, SerialNumber = "5001", Keys = new(), CaCertificates = new() };
+        card.Pins = new() { new PinInfo(card) { Type = PinType.PUK }, new PinInfo(card) { Type = PinType.PIN, IsBlocked = pinBlocked } };
+        if (certificateExpires is { } expires)
+        {
+            using var rsa = RSA.Create(2048);
+            var x509 = new CertificateRequest("CN=Jan Novak", rsa, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1)
+                .CreateSelfSigned(DateTimeOffset.Now.AddYears(-1), expires);
+            var key = new KeyInfo(card) { Name = "key1", Algorithm = "RSA" };
+            key.Certificate = new CertificateInfo(key) { Subject = x509.Subject, SerialNumber = x509.SerialNumber, RawCertificate = x509.RawData,
+                ValidFrom = x509.NotBefore, ValidTo = x509.NotAfter, IsImportedOnCard = true, IsRegisteredInWindows = true };
+            card.Keys.Add(key);
+        }
+
+        return card;
     }
 
     [Theory]
-    [InlineData(true, "no reader")]
-    [InlineData(false, "no reader|certificate chain")]
-    public async System.Threading.Tasks.Task IssuesOfAllTasksAreListedAndFilteredByView(bool standardView, string expected)
+    [InlineData("no reader", nameof(StringResources.ReaderIssueResolveTask_CardReaderNotFound))]
+    [InlineData("no card", nameof(StringResources.ReaderIssueResolveTask_CardNotFound))]
+    [InlineData("blocked PIN", nameof(StringResources.ProIdPinIssueResolveTask_PinMap_03))]
+    [InlineData("expiring certificate", nameof(StringResources.CertificateIssueResolveTask_CertificateNearByExpiration))]
+    public async Task TheIssueOfTheCardsStateIsListed(string state, string expectedIssue)
     {
+        var readers = new Dictionary<string, (ReaderInfo?, CardInfo?)>();
+        if (state == "no card") readers["Reader"] = (Reader(false), null);
+        if (state == "blocked PIN") readers["Reader"] = (Reader(true), ProIdCard(pinBlocked: true));
+        if (state == "expiring certificate") readers["Reader"] = (Reader(true), ProIdCard(false, DateTime.Now.AddDays(10)));
+        var cards = new CardsInReaders(readers);
+        var window = CardsInReaders.MainWindow(await cards.ReadTree());
+        var localization = new Localization();
+        var ids = new NavigationIdGeneratorService();
+        var pins = cards.PinActions(window);
         var service = new IssueResolveService(new IssueResolveTaskProvider(new IIssueResolveTask[]
         {
-            new Task(new IssueResolveInfo { Message = "no reader" }),
-            new Task(),
-            new Task(new IssueResolveInfo { Message = "certificate chain", ExtendedViewVisibleOnly = true }),
+            new ReaderIssueResolveTask(window),
+            new ProIdPinIssueResolveTask(window, pins, ids, localization),
+            new EopV1PinIssueResolveTask(window, pins, ids),
+            new EopV2PinIssueResolveTask(window, pins, ids),
+            new CertificateIssueResolveTask(window, pins, ids, Fake.Of<ICertificateTextService>((member, args) => args![0]) /* the program's parses the DN over ntdsapi.dll */),
         }));
 
-        var issues = service.FilterIssues(await service.GetIssueResolveAsync(CancellationToken.None), standardView);
+        var issues = (await service.GetIssueResolveAsync(CancellationToken.None)).ToList();
 
-        Assert.Equal(expected, string.Join("|", issues.Select(i => i.Message)));
+        var format = "^" + Regex.Replace(Regex.Escape(StringResources.ResourceManager.GetString(expectedIssue)!), @"\\\{\d+}", ".*") + "$";
+        var issue = Assert.Single(issues, i => Regex.IsMatch(i.Message, format, RegexOptions.Singleline));
+        // The standard view leaves out what only the extended view shows (here the expiry, and the self-signed certificate's untrusted path).
+        Assert.Equal(state != "expiring certificate", service.FilterIssues(issues, isStandardView: true).Contains(issue));
     }
 
     [Fact]

@@ -14,6 +14,10 @@ public class ViewModelsAutoMapperProfileTests
     private static readonly MapperConfiguration Configuration =
         new(c => c.AddProfile(new ViewModelsAutoMapperProfile(Texts)));
 
+    /// <summary>
+    /// The maps fill a tree node piece by piece (reader, card, then the object itself), so each map leaves members
+    /// to the others: the profile is valid when every map builds and compiles.
+    /// </summary>
     [Fact]
     public void The_profile_builds_every_map()
     {
