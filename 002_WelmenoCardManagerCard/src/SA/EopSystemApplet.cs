@@ -48,12 +48,11 @@ public class EopSystemApplet : IDisposable
 
   //****************************************************************************
 
-  private readonly CardShareMode _cardShareMode = AssemblyConfig.CardExclusiveConnection ? CardShareMode.SCARD_SHARE_EXCLUSIVE : CardShareMode.SCARD_SHARE_SHARED;
-  private SafeCardContext _cardContext;
-  private SafeCardHandle _cardHandle;
-  private CardProtocol _activeProtocol;
-  private SpeEventDelegate _speEventDelegate;
-  private readonly KeepAliveTransactionThread _keepAliveTransactionThread = new();
+  /// <summary>
+  /// The PC/SC connection, its transaction and the APDU chaining are the SSCD applet's: both
+  /// applets sit on the same card.
+  /// </summary>
+  private EopSscdApplet _connection;
 
   //****************************************************************************
 
@@ -65,36 +64,8 @@ public class EopSystemApplet : IDisposable
 
   public static EopSystemApplet Create(string readerName, bool keepAliveTransaction = false, SpeEventDelegate speEventDelegate = null)
   {
-    if (string.IsNullOrEmpty(readerName))
-      throw new ArgumentNullException(nameof(readerName));
-
     var instance = new EopSystemApplet();
-    try
-    {
-      instance._cardContext = Winscard.SCardEstablishContext(CardScope.SCARD_SCOPE_USER);
-
-      instance._cardHandle = Winscard.SCardConnect(instance._cardContext, readerName,
-        instance._cardShareMode, CardProtocol.SCARD_PROTOCOL_Tx, out instance._activeProtocol);
-
-      // In shared mode a transaction is held for the object's whole lifetime so other processes
-      // cannot interleave APDUs. Exclusive mode needs no transaction.
-      if (instance._cardShareMode == CardShareMode.SCARD_SHARE_SHARED)
-      {
-        Winscard.SCardBeginTransaction(instance._cardHandle);
-        if (keepAliveTransaction)
-        {
-          instance._keepAliveTransactionThread.Start(instance._cardHandle);
-        }
-      }
-
-      instance._speEventDelegate = speEventDelegate;
-    }
-    catch (Exception)
-    {
-      instance.Dispose();
-      throw;
-    }
-
+    instance._connection = EopSscdApplet.Create(readerName, keepAliveTransaction, speEventDelegate);
     return instance;
   } // Create
 
@@ -104,30 +75,8 @@ public class EopSystemApplet : IDisposable
   {
     _isDisposed = true;
 
-    if (_cardHandle != null)
-    {
-      try
-      {
-        if (_cardShareMode == CardShareMode.SCARD_SHARE_SHARED)
-        {
-          _keepAliveTransactionThread.Stop();
-          Winscard.SCardEndTransaction(_cardHandle, _cardHandle.DisconnectDisposition);
-        }
-      }
-      catch (Exception exc)
-      {
-        _log.Warn(exc.ToString());
-      }
-
-      _cardHandle.Dispose();
-      _cardHandle = null;
-    }
-
-    if (_cardContext != null)
-    {
-      _cardContext.Dispose();
-      _cardContext = null;
-    }
+    _connection?.Dispose();
+    _connection = null;
 
     GC.SuppressFinalize(this);
   } // Dispose
@@ -146,17 +95,7 @@ public class EopSystemApplet : IDisposable
   {
     ThrowIfDisposed();
 
-    var apduCommand = new byte[5 + _aidSystemApplet.Length];
-    apduCommand[0] = 0x00;
-    apduCommand[1] = 0xA4;
-    apduCommand[2] = 0x04;
-    apduCommand[3] = 0x0C;
-    apduCommand[4] = (byte)_aidSystemApplet.Length;
-    _aidSystemApplet.CopyTo(apduCommand, 5);
-
-    var swValue = Transmit(apduCommand, out _);
-    if (swValue != (ushort)Iso7816.StatusWords.SW_SUCCESS)
-      throw new ApduException(swValue);
+    _connection.Select(_aidSystemApplet);
   } // SelectApplet
 
   //****************************************************************************
@@ -215,7 +154,7 @@ public class EopSystemApplet : IDisposable
     }
     else
     {
-      swValue = Transmit(BuildApdu(header, oldPinData, maxLength, newPinData, maxLength), out _);
+      swValue = _connection.Transmit(BuildApdu(header, oldPinData, maxLength, newPinData, maxLength), out _);
     }
 
     var cardAuthStatus = GetCardAuthStatus(swValue, pinInfo.TryLimit ?? -1, out attemptsRemaining);
@@ -257,7 +196,7 @@ public class EopSystemApplet : IDisposable
     }
     else
     {
-      swValue = Transmit(BuildApdu(header, unblockPinData, unblockMaxLength, newPinData, newMaxLength), out _);
+      swValue = _connection.Transmit(BuildApdu(header, unblockPinData, unblockMaxLength, newPinData, newMaxLength), out _);
     }
 
     // A wrong entry counts against the DOK, so its counter is the one reported.
@@ -288,7 +227,7 @@ public class EopSystemApplet : IDisposable
   {
     ThrowIfDisposed();
 
-    return Transmit(new byte[] { 0x00, 0x20, 0x00, reference }, out _);
+    return _connection.Transmit(new byte[] { 0x00, 0x20, 0x00, reference }, out _);
   } // GetReferenceStatus
 
   private static bool IsVerifyFail(ushort swValue) => (swValue & 0xFFF0) == (ushort)Iso7816.StatusWords.SW_VERIFY_FAIL_MASK;
@@ -450,50 +389,10 @@ public class EopSystemApplet : IDisposable
       speData.Apdu[i] = 0xFF;
     }
 
-    var speProvider = new SpeProvider(_cardHandle, _speEventDelegate);
+    var speProvider = new SpeProvider(_connection._cardHandle, _connection._speEventDelegate);
     return speProvider.Execute(hwndParent, pinLanguageId, authPinInfo.Name, newPinInfo.Name,
       authPinInfo.TryLimit ?? -1, speMode, speData);
   } // ExecuteSpe
-
-  //****************************************************************************
-
-  /// <summary>
-  /// Handles ISO 7816 chaining as the SSCD applet does: 61xx fetches the rest with GET RESPONSE,
-  /// 6Cxx resends with the corrected Le.
-  /// </summary>
-  private ushort Transmit(byte[] apduCommand, out byte[] apduResponse)
-  {
-    using (var writer = new MemoryStream(320))
-    {
-      byte[] buffer = new byte[320];
-      var statusWord = (StatusWord)0xFFFF;
-      uint apduResponseLength;
-      for (; ; )
-      {
-        apduResponseLength = (uint)buffer.Length;
-        statusWord = (StatusWord)Winscard.SCardTransmit(_cardHandle, _activeProtocol, apduCommand, buffer, ref apduResponseLength);
-
-        if (statusWord.SW1 == 0x61)
-        {
-          writer.Write(buffer, 0, (int)apduResponseLength - 2);
-          apduCommand = new byte[] { 0x00, 0xC0, 0x00, 0x00, statusWord.SW2 };
-        }
-        else if (statusWord.SW1 == 0x6C)
-        {
-          apduCommand = (byte[])apduCommand.Clone();
-          apduCommand[4] = statusWord.SW2;
-        }
-        else
-        {
-          break;
-        }
-      }
-      writer.Write(buffer, 0, (int)apduResponseLength);
-
-      apduResponse = writer.ToArray();
-      return (ushort)statusWord;
-    }
-  } // Transmit
 } // EopSystemApplet
 
 //******************************************************************************

@@ -28,9 +28,9 @@ public partial class EopSscdApplet : IDisposable
 
   private readonly CardShareMode _cardShareMode = AssemblyConfig.CardExclusiveConnection ? CardShareMode.SCARD_SHARE_EXCLUSIVE : CardShareMode.SCARD_SHARE_SHARED;
   private SafeCardContext _cardContext;
-  private SafeCardHandle _cardHandle;
+  internal SafeCardHandle _cardHandle;
   private CardProtocol _activeProtocol;
-  private SpeEventDelegate _speEventDelegate;
+  internal SpeEventDelegate _speEventDelegate;
   private readonly KeepAliveTransactionThread _keepAliveTransactionThread = new();
 
   //****************************************************************************
@@ -310,7 +310,7 @@ public partial class EopSscdApplet : IDisposable
     return unblockPukBySpukSpeData;
   } // GetUnblockPukBySpukSpeData
 
-  private void Select(byte[] aid)
+  internal void Select(byte[] aid)
   {
     var apduCommand = new byte[5 + aid.Length];
     apduCommand[0] = 0x00;
@@ -334,7 +334,7 @@ public partial class EopSscdApplet : IDisposable
   /// for SW2 bytes. On 6Cxx it resends with Le corrected to SW2. The last response is appended with
   /// its SW bytes.
   /// </summary>
-  private ushort Transmit(byte[] apduCommand, out byte[] apduResponse)
+  internal ushort Transmit(byte[] apduCommand, out byte[] apduResponse)
   {
     using (var writer = new MemoryStream(320))
     {
