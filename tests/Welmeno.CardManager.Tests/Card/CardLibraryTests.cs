@@ -20,6 +20,7 @@ namespace Welmeno.CardManager.Tests.Card;
 /// of them sit in private members of classes whose constructors open the card, so they are
 /// reached by reflection on the real code.
 /// </summary>
+[Collection("Static state")] // sets AssemblyConfig, as the composition-root tests do
 public class CardLibraryTests
 {
     private static object? Call(Type type, object? target, string name, params object?[] args) =>

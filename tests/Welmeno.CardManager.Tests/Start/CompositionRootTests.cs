@@ -20,7 +20,7 @@ namespace Welmeno.CardManager.Tests.Start;
 /// installers whose components need no WPF: of MvvmWindsorInstaller (windows and views) only its
 /// main-window view-model registration.
 /// </summary>
-[Collection("ServiceLocator")]
+[Collection("Static state")]
 public class CompositionRootTests
 {
     private static WindsorContainer BuildContainer()

@@ -11,8 +11,8 @@ namespace Welmeno.CardManager.Tests.UI;
 /// The files a support report attaches (ReportService): the diagnostics file, and with the logs the
 /// program's log, the minidrivers' logs and the extra logs the ExtraLogFiles setting names.
 /// </summary>
-// ServiceLocator is one static for the process: the tests that set it run one after another.
-[Collection("ServiceLocator")]
+// ServiceLocator and AssemblyConfig are statics of the process: the tests that set them run one after another.
+[Collection("Static state")]
 public class ReportFilesTests
 {
     [Fact]
