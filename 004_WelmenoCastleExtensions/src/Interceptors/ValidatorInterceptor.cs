@@ -39,7 +39,7 @@ public class ValidatorInterceptor : AttributeBasedInterceptorBase
         // The validator is looked up by the argument's runtime type, so a subclass needs its own
         // validator.
         Type vType = typeof(IValidator<>).MakeGenericType(request.GetType());
-        object validator = this.kernel.Resolve(vType);
+        object validator = this.kernel.HasComponent(vType) ? this.kernel.Resolve(vType) : null;
         if (validator == null) {
             return;
         }

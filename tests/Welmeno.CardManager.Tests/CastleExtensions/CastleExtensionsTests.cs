@@ -32,12 +32,14 @@ public class CastleExtensionsTests
     public interface IOrderService
     {
         string Place(Order order);
+        string Note(string text);
     }
 
     [ValidationAspect]
     public class OrderService : IOrderService
     {
         public string Place(Order order) => "placed " + order.Name;
+        public string Note(string text) => "noted " + text;
     }
 
     public class OrderValidator : AbstractValidator<Order>
@@ -95,7 +97,7 @@ public class CastleExtensionsTests
     }
 
     [Fact]
-    public void ValidationAspect_RejectsInvalidArgument_AndPassesValidOne()
+    public void ValidationAspect_RejectsInvalidArgument_PassesValidOne_AndOneWithNoValidator()
     {
         var (container, _) = CreateContainer();
         var service = container.Resolve<IOrderService>();
@@ -103,5 +105,6 @@ public class CastleExtensionsTests
         Assert.Equal("placed pen", service.Place(new Order("pen")));
         var error = Assert.Throws<ArgumentException>(() => service.Place(new Order("")));
         Assert.Equal("Name is required", error.Message);
+        Assert.Equal("noted pen", service.Note("pen"));
     }
 }

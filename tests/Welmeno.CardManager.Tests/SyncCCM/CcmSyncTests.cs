@@ -94,3 +94,18 @@ public class CcmSyncTests : IAsyncLifetime
         return new CCMSoapClient(binding, new EndpointAddress(settings.WsCcmUrl));
     }
 }
+
+public class SyncCcmWindowTests
+{
+    /// <summary>WPF looks a relative StartupUri up, lower-cased and as .baml, in the assembly's "g" resources.</summary>
+    [Fact]
+    public void WindowPage_IsCompiledUnderTheNameStartupUriResolvesTo()
+    {
+        var assembly = typeof(AppSettings).Assembly;
+        using var stream = assembly.GetManifestResourceStream("SyncCCM.g.resources")!;
+        using var reader = new System.Resources.ResourceReader(stream);
+        var names = reader.Cast<System.Collections.DictionaryEntry>().Select(e => (string)e.Key).ToList();
+
+        Assert.Contains("mainwindow.baml", names);
+    }
+}
