@@ -16,6 +16,7 @@ namespace Welmeno.CardManager.Tests.Core;
 /// The support client as the program's container builds it (RestApiWindsorInstaller, SupportServiceUrl from
 /// appSettings), against the support stand-in started in-process on a free port.
 /// </summary>
+[Collection("Static state")] // writes appSettings, which the composition-root tests write and read
 public sealed class SupportServiceClientTests : IAsyncLifetime
 {
     private WebApplication server = null!;

@@ -9,6 +9,7 @@ namespace Welmeno.CardManager.Tests.UI;
 /// <summary>
 /// Reading the readers and their cards into the tree's view models (CardReaderService).
 /// </summary>
+[Collection("Static state")] // writes appSettings, which the composition-root tests write and read
 public class CardReadingTests
 {
     [Fact]
