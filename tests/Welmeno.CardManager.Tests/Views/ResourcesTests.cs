@@ -80,7 +80,7 @@ public class ResourcesTests
     /// Walks up from the test's base directory; a build with its artifacts outside the tree falls
     /// back to the folder this source file was compiled from.
     /// </summary>
-    private static string FindRepoRoot([CallerFilePath] string sourceFile = "")
+    internal static string FindRepoRoot([CallerFilePath] string sourceFile = "")
     {
         foreach (var start in new[] { AppContext.BaseDirectory, Path.GetDirectoryName(sourceFile) })
         {
