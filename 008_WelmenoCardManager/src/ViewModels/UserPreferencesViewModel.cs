@@ -6,6 +6,9 @@ using Welmeno.CardManager.Views;
 using System.ComponentModel;
 using System.Windows;
 
+// PropertyChanged.Fody weaves only this class: the other view models raise their notifications themselves.
+[assembly: PropertyChanged.FilterType("Welmeno.CardManager.ViewModels.UserPreferencesViewModel")]
+
 namespace Welmeno.CardManager.ViewModels;
 
 public class UserPreferencesViewModel : INotifyPropertyChanged, IUserPreferencesViewModel, IDialogViewModel
@@ -38,8 +41,8 @@ public class UserPreferencesViewModel : INotifyPropertyChanged, IUserPreferences
 
     /// <summary>
     /// Built-in handler: clearing LogInfo also clears LogDebug and disables the debug option, so
-    /// debug logging is never saved without info logging. It sees the change only if
-    /// PropertyChanged is actually raised for LogInfo.
+    /// debug logging is never saved without info logging. It sees the change because the
+    /// PropertyChanged.Fody weaver makes the LogInfo setter raise PropertyChanged.
     /// </summary>
     public event PropertyChangedEventHandler? PropertyChanged = (o, e) =>
     {
