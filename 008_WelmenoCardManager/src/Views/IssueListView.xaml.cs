@@ -1,8 +1,12 @@
+using System.Windows;
 using System.Windows.Controls;
 
 namespace Welmeno.CardManager.Views;
 
+using Extensions;
+using Infrastructure;
 using Services;
+using Services.Issues;
 using ViewModels;
 
 public partial class IssueListView : UserControl, IIssueListView
@@ -35,5 +39,15 @@ public partial class IssueListView : UserControl, IIssueListView
     {
         this.viewModel = viewModel;
         this.DataContext = viewModel;
+    }
+
+    /// <summary>
+    /// Shows an issue's message with its {action} markup as links running the view model's named commands.
+    /// </summary>
+    private void IssueMessage_Loaded(object sender, RoutedEventArgs e)
+    {
+        var textBlock = (TextBlock)sender;
+        var message = ((IssueResolveInfo)textBlock.DataContext).Message;
+        textBlock.SetResourceTextItems(ServiceLocator.Instance.Resolve<IResourceTextService>().Parse(message), (INamedCommandResolver)ViewModel!);
     }
 }

@@ -1,7 +1,10 @@
+using System.Windows;
 using System.Windows.Controls;
 
 namespace Welmeno.CardManager.Views;
 
+using Extensions;
+using Infrastructure;
 using Services;
 using ViewModels;
 
@@ -45,5 +48,15 @@ public partial class PinDetailView : UserControl, IPinDetailView
     {
         this.viewModel = value;
         this.DataContext = value;
+    }
+
+    /// <summary>
+    /// Shows a PIN info text with its {action} markup as links running the view model's Navigate* commands.
+    /// </summary>
+    private void InfoText_Loaded(object sender, RoutedEventArgs e)
+    {
+        var textBlock = (TextBlock)sender;
+        var text = ((PinInfoText)textBlock.DataContext).Text;
+        textBlock.SetResourceTextItems(ServiceLocator.Instance.Resolve<IResourceTextService>().Parse(text), (INamedCommandResolver)ViewModel!);
     }
 }

@@ -1,12 +1,18 @@
+using FluentValidation;
+using System.Reflection;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Text.RegularExpressions;
 using Welmeno.CardManager.Card.Info;
 using Welmeno.CardManager.Card.Win32.MD;
+using Welmeno.CardManager.Configuration;
+using Welmeno.CardManager.Features;
+using Welmeno.CardManager.Infrastructure;
 using Welmeno.CardManager.Models;
 using Welmeno.CardManager.Resources;
 using Welmeno.CardManager.Services;
 using Welmeno.CardManager.Services.Issues;
+using Welmeno.CardManager.ViewModels;
 using Xunit;
 
 namespace Welmeno.CardManager.Tests.UI;
@@ -81,5 +87,33 @@ public class IssueListTests
             string.Join("|", items.Select(i => $"{i.TextItemType}:{i.Text}")));
         var link = Assert.IsType<ActionResourceTextItem>(items[1]);
         Assert.Equal(("NavigateCardCommand", "#12#"), (link.CommandName, link.CommandParameter));
+    }
+}
+
+/// <summary>
+/// The issue list's links: each command an issue's {action} markup names is one the page's view model
+/// resolves by name (an unknown name throws when the view builds the link).
+/// </summary>
+[Collection("Static state")] // sets ServiceLocator, through which the view model validates
+public class IssueListCommandTests
+{
+    [Fact]
+    public void EveryCommandAnIssueNamesIsResolvedByTheIssueList()
+    {
+        ServiceLocator.SetLocator(Fake.Of<IServiceLocator>((member, _) => Fake.Of<IValidatorFactory>((_, _) => null)));
+        T No<T>() where T : class => Fake.Of<T>((member, _) => throw new NotSupportedException(member));
+        var viewModel = new IssueListViewModel(No<IMainWindowContext>(), No<IGlobalCommandHolder>(), No<INavigationService>(), No<IConfigurationManager>(),
+            new Localization(), No<IPinActionsService>(), new NavigationIdGeneratorService(), new FeatureService());
+
+        // The tasks name their commands in *CommandName constants and in the markup of their static texts.
+        var fields = typeof(IssueResolveService).Assembly.GetTypes().Where(t => t.IsClass && typeof(IIssueResolveTask).IsAssignableFrom(t))
+            .SelectMany(t => t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)).Where(f => f.FieldType == typeof(string)).ToList();
+        var names = fields.Where(f => f.IsLiteral && f.Name.EndsWith("CommandName")).Select(f => (string)f.GetRawConstantValue()!)
+            .Concat(fields.Select(f => (string)f.GetValue(null)!).Where(text => text.Contains("{action"))
+                .SelectMany(text => new ResourceTextService().Parse(text).OfType<ActionResourceTextItem>().Select(link => link.CommandName)))
+            .Distinct().ToList();
+
+        Assert.Contains("RegisterCertificateCommand", names);
+        Assert.All(names, name => Assert.NotNull(viewModel.GetCommand(name)));
     }
 }
