@@ -1,6 +1,9 @@
+using System.Globalization;
+using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
 using System.Xml.Linq;
+using Welmeno.CardManager.ViewModels;
 using Xunit;
 
 namespace Welmeno.CardManager.Tests.Views;
@@ -54,6 +57,32 @@ public class ResourcesTests
                           .Select(m => m.Value)
                           .Distinct()
                           .ToList();
+
+        Assert.Empty(missing);
+    }
+
+    /// <summary>
+    /// The build puts the licence page and the user guide into the program's output folder under the
+    /// names the code opens, for each culture AppLanguage selects (the licence path from
+    /// AboutApplicationViewModel's own CreateLicenseFilePath, the guide's as OpenUserGuide builds it).
+    /// </summary>
+    [Fact]
+    public void LicencePageAndUserGuideStandBesideTheProgram()
+    {
+        var root = FindRepoRoot();
+        var output = Path.Combine(root, "007_WelmenoCardManager",
+            Path.GetRelativePath(Path.Combine(root, "tests", "Welmeno.CardManager.Tests"), AppContext.BaseDirectory));
+        var licencePath = typeof(AboutApplicationViewModel).GetMethod("CreateLicenseFilePath", BindingFlags.Instance | BindingFlags.NonPublic)!;
+        var cultures = typeof(CultureInfoStrings).GetFields().Where(f => f.Name.EndsWith("Specific"))
+            .Select(f => new CultureInfo((string)f.GetRawConstantValue()!)).ToList();
+        Assert.Equal(5, cultures.Count);
+
+        var missing = cultures.SelectMany(culture => new[]
+            {
+                (string)licencePath.Invoke(RuntimeHelpers.GetUninitializedObject(typeof(AboutApplicationViewModel)), [culture])!,
+                $@"UserGuides\Card-Manager-User-Guide_{culture.TwoLetterISOLanguageName.ToUpper()}.pdf",
+            })
+            .Where(name => !File.Exists(Path.Combine(output, name.Replace('\\', Path.DirectorySeparatorChar))));
 
         Assert.Empty(missing);
     }
