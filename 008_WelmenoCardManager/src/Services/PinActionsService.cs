@@ -285,11 +285,9 @@ public class PinActionsService : IPinActionsService
     /// <inheritdoc/>
     public bool CanRemoteUnblockPinObject(CardInfo cardInfo, PinInfo pinInfo)
     {
-        Guard.ThrowIfNull(cardInfo);
-
         // Remote unblock applies only to the macOs family and only when the admin PIN is one of
         // the objects that may unblock this PIN.
-        if (pinInfo == null
+        if (cardInfo == null || pinInfo == null
             || cardInfo.Family != CardFamily.macOs)
         {
             return false;

@@ -790,7 +790,7 @@ namespace Welmeno.CardManager.ViewModels
 
         private bool CanInitialize()
         {
-            return CanInitializePin(Context.CardInfo, Context.PinInfo);
+            return CanInitializePin(Context?.CardInfo, Context?.PinInfo);
         }
 
         /// <summary>
@@ -804,7 +804,7 @@ namespace Welmeno.CardManager.ViewModels
 
         private bool CanChange()
         {
-            return CanChangePin(Context.CardInfo, Context.PinInfo);
+            return CanChangePin(Context?.CardInfo, Context?.PinInfo);
         }
 
         private void Change()
@@ -814,7 +814,7 @@ namespace Welmeno.CardManager.ViewModels
 
         private bool CanUnblock()
         {
-            return CanUnblockPin(Context.CardInfo, Context.PinInfo);
+            return CanUnblockPin(Context?.CardInfo, Context?.PinInfo);
         }
 
         private void Unblock()
@@ -824,7 +824,7 @@ namespace Welmeno.CardManager.ViewModels
 
         private bool CanRemoteUnblock()
         {
-            return CanRemoteUnblockPin(Context.CardInfo, Context.PinInfo);
+            return CanRemoteUnblockPin(Context?.CardInfo, Context?.PinInfo);
         }
 
         private void RemoteUnblock()

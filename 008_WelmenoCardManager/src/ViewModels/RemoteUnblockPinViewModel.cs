@@ -617,9 +617,9 @@ public class RemoteUnblockPinViewModel : ViewModelBase, IRemoteUnblockPinViewMod
   /// </summary>
   private async Task UnblockPinByStandardReader()
   {
-    // The PUK object is passed to the card service as the pin pair used to authorize the remote
-    // unblock of PinInfo.
-    PinInfo pinPairOfUnblockedPin = this.pinActionsService.GetPinObjectInfo(this.cardContext.CardInfo, PinType.PUK);
+    // The card's admin key is passed to the card service as the pin pair used to authorize the
+    // remote unblock of PinInfo.
+    PinInfo pinPairOfUnblockedPin = this.pinActionsService.GetPinObjectInfo(this.cardContext.CardInfo, PinType.AdminKey);
     try
     {
       var message = this._loc.GetLocalizedText(nameof(LocalizationKeys.RemoteUnblockPinView_BusyDialogMessage), this.PinType);
@@ -709,11 +709,11 @@ public class RemoteUnblockPinViewModel : ViewModelBase, IRemoteUnblockPinViewMod
   /// </summary>
   private async Task UnblockPinByPinPadReader()
   {
-    PinInfo pinPairOfUnblockedPin = this.pinActionsService.GetPinObjectInfo(this.cardContext.CardInfo, PinType.PUK);
+    PinInfo pinPairOfUnblockedPin = this.pinActionsService.GetPinObjectInfo(this.cardContext.CardInfo, PinType.AdminKey);
     try
     {
       //m_usr_246_V4.00 - promítnuto z V3.00
-      byte[] ucCryptogram = this.CryptogramText.Trim().ToLower().Replace(" ", string.Empty).FromHex();
+      byte[] ucCryptogram = this.CryptogramText.Trim().ToUpper().Replace(" ", string.Empty).FromHex();
       //m_usr_246_V4.00 - upraveno pro LK pinpad - nedělá se tam kontrola platnosti PINu - takže necháme vypadat různě
       UnblockPinResult unblockPinResult = await this.pinActionsService.RemoteUnblockPinAsync(this.ChallengeSession, pinPairOfUnblockedPin, ucCryptogram, this.PinInfo, null).ConfigureAwait(true);
       if (this.IsPinUnblocked(unblockPinResult))
@@ -878,7 +878,7 @@ public class RemoteUnblockPinViewModel : ViewModelBase, IRemoteUnblockPinViewMod
       using (this.mainWindowContext.ShowBusyIndicator())
       {
         // the current pin
-        PinInfo pinInfo = this.cardContext.CardInfo.Pins.FirstOrDefault(p => p.Type == PinType.PUK);
+        PinInfo pinInfo = this.cardContext.CardInfo.Pins.FirstOrDefault(p => p.Type == PinType.AdminKey);
 
         var challengeSession = await this.pinActionsService.GenerateChallenge(this.cardContext.ReaderInfo, this.cardContext.CardInfo, pinInfo)
                                                          .ConfigureAwait(true);

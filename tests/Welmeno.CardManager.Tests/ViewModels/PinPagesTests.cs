@@ -1,0 +1,96 @@
+using Castle.MicroKernel.Registration;
+using Castle.Windsor;
+using FluentValidation;
+using Welmeno.CardManager.Card;
+using Welmeno.CardManager.Card.Info;
+using Welmeno.CardManager.Card.Win32.MD;
+using Welmeno.CardManager.Configuration;
+using Welmeno.CardManager.Features;
+using Welmeno.CardManager.Infrastructure;
+using Welmeno.CardManager.Services;
+using Welmeno.CardManager.Tests.UI;
+using Welmeno.CardManager.ViewModels;
+using Xunit;
+
+namespace Welmeno.CardManager.Tests.ViewModels;
+
+/// <summary>
+/// The PIN page and the remote-unblock page over the program's PinActionsService; the card service
+/// beneath records what it is asked. No dispatcher (the commands raise nothing) and no validator.
+/// </summary>
+[Collection("Static state")] // sets ServiceLocator
+public class PinPagesTests
+{
+    private static readonly Func<string, object?[]?, object?> Nothing = (_, _) => null;
+
+    public PinPagesTests()
+    {
+        var container = new WindsorContainer();
+        container.Register(Component.For<IDispatcherProvider>().Instance(Fake.Of<IDispatcherProvider>(Nothing)),
+            Component.For<IValidatorFactory>().Instance(Fake.Of<IValidatorFactory>(Nothing)));
+        ServiceLocator.SetLocator(new WindsorServiceLocator(container));
+    }
+
+    private static IMainWindowContext Window() => Fake.Of<IMainWindowContext>((member, _) => member switch
+    {
+        "get_IsBusy" => false,
+        "get_MainWindowHandle" => IntPtr.Zero,
+        _ => null,
+    });
+
+    private static PinActionsService PinActions(IMainWindowContext window, ICardService card) =>
+        new(Fake.Of<ICardServiceProvider>((_, _) => card), new PinTypeActionsProvider(), window, Fake.Of<IDialogBoxService>(Nothing),
+            Fake.Of<IFeatureService>((_, _) => true) /* every toggle on */, new Localization());
+
+    [Fact]
+    public void ThePinPagesButtonsCanBeAskedBeforeRun()
+    {
+        var window = Window();
+        var page = new PinDetailViewModel(window, Fake.Of<INavigationService>(Nothing), Fake.Of<IObjectMappingService>(Nothing),
+            PinActions(window, null!), Fake.Of<IDialogBoxService>(Nothing), Fake.Of<IPinTextService>(Nothing), new Localization());
+
+        Assert.All(new[] { page.ChangeCommand, page.UnblockCommand, page.InitializeCommand, page.RemoteUnblockCommand }, c => Assert.False(c.CanExecute));
+    }
+
+    [Fact]
+    public async Task RemoteUnblockUsesTheAdminKeyAndSendsThePinPadAnswerAsHex()
+    {
+        var card = new CardInfo { Family = CardFamily.macOs, SerialNumber = "42", IsPinpadSupported = true, Pins = new() };
+        var adminKey = new PinInfo(card) { Type = PinType.AdminKey };
+        var pin = new PinInfo(card) { Type = PinType.PIN };
+        pin.UnblockPermission.Add(adminKey);
+        card.Pins.AddRange([new PinInfo(card) { Type = PinType.PUK }, adminKey, pin]);
+        var asked = new List<(string Member, PinType Pin)>();
+        byte[]? cryptogram = null;
+        var cardService = Fake.Of<ICardService>((member, args) =>
+        {
+            if (args is [_, PinInfo key, ..]) asked.Add((member, key.Type));
+            if (member == nameof(ICardService.RemoteUnblockPin)) (cryptogram, args![6]) = ((byte[])args[2]!, 0); // out attemptsRemaining
+            return member switch
+            {
+                nameof(ICardService.GetChallenge) => new byte[] { 1, 2 },
+                nameof(ICardService.RemoteUnblockPin) => CardAuthStatus.WrongEntry,
+                _ => null,
+            };
+        });
+        var answered = new TaskCompletionSource();
+        var window = Window();
+        var page = new RemoteUnblockPinViewModel(window, Fake.Of<INavigationService>(Nothing),
+            Fake.Of<IDialogBoxService>((_, _) => { answered.TrySetResult(); return null; }), PinActions(window, cardService),
+            Fake.Of<IDispatcherProvider>(Nothing), Fake.Of<ISpeEventUiHandlingService>(Nothing), new Localization(),
+            Fake.Of<IConfigurationManager>(Nothing));
+
+        page.Run(new NavigationContext
+        {
+            ObjectContext = new CardInfoViewModel { CardInfo = card, ReaderInfo = new ReaderInfo { Name = "R" } },
+            Params = new Dictionary<string, object> { [NavigationParameterNames.UnblockedPin] = pin },
+        });
+        Assert.True(SpinWait.SpinUntil(() => page.IsChallengeInfoVisible, 5000));
+        page.CryptogramText = "1a2b";
+        Assert.True(page.UnblockPinCommand.TryExecute());
+        await answered.Task.WaitAsync(TimeSpan.FromSeconds(5));
+
+        Assert.Equal([(nameof(ICardService.GetChallenge), PinType.AdminKey), (nameof(ICardService.RemoteUnblockPin), PinType.AdminKey)], asked);
+        Assert.Equal(new byte[] { 0x1A, 0x2B }, cryptogram);
+    }
+}
