@@ -1,4 +1,5 @@
 using System.Security;
+using System.Windows;
 using System.Windows.Controls;
 
 namespace Welmeno.CardManager.Views;
@@ -37,6 +38,14 @@ public partial class GetPinPasswordView : UserControl, IHavePassword, IDialogVie
     /// Read from the box each time it is asked for, as a SecureString.
     /// </summary>
     public SecureString Password => this.PinPasswordBox.SecurePassword;
+
+    /// <summary>
+    /// Hands each change to the view model's HarvestPasswordCommand, so its validator sees the PIN.
+    /// </summary>
+    private void PinPasswordBox_PasswordChanged(object sender, RoutedEventArgs e)
+    {
+        (this.ViewModel as INamedCommandResolver)?.GetCommand("HarvestPasswordCommand").Execute(this);
+    }
 
     IDialogViewModel IDialogView.ViewModel => ViewModel;
 }
