@@ -350,9 +350,7 @@ namespace Welmeno.CardManager.ViewModels
 
 		private bool CanShowCertificate()
 		{
-			// This reads Context without a null check, so the command must not be queried before
-			// Run has set Context.
-			return !this.IsBusy && this.certificateActionsService.CanShowCaCertificate(this.Context.CaCertificateInfo);
+			return !this.IsBusy && this.certificateActionsService.CanShowCaCertificate(this.Context?.CaCertificateInfo);
 		}
 
 		private void ShowCertificate()

@@ -628,7 +628,7 @@ namespace Welmeno.CardManager.ViewModels
         {
             // Every Can* check starts with !IsBusy, so no action can be started while another
             // operation holds the busy indicator.
-            return !IsBusy && certificateActionsService.CanShowCertificate(Context.CertificateInfo);
+            return !IsBusy && certificateActionsService.CanShowCertificate(Context?.CertificateInfo);
         }
 
         private void ShowCertificate()
@@ -638,7 +638,7 @@ namespace Welmeno.CardManager.ViewModels
 
         private bool CanRegisterCertificate()
         {
-            return !IsBusy && certificateActionsService.CanRegisterCertificate(Context.ReaderInfo, Context.CertificateInfo);
+            return !IsBusy && certificateActionsService.CanRegisterCertificate(Context?.ReaderInfo, Context?.CertificateInfo);
         }
 
         /// <summary>
@@ -681,7 +681,7 @@ namespace Welmeno.CardManager.ViewModels
         private bool CanUnregisterCertificate()
         {
             // Unregistering, like deleting, is offered only outside the standard view.
-            return !IsBusy && !IsStandardView && certificateActionsService.CanUnregisterCertificate(Context.ReaderInfo, Context.CertificateInfo);
+            return !IsBusy && !IsStandardView && certificateActionsService.CanUnregisterCertificate(Context?.ReaderInfo, Context?.CertificateInfo);
         }
 
         private async void UnregisterCertificate()
@@ -715,8 +715,8 @@ namespace Welmeno.CardManager.ViewModels
 
         private bool CanExportCertificateToFile()
         {
-            var readerInfo = Context.ReaderInfo;
-            var certificateInfo = Context.CertificateInfo;
+            var readerInfo = Context?.ReaderInfo;
+            var certificateInfo = Context?.CertificateInfo;
             return !IsBusy && certificateActionsService.CanExportCertificateToFile(readerInfo, certificateInfo);
         }
 
@@ -781,7 +781,7 @@ namespace Welmeno.CardManager.ViewModels
 
         private bool CanDeleteCertificate()
         {
-            return !IsBusy && !IsStandardView && certificateActionsService.CanDeleteCertificate(Context.ReaderInfo, Context.CertificateInfo);
+            return !IsBusy && !IsStandardView && certificateActionsService.CanDeleteCertificate(Context?.ReaderInfo, Context?.CertificateInfo);
         }
 
         /// <summary>
@@ -849,7 +849,7 @@ namespace Welmeno.CardManager.ViewModels
 
         private bool CanImportCertificateFromWindows()
         {
-            return !IsBusy && certificateActionsService.CanImportCertificateFromWindows(Context.ReaderInfo, Context.CertificateInfo);
+            return !IsBusy && certificateActionsService.CanImportCertificateFromWindows(Context?.ReaderInfo, Context?.CertificateInfo);
         }
 
         /// <summary>

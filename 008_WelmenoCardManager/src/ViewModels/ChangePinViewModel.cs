@@ -661,7 +661,7 @@ namespace Welmeno.CardManager.ViewModels
 
         private bool CanChangePin()
         {
-            var cardInfo = cardContext.CardInfo;
+            var cardInfo = cardContext?.CardInfo;
             var pinInfo = PinInfo;
             // The command is disabled for PIN-pad readers because that flow is started from Run
             // and from the retry prompt, not from the button.

@@ -281,7 +281,7 @@ public class InitializePinViewModel : ViewModelBase, IInitializePinViewModel, IA
 
     private bool CanExecuteInitializePin()
     {
-        var readerInfo = cardContext.CardInfo!;
+        var readerInfo = cardContext?.CardInfo!;
         var pin = PinInfo!;
         // The command is never enabled for a PIN-pad reader; that path is started only from Run or
         // from the repeat prompt in HandleChangePinError.

@@ -589,7 +589,7 @@ public class RemoteUnblockPinViewModel : ViewModelBase, IRemoteUnblockPinViewMod
   /// <summary>
   ///   Determines whether this instance can execute the unblock pin.
   /// </summary>
-  private bool CanExecuteUnblockPin() => !this.HasErrors && !this.IsBusy && this.pinActionsService.CanRemoteUnblockPinObject(this.cardContext.CardInfo, this.PinInfo);
+  private bool CanExecuteUnblockPin() => !this.HasErrors && !this.IsBusy && this.pinActionsService.CanRemoteUnblockPinObject(this.cardContext?.CardInfo, this.PinInfo);
 
   // EXECUTION OF UNBLOCK PIN
   /// <summary>
@@ -859,7 +859,7 @@ public class RemoteUnblockPinViewModel : ViewModelBase, IRemoteUnblockPinViewMod
   /// <summary>
   ///   Determines whether this instance can generate challenge.
   /// </summary>
-  private bool CanGenerateChallenge() => !this.IsBusy && this.pinActionsService.CanRemoteUnblockPinObject(this.cardContext.CardInfo, this.PinInfo);
+  private bool CanGenerateChallenge() => !this.IsBusy && this.pinActionsService.CanRemoteUnblockPinObject(this.cardContext?.CardInfo, this.PinInfo);
 
   /// <summary>
   /// Async void command handler. Any exception from challenge generation is caught and shown as an

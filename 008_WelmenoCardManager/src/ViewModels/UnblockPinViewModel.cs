@@ -1013,7 +1013,7 @@ namespace Welmeno.CardManager.ViewModels
         /// </summary>
         private bool CanUnblockPinObject()
         {
-            var cardInfo = this.cardContext.CardInfo;
+            var cardInfo = this.cardContext?.CardInfo;
 
             return !HasErrors && !IsBusy && this.pinActionsService.CanUnblockPinObject(cardInfo, this.UnblockedPinObject);
         }

@@ -33,7 +33,7 @@ public class PinPagesTests
 
     private static IMainWindowContext Window() => Fake.Of<IMainWindowContext>((member, _) => member switch
     {
-        "get_IsBusy" => false,
+        "get_IsBusy" or "get_IsStandardView" => false,
         "get_MainWindowHandle" => IntPtr.Zero,
         _ => null,
     });
@@ -42,14 +42,36 @@ public class PinPagesTests
         new(Fake.Of<ICardServiceProvider>((_, _) => card), new PinTypeActionsProvider(), window, Fake.Of<IDialogBoxService>(Nothing),
             Fake.Of<IFeatureService>((_, _) => true) /* every toggle on */, new Localization());
 
+    /// <summary>
+    /// A page's buttons ask their commands as soon as the view gets its view model, before Run gives
+    /// it a card: each asked then answers without throwing, and the PIN page's four answer false.
+    /// </summary>
     [Fact]
-    public void ThePinPagesButtonsCanBeAskedBeforeRun()
+    public void ThePagesButtonsCanBeAskedBeforeRun()
     {
         var window = Window();
-        var page = new PinDetailViewModel(window, Fake.Of<INavigationService>(Nothing), Fake.Of<IObjectMappingService>(Nothing),
-            PinActions(window, null!), Fake.Of<IDialogBoxService>(Nothing), Fake.Of<IPinTextService>(Nothing), new Localization());
+        T No<T>() where T : class => Fake.Of<T>(Nothing);
+        var pins = PinActions(window, null!);
+        var page = new PinDetailViewModel(window, No<INavigationService>(), No<IObjectMappingService>(),
+            pins, No<IDialogBoxService>(), No<IPinTextService>(), new Localization());
+        var certificates = Fake.Of<ICertificateActionsService>((_, _) => false);
+        var pages = new object[]
+        {
+            new ChangePinViewModel(window, No<IDialogBoxService>(), pins, No<INavigationService>(), No<ISpeEventUiHandlingService>(), new Localization(), No<IDispatcherProvider>()),
+            new UnblockPinViewModel(window, No<INavigationService>(), No<IDialogBoxService>(), pins, No<IDispatcherProvider>(), No<IUnblockPinObjectChainService>(), No<ISpeEventUiHandlingService>(), new Localization()),
+            new InitializePinViewModel(window, new NavigationIdGeneratorService(), No<IDialogBoxService>(), pins, No<INavigationService>(), No<ISpeEventUiHandlingService>(), new Localization()),
+            new RemoteUnblockPinViewModel(window, No<INavigationService>(), No<IDialogBoxService>(), pins, No<IDispatcherProvider>(), No<ISpeEventUiHandlingService>(), new Localization(), No<IConfigurationManager>()),
+            new CertificateDetailViewModel(window, No<IDialogBoxService>(), No<IObjectMappingService>(), certificates, No<IFileDialogService>(), No<IOidTranslatorService>(),
+                No<ICertificateChainVerificationService>(), No<ICertificateTextService>(), new NavigationIdGeneratorService(), new Localization(), No<ICertificateService>()),
+            new CaCertificateDetailViewModel(window, No<IGlobalCommandHolder>(), No<IObjectMappingService>(), certificates, No<ICertificateTextService>(),
+                new NavigationIdGeneratorService(), No<IDialogBoxService>(), new Localization()),
+        };
 
         Assert.All(new[] { page.ChangeCommand, page.UnblockCommand, page.InitializeCommand, page.RemoteUnblockCommand }, c => Assert.False(c.CanExecute));
+        foreach (var command in pages.SelectMany(p => p.GetType().GetProperties()
+                         .Where(c => p is not CaCertificateDetailViewModel || c.Name == "ShowCertificateCommand") // its others ask the main window's
+                     .Select(c => c.GetValue(p)).OfType<System.Windows.Input.ICommand>()))
+            command.CanExecute(null);
     }
 
     [Fact]
