@@ -1579,6 +1579,8 @@ namespace Welmeno.CardManager.ViewModels
             // BusyIndicator delay
             BusyIndicatorDelay = TimeSpan.FromMilliseconds(300);
             BusyTitle = localizationService.GetLocalizedText("ProgressIndicator_DefaultMessage");
+            // The title comes from the skin's resource dictionary (Application_Title).
+            WindowTitle = localizationService.GetLocalizedText("Application_Title");
 
             // Zakladni commandy
             ExitAppCommand = new RelayCommand(() =>
@@ -1650,6 +1652,8 @@ namespace Welmeno.CardManager.ViewModels
             RegisterCommand("DiagnosticListCommand", () => DiagnosticListCommand);
             RegisterCommand("SaveDiagnosticCommand", () => SaveDiagnosticCommand);
             RegisterCommand("IssueListCommand", () => IssueListCommand);
+            RegisterCommand("ShowUserPreferencesCommand", () => ShowUserPreferencesCommand);
+            RegisterCommand("ShowAnswerCalculatorCommand", () => ShowAnswerCalculatorCommand);
             RegisterCommand("ShowInformationCommand", () => ShowInformationCommand);
             RegisterCommand("SetSelectedItemCommand", () => SetSelectedItemCommand);
 
@@ -1902,6 +1906,9 @@ namespace Welmeno.CardManager.ViewModels
             RegisterCommand("UnblockQPinCommand", () => UnblockQPinCommand);
             RegisterCommand("UnblockIokCommand", () => UnblockIokCommand);
             RegisterCommand("UnblockPukCommand", () => UnblockPukCommand);
+            RegisterCommand("InitializePinCommand", () => InitializePinCommand);
+            RegisterCommand("InitializePukCommand", () => InitializePukCommand);
+            RegisterCommand("InitializeQPinCommand", () => InitializeQPinCommand);
             RegisterCommand("RemoteUnblockPinCommand", () => RemoteUnblockPinCommand);
             RegisterCommand("RemoteUnblockPukCommand", () => RemoteUnblockPukCommand);
             RegisterCommand("ImportKeyFromFileCommand", () => ImportKeyFromFileCommand);

@@ -821,6 +821,12 @@ namespace Welmeno.CardManager.Resources {
             }
         }
         
+        public static string Copy {
+            get {
+                return ResourceManager.GetString("Copy", resourceCulture);
+            }
+        }
+        
         public static string Current {
             get {
                 return ResourceManager.GetString("Current", resourceCulture);

@@ -18,7 +18,7 @@ namespace Welmeno.CardManager.ViewModels
     /// opens links in the shell.
     /// </summary>
     public class AboutApplicationViewModel
-         : ViewModelBase, IAboutApplicationViewModel, IActivateAwareViewModel
+         : ViewModelBase, IAboutApplicationViewModel, IActivateAwareViewModel, IWithTitleViewModel
     {
         #region Fields
 

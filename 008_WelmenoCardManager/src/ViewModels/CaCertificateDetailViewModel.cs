@@ -17,7 +17,7 @@ namespace Welmeno.CardManager.ViewModels
 	using Welmeno.CardManager.Security.Cryptography.X509Certificates;
 	using Welmeno.CardManager.Services;
 
-	public class CaCertificateDetailViewModel : ViewModelBase, ICaCertificateDetailViewModel, IActivateAwareViewModel
+	public class CaCertificateDetailViewModel : ViewModelBase, ICaCertificateDetailViewModel, IActivateAwareViewModel, IWithTitleViewModel
 	{
 		private readonly IMainWindowContext mainWindowContext;
 		private readonly IGlobalCommandHolder globalCommandHolder;

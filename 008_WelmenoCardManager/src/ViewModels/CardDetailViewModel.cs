@@ -24,7 +24,7 @@ namespace Welmeno.CardManager.ViewModels
 	/// Detail view model for one card. Run must be called with the card context before any command
 	/// or mapping that dereferences Context.
 	/// </summary>
-	public class CardDetailViewModel : ViewModelBase, ICardDetailViewModel, IActivateAwareViewModel
+	public class CardDetailViewModel : ViewModelBase, ICardDetailViewModel, IActivateAwareViewModel, IWithTitleViewModel
 	{
 		private Dictionary<PinType, (Func<ICommandBase>, Func<ICommandBase>, Func<ICommandBase>)> commandMapDictionary;
 		private readonly IMainWindowContext mainWindowContext;

@@ -27,7 +27,7 @@ namespace Welmeno.CardManager.ViewModels
     /// copied from the navigation context and refreshed whenever that context or the main window
     /// context changes.
     /// </summary>
-    public class CertificateDetailViewModel : ViewModelBase, ICertificateDetailViewModel, IActivateAwareViewModel
+    public class CertificateDetailViewModel : ViewModelBase, ICertificateDetailViewModel, IActivateAwareViewModel, IWithTitleViewModel
     {
         private readonly IMainWindowContext mainWindowContext;
         private readonly IDialogBoxService dialogBoxService;

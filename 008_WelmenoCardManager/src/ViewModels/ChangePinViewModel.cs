@@ -22,7 +22,7 @@ using Welmeno.CardManager.Views;
 namespace Welmeno.CardManager.ViewModels
 {
 
-    public class ChangePinViewModel : ViewModelBase, IChangePinViewModel, IActivateAwareViewModel
+    public class ChangePinViewModel : ViewModelBase, IChangePinViewModel, IActivateAwareViewModel, IWithTitleViewModel
     {
         #region field definitions
 

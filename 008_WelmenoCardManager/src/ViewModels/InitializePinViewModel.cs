@@ -21,7 +21,7 @@ using PropertyChangedEventArgs = System.ComponentModel.PropertyChangedEventArgs;
 
 namespace Welmeno.CardManager.ViewModels;
 
-public class InitializePinViewModel : ViewModelBase, IInitializePinViewModel, IActivateAwareViewModel
+public class InitializePinViewModel : ViewModelBase, IInitializePinViewModel, IActivateAwareViewModel, IWithTitleViewModel
 {
     public ILogger Logger
     {

@@ -21,7 +21,7 @@ namespace Welmeno.CardManager.ViewModels
     /// item through the main window context, then delegate to the shared global commands, so the
     /// checks of the global commands decide whether an action is offered here too.
     /// </summary>
-    public class IssueListViewModel : ViewModelBase, IIssueListViewModel, IActivateAwareViewModel
+    public class IssueListViewModel : ViewModelBase, IIssueListViewModel, IActivateAwareViewModel, IWithTitleViewModel
     {
         /// <summary>
         /// Single-item list holding the service's placeholder for cards that are not loaded; it is

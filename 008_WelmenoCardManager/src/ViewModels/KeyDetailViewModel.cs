@@ -17,7 +17,7 @@ namespace Welmeno.CardManager.ViewModels
     /// Activate/Deactivate tie it to main-window changes. Each action runs through a RelayCommand
     /// whose CanExecute also looks at the shared busy state.
     /// </summary>
-    public class KeyDetailViewModel : ViewModelBase, IKeyDetailViewModel, IActivateAwareViewModel
+    public class KeyDetailViewModel : ViewModelBase, IKeyDetailViewModel, IActivateAwareViewModel, IWithTitleViewModel
     {
         private readonly IMainWindowContext mainWindowContext;
         private readonly IGlobalCommandHolder globalCommandHolder;

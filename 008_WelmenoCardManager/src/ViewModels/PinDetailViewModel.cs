@@ -14,7 +14,7 @@ namespace Welmeno.CardManager.ViewModels
     /// Detail screen for one card secret. It is filled by Run from a PinInfoViewModel and
     /// re-evaluates its commands whenever the main window context reports a property change.
     /// </summary>
-    public class PinDetailViewModel : ViewModelBase, IPinDetailViewModel, IActivateAwareViewModel
+    public class PinDetailViewModel : ViewModelBase, IPinDetailViewModel, IActivateAwareViewModel, IWithTitleViewModel
     {
         private readonly IMainWindowContext mainWindowContext;
         private readonly INavigationService navigationService;

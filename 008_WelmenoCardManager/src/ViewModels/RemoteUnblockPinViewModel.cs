@@ -30,7 +30,7 @@ namespace Welmeno.CardManager.ViewModels;
 ///         <br />
 ///     </remarks>
 /// </summary>
-public class RemoteUnblockPinViewModel : ViewModelBase, IRemoteUnblockPinViewModel, IActivateAwareViewModel
+public class RemoteUnblockPinViewModel : ViewModelBase, IRemoteUnblockPinViewModel, IActivateAwareViewModel, IWithTitleViewModel
 {
   private readonly IConfigurationManager configurationManager;
 

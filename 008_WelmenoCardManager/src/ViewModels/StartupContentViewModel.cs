@@ -10,7 +10,7 @@ namespace Welmeno.CardManager.ViewModels
     /// Start screen view model. Its refresh command forwards to the global refresh command and is
     /// enabled only while the main window is not busy.
     /// </summary>
-    public class StartupContentViewModel : ViewModelBase, IStartupContentViewModel, IActivateAwareViewModel
+    public class StartupContentViewModel : ViewModelBase, IStartupContentViewModel, IActivateAwareViewModel, IWithTitleViewModel
     {
         #region implementace IWithTitle
 

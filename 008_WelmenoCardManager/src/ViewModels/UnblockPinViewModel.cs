@@ -28,7 +28,7 @@ namespace Welmeno.CardManager.ViewModels
     /// the command or the error handlers are used, because they read the card context and the PIN
     /// objects it stores.
     /// </summary>
-    public class UnblockPinViewModel : ViewModelBase, IUnblockPinViewModel, IActivateAwareViewModel
+    public class UnblockPinViewModel : ViewModelBase, IUnblockPinViewModel, IActivateAwareViewModel, IWithTitleViewModel
     {
         private readonly IMainWindowContext mainWindowContext;
         private readonly INavigationService navigationService;

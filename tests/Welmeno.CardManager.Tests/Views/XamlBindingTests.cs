@@ -9,7 +9,7 @@ namespace Welmeno.CardManager.Tests.Views;
 /// <summary>
 /// Every path a view's XAML binds names public properties where WPF looks them up at runtime, on
 /// the object's own class: the view model is the class implementing the type of the view's
-/// ViewModel property (or of its constructor's view-model parameter). An item template binds the
+/// ViewModel property (or of its constructor's view-model parameter). An item template or container style binds the
 /// item type of the nearest ItemsSource; DataContext="{Binding X}" rebinds what lies below. A
 /// binding naming an element (ElementName, RelativeSource) is checked from its DataContext or Tag
 /// on, which hold the view's view model (the tree's panels carry the window's in their Tag); the
@@ -58,7 +58,7 @@ public class XamlBindingTests
 
     private static void Walk(XElement element, Type[] context, Type[] items, Type[] viewModel, Action<string, bool> report)
     {
-        if (element.Name.LocalName is "DataTemplate" or "HierarchicalDataTemplate")
+        if (element.Name.LocalName is "DataTemplate" or "HierarchicalDataTemplate" || element.Name.LocalName.EndsWith(".ItemContainerStyle"))
             context = items;
 
         // DataContext first: the element's other bindings bind to what it names.
