@@ -589,6 +589,7 @@ namespace Welmeno.CardManager.ViewModels
             this.StateTextLabel = string.Format(
                 localizationService.GetLocalizedText("PinDetailViewModel_PinInfo_State"),
                 pinName);
+            this.StateTextValue = this.PinVisualInfo.StateLong;
             this.LengthTextLabel = string.Format(
                 localizationService.GetLocalizedText("PinDetailViewModel_PinInfo_Length"),
                 pinName);

@@ -967,7 +967,7 @@ namespace Welmeno.CardManager.ViewModels
 
             var isValidInput = this.ValidUnblockedPinValidationRegex is not { } regex || regex.IsMatch(e.Text);
 
-            var isMaxLength = (sender as PasswordBox)?.Password.Length > pinMaxLength;
+            var isMaxLength = (sender as PasswordBox)?.Password.Length >= pinMaxLength;
 
             e.Handled = isMaxLength || !isValidInput;
         }

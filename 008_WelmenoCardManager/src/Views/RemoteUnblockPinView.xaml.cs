@@ -1,3 +1,5 @@
+using System.ComponentModel;
+using System.Windows;
 using System.Windows.Controls;
 
 namespace Welmeno.CardManager.Views;
@@ -41,9 +43,34 @@ public partial class RemoteUnblockPinView : UserControl, IRemoteUnblockPinView
         ViewModel = vm;
     }
 
+    /// <summary>
+    /// The PIN boxes listen to the view model set here.
+    /// </summary>
     private void SetViewModel(IRemoteUnblockPinViewModel? value)
     {
+        if (this.PinInputs != null) this.PinInputs.PropertyChanged -= this.ViewModel_PropertyChanged;
         this.viewModel = value;
         this.DataContext = value;
+        if (this.PinInputs != null) this.PinInputs.PropertyChanged += this.ViewModel_PropertyChanged;
+    }
+
+    /// <summary>
+    /// The view model's class, which holds the PIN inputs.
+    /// </summary>
+    private RemoteUnblockPinViewModel? PinInputs => this.viewModel as RemoteUnblockPinViewModel;
+
+    // PasswordBox.Password cannot be bound, so each box hands its value over as it changes.
+    private void NewPinPasswordBox_PasswordChanged(object sender, RoutedEventArgs e) => this.PinInputs?.NewPin = this.NewPinPasswordBox.Password;
+
+    private void NewPin2PasswordBox_PasswordChanged(object sender, RoutedEventArgs e) => this.PinInputs?.NewPin2 = this.NewPin2PasswordBox.Password;
+
+    /// <summary>
+    /// A box hands over an empty string, never null, so a null input is the view model clearing it
+    /// (in Run and after each attempt); its box is cleared too.
+    /// </summary>
+    private void ViewModel_PropertyChanged(object? sender, PropertyChangedEventArgs e)
+    {
+        if (this.PinInputs!.NewPin == null) this.NewPinPasswordBox.Clear();
+        if (this.PinInputs.NewPin2 == null) this.NewPin2PasswordBox.Clear();
     }
 }

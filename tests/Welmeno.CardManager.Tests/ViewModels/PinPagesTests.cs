@@ -74,6 +74,25 @@ public class PinPagesTests
             command.CanExecute(null);
     }
 
+    /// <summary>
+    /// The PIN page shows, from PinTextService, the PIN's state and the attempts used and left.
+    /// </summary>
+    [Fact]
+    public void ThePinPageShowsTheStateAndTheAttemptCounts()
+    {
+        var card = new CardInfo { Family = CardFamily.PKCS15, Type = CardType.MCOS304, SerialNumber = "42", Pins = new() };
+        var pin = new PinInfo(card) { Type = PinType.PIN, TryLimit = 2, MaxTryLimit = 3 };
+        card.Pins.Add(pin);
+        var window = Window();
+        var pins = PinActions(window, null!);
+        var page = new PinDetailViewModel(window, Fake.Of<INavigationService>(Nothing), Fake.Of<IObjectMappingService>(Nothing), pins,
+            Fake.Of<IDialogBoxService>(Nothing), new PinTextService(pins, new NavigationIdGeneratorService(), new Localization(), window), new Localization());
+
+        page.Run(new NavigationContext { ObjectContext = new PinInfoViewModel { CardInfo = card, PinInfo = pin } });
+
+        Assert.Equal(("PIN state valid (cannot be changed here)", "1 of 3 attempts used (2 remaining)"), (page.StateTextValue, page.AttemptsRemainingTextValue));
+    }
+
     [Fact]
     public async Task RemoteUnblockUsesTheAdminKeyAndSendsThePinPadAnswerAsHex()
     {
