@@ -205,21 +205,34 @@ public partial class App : Application
         Container = new WindsorContainer();
         WriteDebugInfo("Vytvořen WindsorContainer");
 
+        InstallComponents(Container);
+
+        WriteDebugInfo("Provedena instalace komponent do DI containeru");
+        LogContainerRegisteredComponens();
+
+        Logger?.Info($"{nameof(CardManager)} start - {nameof(InitializeCompositionRoot)} - started successfully");
+    }
+
+    /// <summary>
+    /// Everything the new container gets, in this order; a test builds its container through the
+    /// same call.
+    /// </summary>
+    public static void InstallComponents(WindsorContainer container)
+    {
         // Lets the container inject arrays of all registered implementations of a service.
-        Container.Kernel.Resolver.AddSubResolver(new global::Castle.MicroKernel.Resolvers.SpecializedResolvers.ArrayResolver(Container.Kernel));
+        container.Kernel.Resolver.AddSubResolver(new global::Castle.MicroKernel.Resolvers.SpecializedResolvers.ArrayResolver(container.Kernel));
 
-
-        WindsorServiceLocator windsorServiceLocator = new(Container);
+        WindsorServiceLocator windsorServiceLocator = new(container);
         // The global locator is set before installers run, since installers or components may use
         // it during registration.
         ServiceLocator.SetLocator(windsorServiceLocator);
 
-        Container.Register(global::Castle.MicroKernel.Registration.Component.For<IWindsorContainer>().Instance(Container));
-        Container.Register(global::Castle.MicroKernel.Registration.Component.For<IServiceLocator>().Instance(windsorServiceLocator));
-        Container.InstallExtensions();
+        container.Register(global::Castle.MicroKernel.Registration.Component.For<IWindsorContainer>().Instance(container));
+        container.Register(global::Castle.MicroKernel.Registration.Component.For<IServiceLocator>().Instance(windsorServiceLocator));
+        container.InstallExtensions();
 
         // Installers run in this order; DefaultWindsorInstaller is last.
-        Container.Install(
+        container.Install(
             new AutoMapperInstaller(),
             new CardWindsorInstaller(),
             new ValidationWindsorInstaller(),
@@ -229,11 +242,6 @@ public partial class App : Application
             new RestApiWindsorInstaller(),
             new DefaultWindsorInstaller()
             );
-
-        WriteDebugInfo("Provedena instalace komponent do DI containeru");
-        LogContainerRegisteredComponens();
-
-        Logger?.Info($"{nameof(CardManager)} start - {nameof(InitializeCompositionRoot)} - started successfully");
     }
 
     private void LogContainerRegisteredComponens()

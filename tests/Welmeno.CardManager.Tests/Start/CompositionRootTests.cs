@@ -1,24 +1,21 @@
 using System.Configuration;
 using Castle.MicroKernel;
 using Castle.MicroKernel.Registration;
-using Castle.MicroKernel.Resolvers.SpecializedResolvers;
 using Castle.Windsor;
 using Welmeno.CardManager.Card;
 using Welmeno.CardManager.Card.Info;
 using Welmeno.CardManager.Card.Setting;
-using Welmeno.CardManager.Infrastructure;
 using Welmeno.CardManager.Services;
-using Welmeno.CardManager.Services.ApiGateways;
+using Welmeno.CardManager.Tests.UI;
 using Welmeno.CardManager.ViewModels;
-using Welmeno.Castle.Extensions;
+using Welmeno.CardManager.Views;
 using Xunit;
 
 namespace Welmeno.CardManager.Tests.Start;
 
 /// <summary>
-/// The container built as App.InitializeCompositionRoot builds it, in its order, with the
-/// installers whose components need no WPF: of MvvmWindsorInstaller (windows and views) only its
-/// main-window view-model registration.
+/// The container built by App's own InstallComponents; only what needs WPF's native runtime is a
+/// test double, registered first so that it wins over the installers' registration.
 /// </summary>
 [Collection("Static state")]
 public class CompositionRootTests
@@ -26,66 +23,50 @@ public class CompositionRootTests
     private static WindsorContainer BuildContainer()
     {
         var container = new WindsorContainer();
-        container.Kernel.Resolver.AddSubResolver(new ArrayResolver(container.Kernel));
-        var serviceLocator = new WindsorServiceLocator(container);
-        ServiceLocator.SetLocator(serviceLocator);
-        container.Register(Component.For<IWindsorContainer>().Instance(container));
-        container.Register(Component.For<IServiceLocator>().Instance(serviceLocator));
-        container.InstallExtensions();
-        // MvvmWindsorInstaller's view-model registrations (its windows and views need WPF).
-        container.Register(Component.For<IMainWindowViewModel, IMainWindowContext, IGlobalCommandHolder, MainWindowViewModel>()
-            .ImplementedBy<MainWindowViewModel>().LifestyleSingleton());
-        container.Register(Classes.FromAssembly(typeof(StartupContentViewModel).Assembly)
-            .Where(t => typeof(IDialogViewModel).IsAssignableFrom(t)).WithServiceDefaultInterfaces().LifestyleTransient());
-        container.Register(Classes.FromAssembly(typeof(StartupContentViewModel).Assembly)
-            .Where(t => typeof(IViewModel).IsAssignableFrom(t)).WithServiceDefaultInterfaces().LifestyleSingleton());
-        container.Install(
-            new AutoMapperInstaller(),
-            new CardWindsorInstaller(),
-            new ValidationWindsorInstaller(),
-            new DiagnosticsWindsorInstaller(),
-            new IssueResolveWindsorInstaller(),
-            new RestApiWindsorInstaller(),
-            new DefaultWindsorInstaller());
+        container.Register(
+            Component.For<IMainWindow>().Instance(Fake.Of<IMainWindow>((member, _) => throw new NotSupportedException(member))),
+            Component.For<ILocalizationService>().Instance(new Localization()),
+            Component.For<IDispatcherProvider>().Instance(Fake.Of<IDispatcherProvider>((_, _) => null)));
+        // App's base type is WPF's, which the tests don't reference: its method is called by name.
+        typeof(App).GetMethod("InstallComponents")!.Invoke(null, [container]);
         return container;
     }
 
+    /// <summary>
+    /// The start and every view model the views that NavigationService shows are given (their
+    /// ViewModel property or constructor), with the services MainWindowViewModel resolves itself.
+    /// </summary>
     [Fact]
-    public void StartAndJobServices_HaveEveryDependencyRegistered()
+    public void StartAndEveryPageViewModel_Resolve()
     {
         using var container = BuildContainer();
-        var missing = new List<string>();
-        var seen = new HashSet<Type>();
-        var pending = new Queue<Type>(new[]
-        {
-            typeof(IApplicationManager), typeof(IMainWindowViewModel), typeof(INavigationService),
-            typeof(IDiagnosticsService), typeof(IIssueResolveService), typeof(ISupportServiceClient), typeof(ICardReaderService),
-            typeof(IPinActionsService), typeof(IKeyActionsService), typeof(ICertificateActionsService)
-        });
+        var viewModels = container.Kernel.GetAssignableHandlers(typeof(object))
+            .Where(h => h.ComponentModel.Implementation.Namespace == typeof(IView).Namespace)
+            .SelectMany(h => h.ComponentModel.Dependencies).Select(d => d.TargetItemType)
+            .Where(t => t.Namespace == typeof(IViewModel).Namespace).Distinct().ToList();
+        // These copy the main window's title (a WPF Window, which can't be made here) in their
+        // constructor: their registrations and dependencies are checked, not their construction.
+        Type[] readWindowTitle = [typeof(IAnswerCalculatorViewModel), typeof(IUserPreferencesViewModel), typeof(IReportDiagnosticsViewModel)];
+        var failures = new List<string>();
 
-        while (pending.TryDequeue(out var service))
+        foreach (var service in viewModels.Concat([typeof(IApplicationManager), typeof(IMainWindowViewModel), typeof(ICardActionsService),
+                     typeof(ICertificateActionsService), typeof(IKeyActionsService), typeof(IPinActionsService), typeof(IDiagnosticsService)]))
         {
-            // Windows and views are MvvmWindsorInstaller's, left out here; the kernel serves its own.
-            if (!seen.Add(service) || service.Namespace == typeof(CardManager.Views.IMainWindow).Namespace || service.Namespace!.StartsWith("Castle."))
-                continue;
-
-            var handler = container.Kernel.GetHandler(service);
-            if (handler == null)
+            try
             {
-                missing.Add(service.FullName!);
-                continue;
+                if (!readWindowTitle.Contains(service))
+                    container.Resolve(service);
+                else if (container.Kernel.GetHandler(service)?.CurrentState != HandlerState.Valid)
+                    failures.Add($"{service.Name}: not resolvable");
             }
-
-            // A given instance or a factory method needs no constructor dependencies of the container.
-            if (handler.ComponentModel.CustomComponentActivator != null)
-                continue;
-
-            foreach (var dependency in handler.ComponentModel.Dependencies.Where(d => !d.IsOptional && d.TargetItemType.IsInterface))
-                pending.Enqueue(dependency.TargetItemType);
+            catch (Exception ex)
+            {
+                failures.Add($"{service.Name}: {ex.GetBaseException().Message}");
+            }
         }
 
-        Assert.Empty(missing);
-        Assert.True(seen.Count > 30);
+        Assert.Empty(failures);
+        Assert.True(viewModels.Count > 15);
     }
 
     [Fact]

@@ -1,7 +1,12 @@
+using FluentValidation;
 using Welmeno.CardManager.Card.Info;
 using Welmeno.CardManager.Card.Win32.MD;
 using Welmeno.CardManager.Services;
+using Welmeno.CardManager.Configuration;
+using Welmeno.CardManager.Features;
+using Welmeno.CardManager.Infrastructure;
 using Welmeno.CardManager.Services.Diagnostics;
+using Welmeno.CardManager.ViewModels;
 using Xunit;
 
 namespace Welmeno.CardManager.Tests.UI;
@@ -13,7 +18,7 @@ namespace Welmeno.CardManager.Tests.UI;
 public class DiagnosticsTests
 {
     /// <summary>A task that runs last and gives the section the report puts first.</summary>
-    private sealed class SystemTask : IDiagnosticsTask
+    internal sealed class SystemTask : IDiagnosticsTask
     {
         public IEnumerable<DiagnosticsInfo> GetDiagnostics(CancellationToken cancellationToken) =>
             [new DiagnosticsInfo { Type = DiagnosticsType.System, Items = [new DiagnosticsItem { Name = "OS version", Value = "test" }] }];
@@ -55,5 +60,46 @@ public class DiagnosticsTests
 
         chosen = FileDialogResult.NotSelected;
         await Assert.ThrowsAsync<UserCancelledOperationException>(() => service.ExportToTextFileAsync(report, "diagnostics.txt"));
+    }
+}
+
+/// <summary>
+/// The diagnostics page: the report Run shows is what its save command writes to the chosen file.
+/// </summary>
+[Collection("Static state")] // sets ServiceLocator, through which the view model validates
+public class DiagnosticListPageTests
+{
+    [Fact]
+    public async Task SaveWritesTheShownReportToTheChosenFile()
+    {
+        ServiceLocator.SetLocator(Fake.Of<IServiceLocator>((member, _) => Fake.Of<IValidatorFactory>((_, _) => null)));
+        T No<T>() where T : class => Fake.Of<T>((member, _) => throw new NotSupportedException(member));
+        var file = Path.Combine(Path.GetTempPath(), $"diag-{Guid.NewGuid():N}.txt");
+        var service = new DiagnosticsService(new DiagnosticsTaskProvider([new DiagnosticsTests.SystemTask()]),
+            Fake.Of<IFileDialogService>((member, _) => new FileDialogResult { UserSelected = true, FileName = file }), new FileService(), No<IDialogBoxService>(), new Localization());
+        var saved = new TaskCompletionSource();
+        var viewModel = new DiagnosticListViewModel(Fake.Of<IMainWindowContext>((member, _) => null), Fake.Of<IDialogBoxService>((member, args) =>
+            {
+                saved.SetResult();
+                return args![4];
+            }), No<IFileStoreProvider>(), service, No<INavigationService>(), No<IConfigurationManager>(), new Localization(),
+            No<IZipArchiveService>(), No<IFileService>(), No<IReportService>(), new FeatureService());
+        var ran = new TaskCompletionSource();
+        viewModel.PropertyChanged += (_, e) => { if (e.PropertyName == nameof(viewModel.IsBusy) && !viewModel.IsBusy) ran.SetResult(); };
+
+        viewModel.Run(new NavigationContext());
+        await ran.Task.WaitAsync(TimeSpan.FromSeconds(10));
+        Assert.True(viewModel.SaveInfoTextToFileCommand.TryExecute());
+        await saved.Task.WaitAsync(TimeSpan.FromSeconds(10));
+
+        try
+        {
+            Assert.Contains("OS version: test", viewModel.InfoText);
+            Assert.Equal(viewModel.InfoText, File.ReadAllText(file));
+        }
+        finally
+        {
+            File.Delete(file);
+        }
     }
 }
