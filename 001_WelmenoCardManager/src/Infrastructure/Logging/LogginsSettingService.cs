@@ -48,7 +48,10 @@ namespace Welmeno.CardManager.Infrastructure.Logging
 			if (logLevel == LogLevel.Off)
 			{
 				// DisableLogging is counted, so each disable needs a matching enable.
-				LogManager.DisableLogging();
+				if (LogManager.IsLoggingEnabled())
+				{
+					LogManager.DisableLogging();
+				}
 			}
 			else
 			{
