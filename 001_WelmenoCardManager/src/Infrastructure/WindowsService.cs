@@ -48,6 +48,10 @@ namespace Welmeno.CardManager.Infrastructure
 					// Errors are returned as text, so callers always get a string.
 					return "Error: " + ex.Message;
 				}
+				catch (System.InvalidOperationException)
+				{
+					return "not installed";
+				}
 
 				switch (status)
 				{
