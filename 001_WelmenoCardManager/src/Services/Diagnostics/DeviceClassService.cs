@@ -228,7 +228,7 @@ namespace Welmeno.CardManager.Services.Diagnostics
             }
             finally
             {
-                Marshal.Release(cardDescBuffer);
+                Marshal.FreeCoTaskMem(cardDescBuffer);
             }
         }
 
@@ -264,7 +264,7 @@ namespace Welmeno.CardManager.Services.Diagnostics
             }
             finally
             {
-                Marshal.Release(buffer);
+                Marshal.FreeCoTaskMem(buffer);
             }
         }
 
