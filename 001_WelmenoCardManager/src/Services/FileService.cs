@@ -32,7 +32,12 @@ namespace Welmeno.CardManager.Services
             {                
                 buffer = new byte[fs.Length];
 
-                await fs.ReadAsync(buffer, 0, buffer.Length, cancellationToken).ConfigureAwait(false);
+                int offset = 0;
+                int read;
+                while (offset < buffer.Length && (read = await fs.ReadAsync(buffer, offset, buffer.Length - offset, cancellationToken).ConfigureAwait(false)) > 0)
+                {
+                    offset += read;
+                }
             }
             
             return buffer;
