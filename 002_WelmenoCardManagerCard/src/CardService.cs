@@ -3548,11 +3548,11 @@ namespace Welmeno.CardManager.Card
 			}
 
 			// The default container is changed inside the caller's transaction, and the model is
-			// then updated by key name.
+			// then updated from the card's container map.
 			transaction.MD.SetDefaultContainer(keyInfo.Name, state);
 
 			// Default container
-			UpdateDefaultContainerInfo(keyInfo.Card, keyInfo.Name);
+			UpdateDefaultContainerInfo(keyInfo.Card, transaction.MD.GetDefaultContainer(transaction.MD.GetContainers()));
 
 			_log.Exit("SetDefaultContainer() =>");
 		}
