@@ -556,7 +556,7 @@ namespace Welmeno.CardManager.Card.Util
 
             try
             {
-                if (!Win32.Win32Native.CryptExportPublicKeyInfo(key.DangerousGetHandle(), 0, PKCS_7_ASN_ENCODING, pPublicKeyInfoBlob, ref pcbPublicKeyInfo))
+                if (!Win32.Win32Native.CryptExportPublicKeyInfo(key.DangerousGetHandle(), 0, X509_ASN_ENCODING | PKCS_7_ASN_ENCODING, pPublicKeyInfoBlob, ref pcbPublicKeyInfo))
                     throw new Win32.Win32ExceptionEx(Marshal.GetLastWin32Error());
 
                 Import(pPublicKeyInfoBlob);
