@@ -170,8 +170,8 @@ namespace Welmeno.CardManager.Card.Win32.CNG
             // This sizing call uses a null buffer. Only the required byte count comes back.
             int hr = BCryptNative.BCryptGetProperty(handle, property, (byte[])null, 0, out pcbResult, flags);
 
-            // NTE_NOT_FOUND, NTE_NOT_SUPPORTED
-            if (hr != 0 && hr != unchecked((int)0x80090011) && hr != unchecked((int)0x80090029))
+            // NTE_NOT_FOUND, NTE_NOT_SUPPORTED, STATUS_NOT_FOUND, STATUS_NOT_SUPPORTED
+            if (hr != 0 && hr != unchecked((int)0x80090011) && hr != unchecked((int)0x80090029) && hr != unchecked((int)0xC0000225) && hr != unchecked((int)0xC00000BB))
             {
                 throw new BCryptException(hr);
             }
