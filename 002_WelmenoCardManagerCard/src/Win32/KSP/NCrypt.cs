@@ -545,8 +545,8 @@ namespace Welmeno.CardManager.Card.Win32.KSP
         public static byte[] NCryptDecrypt(SafeNCryptKeyHandle key, IntPtr paddingInfo, byte[] input, uint flags)
         {
             int pcbResult;
-            // This sizing call uses a null output buffer. The returned array keeps the length
-            // reported here.
+            // This sizing call uses a null output buffer. The returned array is trimmed to the
+            // length reported by the second call.
             int hr = NCryptNative.NCryptDecrypt(key, input, input != null ? input.Length : 0, paddingInfo, null, 0, out pcbResult, flags);
             if (hr != 0)
             {
@@ -562,6 +562,8 @@ namespace Welmeno.CardManager.Card.Win32.KSP
                 {
                     throw new NCryptException(hr);
                 }
+
+                Array.Resize(ref dec, pcbResult);
             }
 
             return dec;
