@@ -162,12 +162,17 @@ namespace Welmeno.CardManager.Card.Win32.MD
             }
 
             var data = new byte[length];
-            // The returned array keeps the length reported by the sizing call. The count in result
-            // is not applied.
+            // The returned array is trimmed to the count in result when the second call writes
+            // fewer bytes than the sizing call reported.
             hr = _cardGetKOVData(keyBlob, keyBlob.Length, data, data.Length, out result, flags);
             if (hr != 0)
             {
                 throw new MinidriverException(hr);
+            }
+
+            if (result < data.Length)
+            {
+                Array.Resize(ref data, result);
             }
 
             return data;
