@@ -257,57 +257,57 @@ namespace SyncCCM.Services
 
         public void Info(string message)
         {
-            if (IsDebugEnabled)
+            if (IsInfoEnabled)
             {
-                _log.Debug(message);
+                _log.Info(message);
             }
         }
 
         public void Info(Func<string> messageFactory)
         {
-            if (IsDebugEnabled)
+            if (IsInfoEnabled)
             {
-                _log.Debug(messageFactory());
+                _log.Info(messageFactory());
             }
         }
 
         public void Info(string message, Exception exception)
         {
-            if (IsDebugEnabled)
+            if (IsInfoEnabled)
             {
-                _log.Debug(exception, message);
+                _log.Info(exception, message);
             }
         }
 
         public void InfoFormat(string format, params object[] args)
         {
-            if (IsDebugEnabled)
+            if (IsInfoEnabled)
             {
-                _log.Debug(format, args);
+                _log.Info(format, args);
             }
         }
 
         public void InfoFormat(Exception exception, string format, params object[] args)
         {
-            if (IsDebugEnabled)
+            if (IsInfoEnabled)
             {
-                _log.Debug(exception, format, args);
+                _log.Info(exception, format, args);
             }
         }
 
         public void InfoFormat(IFormatProvider formatProvider, string format, params object[] args)
         {
-            if (IsDebugEnabled)
+            if (IsInfoEnabled)
             {
-                _log.Debug(formatProvider, format, args);
+                _log.Info(formatProvider, format, args);
             }
         }
 
         public void InfoFormat(Exception exception, IFormatProvider formatProvider, string format, params object[] args)
         {
-            if (IsDebugEnabled)
+            if (IsInfoEnabled)
             {
-                _log.Debug(exception, formatProvider, format, args);
+                _log.Info(exception, formatProvider, format, args);
             }
         }
 
