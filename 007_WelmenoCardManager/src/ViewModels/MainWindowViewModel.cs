@@ -1846,7 +1846,14 @@ namespace Welmeno.CardManager.ViewModels
         {
             // forceShow opens the issue list even when no issue matches the current view mode, but
             // only if troubleshooting is supported.
-            await PerformIssueResolve(forceShow: true).ConfigureAwait(true);
+            try
+            {
+                await PerformIssueResolve(forceShow: true).ConfigureAwait(true);
+            }
+            catch (Exception ex)
+            {
+                Logger.Warn("ShowIssueListView error!", ex);
+            }
         }
 
         private bool CanShowUserPreferences()
@@ -3388,6 +3395,7 @@ namespace Welmeno.CardManager.ViewModels
             // Pro navigaci
             var cardInfo = args?.CardInfo;
             var keyInfo = args?.KeyInfo;
+            var isDeleted = false;
 
             var certificateActionsService = CertificateActionsService;
             try
@@ -3401,6 +3409,7 @@ namespace Welmeno.CardManager.ViewModels
                         // even after a failed delete and the displayed state matches the card.
                         await certificateActionsService.DeleteCertificateAsync(readerInfo, certificateInfo)
                         .ConfigureAwait(true);
+                        isDeleted = true;
                     }
                     catch (CardException cardException)
                     {
@@ -3428,9 +3437,11 @@ namespace Welmeno.CardManager.ViewModels
                     await RefreshTree(true, id).ConfigureAwait(true);
                 }
 
-                // The success message is shown after any failure other than a cancel, because the
-                // inner handlers swallow the exception.
-                ShowSuccess(localizationService.GetLocalizedText("Messages_Info_CertificateDelete"));
+                // The success message is shown only when the delete itself completed.
+                if (isDeleted)
+                {
+                    ShowSuccess(localizationService.GetLocalizedText("Messages_Info_CertificateDelete"));
+                }
 
             }
             catch (Exception ex)
@@ -3685,8 +3696,15 @@ namespace Welmeno.CardManager.ViewModels
         {
             // A manual refresh always reads the cards and can be cancelled, and issue detection
             // runs again afterwards.
-            await RefreshTree(true, null, true).ConfigureAwait(true);
-            await PerformIssueResolve().ConfigureAwait(true);
+            try
+            {
+                await RefreshTree(true, null, true).ConfigureAwait(true);
+                await PerformIssueResolve().ConfigureAwait(true);
+            }
+            catch (Exception ex)
+            {
+                Logger.Warn("RefreshReadersCards error!", ex);
+            }
         }
 
         /// <summary>
