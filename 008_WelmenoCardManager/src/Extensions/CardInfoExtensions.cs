@@ -86,8 +86,8 @@ namespace Welmeno.CardManager.Extensions
         }
 
         /// <summary>
-        /// For a WinMSPS admin PIN, blocked means blocked with no UnblockPermission list at all;
-        /// any list, even empty, makes it not blocked. Unknown blocked state counts as not blocked.
+        /// For a WinMSPS admin PIN, blocked means blocked with no non-system PS PIN in its
+        /// UnblockPermission list. Unknown blocked state counts as not blocked.
         /// </summary>
         public static bool GetIsPinBlocked(this CardInfo cardInfo, PinInfo pinInfo)
         {
@@ -96,7 +96,8 @@ namespace Welmeno.CardManager.Extensions
                 if (pinInfo.Type == PinType.Admin)
                 {
                     return (pinInfo.IsBlocked ?? false)
-                           && (pinInfo.UnblockPermission == null);
+                           && !(pinInfo.UnblockPermission?
+                                    .Any(p => p.Type == PinType.Ps && !p.IsSystemAppletPin) ?? false);
                 }
             }
 
