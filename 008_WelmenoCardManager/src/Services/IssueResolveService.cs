@@ -37,7 +37,7 @@ namespace Welmeno.CardManager.Services
         {
             // Runs all issue checks in parallel; if one throws or the token is cancelled, the
             // whole call fails with no partial list.
-            var tasks = issueResolveTaskProvider.GetTasks().Select(t => Task.Run(() => t.GetIssueResolve(cancellationToken), cancellationToken));
+            var tasks = issueResolveTaskProvider.GetTasks().Select(t => Task.Run(() => t.GetIssueResolve(cancellationToken).ToList(), cancellationToken));
 
             var results = await Task.WhenAll(tasks).ConfigureAwait(false);
             return results.SelectMany(r => r);
