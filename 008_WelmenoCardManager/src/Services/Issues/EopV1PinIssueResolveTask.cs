@@ -77,10 +77,10 @@ namespace Welmeno.CardManager.Services.Issues
         #region Constants
 
         /// <summary>
-        /// Since this is true, IsPinMapItemMatch always returns true and every PinMap entry is
+        /// When this is true, IsPinMapItemMatch always returns true and every PinMap entry is
         /// reported for every supported card.
         /// </summary>
-        private const bool DebugOuput = true;
+        private const bool DebugOuput = false;
         private const string NavigatePinCommandName = "NavigatePinCommand";
         private const string NavigateCardCommandName = "NavigateCardCommand";
         private const string UnblockPinObjectCommandName = "UnblockPinObjectCommand";
@@ -225,7 +225,7 @@ namespace Welmeno.CardManager.Services.Issues
 			IsPinStateMatch(ref match, PinType.PUK, cardInfo, pinMapItem.PUKState);
 			IsPinStateMatch(ref match, PinType.PIN, cardInfo, pinMapItem.PINState);
 			IsPinStateMatch(ref match, PinType.QPIN, cardInfo, pinMapItem.QPINState);
-			// The DebugOuput constant forces a match no matter what the checks found.
+			// When set, the DebugOuput constant forces a match no matter what the checks found.
 			return match || DebugOuput;
 		}
 
