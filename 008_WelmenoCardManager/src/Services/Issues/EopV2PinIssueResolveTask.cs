@@ -147,8 +147,9 @@ namespace Welmeno.CardManager.Services.Issues
         {
             var pinInfo = pinActionsService.GetPinObjectInfo(cardInfo, pinType);
             var pinId = navigationIdGeneratorService.GetPinInfoId(pinInfo, cardInfo);
-            // The placeholder is built from the enum name, so PinType.Iok gives "#Iok#". Replace
-            // is ordinal and case-sensitive, so only text spelled exactly this way is replaced.
+            // The placeholder is built from the enum name, which for each PIN type is the card's
+            // own upper-case name, so PinType.Iok gives "#IOK#". Replace is ordinal and
+            // case-sensitive, so only text spelled exactly this way is replaced.
             var placeholder = $"#{pinType}#";
             ExpandPlaceholder(resolveInfo, placeholder, pinId);
         }
@@ -238,8 +239,14 @@ namespace Welmeno.CardManager.Services.Issues
 
             var pinInfo = pinActionsService.GetPinObjectInfo(cardInfo, pinType);
 
-            // When the service returns no info for this PIN type, match is left unchanged, so a
-            // condition on a PIN object the card does not report counts as met.
+            // When the service returns no info for this PIN type, match is set to false, so a
+            // condition on a PIN object the card does not report is not met.
+            if (pinInfo == null)
+            {
+                match = false;
+                return;
+            }
+
             if (pinInfo != null)
             {
                 switch (pinState)
