@@ -332,7 +332,7 @@ public class ProIdPinIssueResolveTask : IIssueResolveTask
             return;
         var pinId = navigationIdGeneratorService.GetPinInfoId(pinInfo, cardInfo);
         // For example, PinType.PUK yields "#PUK#", the same token used in the action strings. The
-        // Admin type yields "#Admin#", but AdminKeyNavigationAction uses "#AdminKey#".
+        // Admin type yields "#AdminKey#", its enum name, the token AdminKeyNavigationAction uses.
         var pinPlaceholder = $"#{pinType}#";
         ExpandPlaceholder(resolveInfo, pinPlaceholder, pinId);
     }
@@ -426,11 +426,14 @@ public class ProIdPinIssueResolveTask : IIssueResolveTask
         }
         else
         {
-            // A missing PIN or PUK object does not clear match, so the item can still match on its
-            // other states.
+            // A missing PIN or PUK object clears match, so an item that requires its state never
+            // matches.
             pinInfo = pinActionsService.GetPinObjectInfo(cardInfo, pinType);
             if (pinInfo == null)
+            {
+                match = false;
                 return;
+            }
         }
 
         // Recurses into the PinInfo overload; a pinState outside the four handled cases leaves
