@@ -122,7 +122,7 @@ namespace Welmeno.CardManager.Services
         {
             // The messageBoxImage argument is not passed on; the dialog always shows the Hand
             // icon.
-            HandleException(owner, null, exc, MessageBoxImage.Hand);
+            HandleException(owner, exc.Message, exc, MessageBoxImage.Hand);
         }
 
         [SkipLogging]
