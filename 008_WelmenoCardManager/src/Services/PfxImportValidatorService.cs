@@ -110,14 +110,13 @@ namespace Welmeno.CardManager.Services
         }
 
         /// <summary>
-        /// A container qualifies only if it supports both generation and import, holds no key, and
-        /// has the same key family as the imported key.
+        /// A container qualifies only if it supports both generation and import and has the same
+        /// key family as the imported key. Whether it is free is checked by the caller.
         /// </summary>
         private bool IsContainerAvailableForKeyImport(CardInfo cardInfo, KeyContainerInfo c, bool isPfxKeyRsa, uint importedKeyLength)
         {
             bool isContainerAvailableForKeyPairGeneration = c.Flags.HasFlag(KeyContainerFlags.Key_Generation_Supported) &&
-                c.Flags.HasFlag(KeyContainerFlags.Key_Import_Supported) &&
-                !c.Flags.HasFlag(KeyContainerFlags.Key_Exists);
+                c.Flags.HasFlag(KeyContainerFlags.Key_Import_Supported);
 
             bool cAlgRsa = string.Equals(c.Algorithm, RsaAlgorithmName, StringComparison.OrdinalIgnoreCase);
             bool cAlgEcc = string.Equals(c.Algorithm, EccAlgorithmName, StringComparison.OrdinalIgnoreCase);
