@@ -86,10 +86,9 @@ public class PinTypeActionsProvider : IPinTypeActionsProvider
         }
 
         // The table is only used when the card actually holds a PIN of this type. A PIN type that
-        // exists on the card but has no entry in the family's table makes the indexer throw
-        // KeyNotFoundException.
-        return pinExistsForCardType
-            ? pinActionsDict[pinType]
+        // exists on the card but has no entry in the family's table gets no actions.
+        return pinExistsForCardType && pinActionsDict.TryGetValue(pinType, out var actions)
+            ? actions
             : Enumerable.Empty<PinAction>();
     }
 
