@@ -47,13 +47,14 @@ namespace Welmeno.CardManager.Services
             var start = 0;
             var end = resourceText.Length;
             var textItems = new List<ResourceTextItem>();
-            // Action tags take priority. If a bold tag appears earlier in the text than the next
-            // action tag, the action is consumed first and the text before it, including the bold
-            // tag, is emitted as plain text.
+            // Tags are consumed in the order they appear in the text, and the text before each tag
+            // is emitted as plain text.
             while (actionRegex.IsMatch(resourceText, start)
                    || boldRegex.IsMatch(resourceText, start))
             {
-                if (actionRegex.IsMatch(resourceText, start))
+                var nextAction = actionRegex.Match(resourceText, start);
+                var nextBold = boldRegex.Match(resourceText, start);
+                if (nextAction.Success && (!nextBold.Success || nextAction.Index <= nextBold.Index))
                 {
                     var match = actionRegex.Match(resourceText, start);
                     var index = match.Index;
