@@ -331,12 +331,16 @@ namespace Welmeno.CardManager.Services
         /// <summary>
         /// Async void: exceptions are not observable by the caller. ConfigureAwait(true) resumes on
         /// the UI context, so the property is set on the dispatcher thread. If the dialog finished
-        /// during the delay, the view model is null at this point.
+        /// or was replaced during the delay, the message is dropped.
         /// </summary>
         private async void ShowNextMessageAfterDelay(string message)
         {
+            var viewModel = this.speEventViewModel;
             await Task.Delay(2500).ConfigureAwait(true);
-            this.speEventViewModel.AttemptsRemainingText = message;
+            if (viewModel != null && this.speEventViewModel == viewModel)
+            {
+                viewModel.AttemptsRemainingText = message;
+            }
         }
     }
 }
