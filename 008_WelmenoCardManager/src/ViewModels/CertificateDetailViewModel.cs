@@ -800,6 +800,7 @@ namespace Welmeno.CardManager.ViewModels
             var cardInfo = Context.CardInfo;
             var keyInfo = Context.KeyInfo;
             var certificateInfo = Context.CertificateInfo;
+            var isDeleted = false;
 
             try
             {
@@ -811,6 +812,7 @@ namespace Welmeno.CardManager.ViewModels
                     try
                     {
                         await certificateActionsService.DeleteCertificateAsync(readerInfo, certificateInfo).ConfigureAwait(true);
+                        isDeleted = true;
                     }
                     catch (CardException ex) when (ex.Reason == CardExceptionReason.AuthenticationFailed)
                     {
@@ -831,15 +833,18 @@ namespace Welmeno.CardManager.ViewModels
                         certificateActionsService.HandleException(localizationService.GetLocalizedText("Messages_Error_CertificateDelete"), ex);
                     }
 
-                    // After any other failure the handler falls through, so the tree is still
-                    // refreshed and the success dialog is still shown after the error dialog.
+                    // After any other failure the error dialog is shown and the tree is still
+                    // refreshed, but the success dialog is not shown.
                     // Navigation returns to the parent key node, because this certificate may no
                     // longer exist.
                     var navigationId = navigationIdGeneratorService.GetKeyInfoId(keyInfo, cardInfo);
                     await RefreshTree(true, navigationId).ConfigureAwait(true);
                 }
 
-                ShowSuccess(localizationService.GetLocalizedText("Messages_Info_CertificateDelete"));
+                if (isDeleted)
+                {
+                    ShowSuccess(localizationService.GetLocalizedText("Messages_Info_CertificateDelete"));
+                }
             }
             catch (Exception e)
             {
@@ -863,6 +868,7 @@ namespace Welmeno.CardManager.ViewModels
             var cardInfo = Context.CardInfo;
             var keyInfo = Context.KeyInfo;
             var certificateInfo = Context.CertificateInfo;
+            var isImported = false;
 
             try
             {
@@ -871,6 +877,7 @@ namespace Welmeno.CardManager.ViewModels
                     try
                     {
                         await certificateActionsService.ImportCertificateFromWindowsAsync(readerInfo, certificateInfo).ConfigureAwait(true);
+                        isImported = true;
                     }
                     catch (CardException ex) when (ex.Reason == CardExceptionReason.AuthenticationFailed)
                     {
@@ -889,13 +896,16 @@ namespace Welmeno.CardManager.ViewModels
                         certificateActionsService.HandleException(localizationService.GetLocalizedText("Messages_Error_CertificateImportFailed"), ex);
                     }
 
-                    // Same fall-through as in delete: after a handled error the tree is still
-                    // reloaded and the success message still follows.
+                    // Same as in delete: after a handled error the tree is still reloaded, but the
+                    // success message is not shown.
                     var navigationId = navigationIdGeneratorService.GetKeyInfoId(keyInfo, cardInfo);
                     await RefreshTree(true, navigationId).ConfigureAwait(true);
                 }
 
-                ShowSuccess(localizationService.GetLocalizedText("Messages_Info_CertificateImportSuccess"));
+                if (isImported)
+                {
+                    ShowSuccess(localizationService.GetLocalizedText("Messages_Info_CertificateImportSuccess"));
+                }
             }
             catch (Exception e)
             {
