@@ -617,7 +617,7 @@ namespace Welmeno.CardManager.ViewModels
 
             pinActionsService.GetMinLength(pinInfo);
             var max = pinActionsService.GetMaxLength(pinInfo);
-            return new Regex("^[A-Za-z0-9*.!@$%^&(){}[]:;<>,.?/~_+-=|\\]{0," + max + "}$");
+            return new Regex("^[A-Za-z0-9*.!@$%^&(){}\\[\\]:;<>,.?/~_+\\-=|\\\\]{0," + max + "}$");
         }
 
         #region IActivateAwareViewModel
