@@ -607,7 +607,7 @@ namespace Welmeno.CardManager.ViewModels
                 SupportPhone = phoneNumber;
                 SupportEmail = tempEmail;
                 // This builds the mailto prefix that EmailSend extends with its subject and body.
-                EmailSendCommandParameter = $"mailto://{tempEmail}";
+                EmailSendCommandParameter = $"mailto:{tempEmail}";
             }
             catch (Exception e)
             {
