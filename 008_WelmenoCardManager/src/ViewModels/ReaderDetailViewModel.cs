@@ -448,8 +448,8 @@ namespace Welmeno.CardManager.ViewModels
         yield break;
       }
 
-      // readerInfo is dereferenced without a null check here, so callers must pass reader info
-      // whenever no read exception is set.
+      // Without reader info there is nothing further to check, so no note is yielded.
+      if (readerInfo == null) yield break;
       if (readerInfo.IsCardPresent && !readerInfo.IsCardSupported)
       {
         yield return new ReaderAdditionalInfo()
