@@ -523,7 +523,7 @@ public class ReportDiagnosticsViewModel : ViewModelBase, IReportDiagnosticsViewM
         return !IsBusy;
     }
 
-    private void OpenOperationalFile()
+    private async void OpenOperationalFile()
     {
         // The operational files are zipped into this fixed path on each request and then opened
         // from there.
@@ -533,7 +533,7 @@ public class ReportDiagnosticsViewModel : ViewModelBase, IReportDiagnosticsViewM
             var attachmentsList = reportService.GetOperationalFilesList(AppendLog, Properties.ReportFilesProperties);
             var zippedData = zipArchiveService.Compress(attachmentsList);
 
-            fileService.WriteFileAsync(zipFilePath, zippedData, CancellationToken.None);
+            await fileService.WriteFileAsync(zipFilePath, zippedData, CancellationToken.None).ConfigureAwait(true);
             OpenFile(zipFilePath);
         }
         catch (Exception exc)
@@ -600,6 +600,9 @@ public class ReportDiagnosticsViewModel : ViewModelBase, IReportDiagnosticsViewM
             InfoText = param.Value?.ToString();
         }
 
+        // Contact details are loaded before the properties are replaced, so the fields are filled
+        // when the view rebinds.
+        ReadUserPreferences();
         // Properties must be set before the diagnostic file name is resolved from
         // Properties.ReportFilesProperties.
         MapProperties();
@@ -611,9 +614,6 @@ public class ReportDiagnosticsViewModel : ViewModelBase, IReportDiagnosticsViewM
 
     private void MapProperties()
     {
-        // Contact details are loaded before the properties are replaced, so the fields are filled
-        // when the view rebinds.
-        ReadUserPreferences();
         var reportFilesProperties = reportService.GetProperties();
         Properties = new ReportDiagnosticsViewModelProperties
         {
