@@ -902,7 +902,7 @@ namespace Welmeno.CardManager.ViewModels
 
             int maxLength = this.pinActionsService.GetMaxLength(pinInfo);
 
-            Regex mNewPinRegex = new Regex("^[A-Za-z0-9*.!@$%^&(){}[]:;<>,.?/~_+-=|\\]{0," + maxLength + "}$");
+            Regex mNewPinRegex = new Regex("^[A-Za-z0-9*.!@$%^&(){}\\[\\]:;<>,.?/~_+\\-=|\\\\]{0," + maxLength + "}$");
 
             return mNewPinRegex;
         }
@@ -1397,7 +1397,7 @@ namespace Welmeno.CardManager.ViewModels
 
                 if (result == MessageBoxResult.Yes)
                 {
-                    await UnblockPinWithPinPadReader().ConfigureAwait(true);
+                    await UnblockPinWithStandardReader().ConfigureAwait(true);
                 }
                 else
                 {
