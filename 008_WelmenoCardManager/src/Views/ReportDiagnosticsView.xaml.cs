@@ -55,6 +55,10 @@ public partial class ReportDiagnosticsView : UserControl, IReportDiagnosticsView
         var apptype = AppType.CardManagerPlus;
         var resourceName = $"Welmeno.CardManager.Resources.GDPR_{apptype}_{culture.Name}.rtf";
         using var stream = assembly.GetManifestResourceStream(resourceName);
+        if (stream == null)
+        {
+            return;
+        }
         // The range spans the whole document, so loading replaces any existing content.
         var range = new TextRange(this.eulaRichTextBox.Document.ContentStart, this.eulaRichTextBox.Document.ContentEnd);
         range.Load(stream!, System.Windows.DataFormats.Rtf);                
