@@ -251,8 +251,7 @@ namespace Welmeno.CardManager.Services.Issues
 				return;
 			}
 
-			// A missing PIN object leaves match unchanged, so a non-existent object satisfies any
-			// expected state.
+			// A missing PIN object meets only the NonExist state.
 			PinInfo pinObject = pinActionsService.GetPinObjectInfo(cardInfo, pinType);
 			if (pinObject != null)
 			{
@@ -278,6 +277,10 @@ namespace Welmeno.CardManager.Services.Issues
 						match &= cardInfo.GetIsPinValid(pinObject);
 						break;
 				}
+			}
+			else
+			{
+				match = pinState == PinState.NonExist;
 			}
 		}
 		#endregion
