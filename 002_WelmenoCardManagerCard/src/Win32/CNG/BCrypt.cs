@@ -171,7 +171,7 @@ namespace Welmeno.CardManager.Card.Win32.CNG
             int hr = BCryptNative.BCryptGetProperty(handle, property, (byte[])null, 0, out pcbResult, flags);
 
             // NTE_NOT_FOUND, NTE_NOT_SUPPORTED, STATUS_NOT_FOUND, STATUS_NOT_SUPPORTED
-            if (hr != 0 && hr != unchecked((int)0x80090011) && hr != unchecked((int)0x80090029) && hr != unchecked((int)0xC0000225) && hr != unchecked((int)0xC00000BB))
+            if (hr != 0 && hr != Win32Error.NTE_NOT_FOUND && hr != Win32Error.NTE_NOT_SUPPORTED && hr != unchecked((int)0xC0000225) && hr != unchecked((int)0xC00000BB))
             {
                 throw new BCryptException(hr);
             }

@@ -246,7 +246,7 @@ namespace Welmeno.CardManager.Card.Win32.KSP
             int hr = NCryptNative.NCryptGetProperty(handle, property, (byte[])null, 0, out pcbResult, flags);
 
             // NTE_NOT_FOUND, NTE_NOT_SUPPORTED
-            if (hr != 0 && hr != unchecked((int)0x80090011) && hr != unchecked((int)0x80090029))
+            if (hr != 0 && hr != Win32Error.NTE_NOT_FOUND && hr != Win32Error.NTE_NOT_SUPPORTED)
             {
                 throw new NCryptException(hr);
             }
