@@ -1706,7 +1706,6 @@ namespace Welmeno.CardManager.Card
 					status = md.UnblockPin(unblockPinInfo.Id, unblockPinInfo.Type, unblockPinData, newPinInfo.Id, newPinData, retryCount, out attemptsRemaining);
 					if (_cardType == CardType.EopV3_ZP008)
 					{
-						// Fix #NG-1
 						if (status == CardAuthStatus.OK && unblockPinInfo.Type == PinType.IOK && newPinInfo.Type == PinType.PUK)
 						{
 							newPinInfo.UnblockPermission.Remove(unblockPinInfo);
