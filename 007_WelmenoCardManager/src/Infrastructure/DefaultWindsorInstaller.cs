@@ -67,7 +67,7 @@ namespace Welmeno.CardManager.Infrastructure
                                    .ImplementedBy<WaitEventProvider>()
                                    .LifestyleSingleton());
             container.Register(Component.For<ILoggingSettingService, ILoggingSettingExtendedService>()
-                                .ImplementedBy<LogginsSettingService>()
+                                .ImplementedBy<LoggingSettingService>()
                                 .LifestyleSingleton());
             container.Register(Component.For<IUserPreferencesService>()
                                 .ImplementedBy<UserPreferencesService>()

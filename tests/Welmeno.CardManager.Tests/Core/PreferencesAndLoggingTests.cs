@@ -42,7 +42,7 @@ public sealed class PreferencesAndLoggingTests : IDisposable
         container.Register(Component.For<IFileStore>().ImplementedBy<FileStore>().LifestyleTransient());
         container.Register(Component.For<IFileStoreProvider>().ImplementedBy<FileStoreProvider>());
         container.Register(Component.For<IJsonConvertService>().ImplementedBy<JsonConvertService>());
-        container.Register(Component.For<ILoggingSettingService, ILoggingSettingExtendedService>().ImplementedBy<LogginsSettingService>());
+        container.Register(Component.For<ILoggingSettingService, ILoggingSettingExtendedService>().ImplementedBy<LoggingSettingService>());
         container.Register(Component.For<IUserPreferencesService>().ImplementedBy<UserPreferencesService>());
         container.Register(Component.For<NLogFluentApiLoggingFactory>());
 

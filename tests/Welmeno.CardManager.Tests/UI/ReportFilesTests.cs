@@ -27,7 +27,7 @@ public class ReportFilesTests
 
         var logStore = Fake.Of<IFileStore>((member, _) => member == nameof(IFileStore.GetDirectory) ? root : throw new NotSupportedException(member));
         var loggerFactory = new NLogFluentApiLoggingFactory(Fake.Of<IUserPreferencesService>((member, _) => throw new NotSupportedException(member)),
-            Fake.Of<IFileStoreProvider>((member, _) => logStore), new LogginsSettingService(),
+            Fake.Of<IFileStoreProvider>((member, _) => logStore), new LoggingSettingService(),
             Fake.Of<IAssemblyLocationProvider>((member, _) => root) /* no nlog.config there: the built-in configuration */);
         ServiceLocator.SetLocator(Fake.Of<IServiceLocator>((member, _) => loggerFactory));
         var settings = Fake.Of<IConfigurationManager>((member, args) =>

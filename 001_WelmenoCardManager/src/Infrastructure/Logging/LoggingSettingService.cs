@@ -8,11 +8,11 @@ namespace Welmeno.CardManager.Infrastructure.Logging
 	/// <summary>
 	/// Service for applying settings for logging.
 	/// </summary>
-	public class LogginsSettingService : ILoggingSettingService, ILoggingSettingExtendedService
+	public class LoggingSettingService : ILoggingSettingService, ILoggingSettingExtendedService
 	{
 		#region Construc/Dispose
 
-		public LogginsSettingService()
+		public LoggingSettingService()
 		{
 		}
 		
