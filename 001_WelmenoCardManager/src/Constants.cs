@@ -19,9 +19,9 @@ namespace Welmeno.CardManager
         public const string ApplicationIdentifier = "Card_Manager_Win";
 
         /// <summary>
-        /// The default busy indicator delay miliseconds
+        /// The default busy indicator delay in milliseconds
         /// </summary>
-        public const int DefaultBusyIndicatorDelayMiliseconds = 300;
+        public const int DefaultBusyIndicatorDelayMilliseconds = 300;
         
         /// <summary>
         /// The default minimum pin length

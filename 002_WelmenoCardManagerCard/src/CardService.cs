@@ -3284,7 +3284,7 @@ namespace Welmeno.CardManager.Card
 
 		#endregion
 
-		#region Minidriver tansaction
+		#region Minidriver transaction
 
 		public MinidriverTransaction CreateMinidriverTransaction(bool keepAlive = false)
 		{

@@ -9,7 +9,7 @@ namespace Welmeno.CardManager.Infrastructure
     {
         bool ExistKey(string hiveName, string keyName);
 
-        bool SetKey(string hiveyName, string keyName);
+        bool SetKey(string hiveName, string keyName);
 
         List<string> GetSubkeyNames(string hiveName, string keyName);
 

@@ -28,7 +28,7 @@ namespace Welmeno.CardManager.Services
             { "I", RelativeDistinguishedNameType.Initials },
             { "OU", RelativeDistinguishedNameType.OrganizationalUnitName },
             { "O", RelativeDistinguishedNameType.OrganizationName },
-            { "DC", RelativeDistinguishedNameType.DommainComponent },
+            { "DC", RelativeDistinguishedNameType.DomainComponent },
             { "STREET", RelativeDistinguishedNameType.StreetAddress },
             { "L", RelativeDistinguishedNameType.LocalityName },
             { "ST", RelativeDistinguishedNameType.StateOrProvinceName },

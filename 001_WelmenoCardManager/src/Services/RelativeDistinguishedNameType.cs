@@ -13,7 +13,7 @@ namespace Welmeno.CardManager.Services
         Initials,
         OrganizationalUnitName,
         OrganizationName,
-        DommainComponent,
+        DomainComponent,
         StreetAddress,
         LocalityName,
         StateOrProvinceName,

@@ -59,7 +59,7 @@ namespace Welmeno.CardManager.Card.SPE
             bool isKeyPressed = false;
 
             // CM_IOCTL_CANCEL flag
-            bool isCmCance = false;
+            bool isCmCancel = false;
 
             // Cleared first, so capabilities reflect only this probe.
             _speHwCapabilities = SpeHwCapabilities.None;
@@ -103,7 +103,7 @@ namespace Welmeno.CardManager.Card.SPE
                     isKeyPressed = _spe.IsFeatureSupported(Pcsc10Features.GetKeyPressed);
 
                     // CM_IOCTL_CANCEL IOCTL is supported.
-                    isCmCance = _spe.IsFeatureSupported(Pcsc10Features.Abort);
+                    isCmCancel = _spe.IsFeatureSupported(Pcsc10Features.Abort);
                 }
                 else
                 {
@@ -131,7 +131,7 @@ namespace Welmeno.CardManager.Card.SPE
                     _speHwCapabilities |= SpeHwCapabilities.KeyPress;
                 }
 
-                if (isCmCance)
+                if (isCmCancel)
                 {
                     _speHwCapabilities |= SpeHwCapabilities.Cancel;
                 }

@@ -193,7 +193,7 @@ namespace Welmeno.CardManager.Card.Util
         private Win32.KSP.SafeNCryptKeyHandle FindFirstPrivateKeyWithCertificate(IntPtr storeHandle)
         {
             IntPtr hKey;
-            IntPtr pCertficateContext = IntPtr.Zero;
+            IntPtr pCertificateContext = IntPtr.Zero;
 
             try
             {
@@ -205,7 +205,7 @@ namespace Welmeno.CardManager.Card.Util
 
                 // Find a certificate that has a key context.
                 uint propId = CERT_KEY_CONTEXT_PROP_ID;
-                pCertficateContext = Win32.Win32Native.CertFindCertificateInStore(
+                pCertificateContext = Win32.Win32Native.CertFindCertificateInStore(
                     storeHandle,
                     encodingType,
                     0,
@@ -214,10 +214,10 @@ namespace Welmeno.CardManager.Card.Util
                     IntPtr.Zero);
                 // Any failure in this block, including Win32 errors from GetKeyContext, is turned
                 // into NTE_NO_KEY by the catch below.
-                if (pCertficateContext == IntPtr.Zero)
+                if (pCertificateContext == IntPtr.Zero)
                     throw new Exception();
 
-                var context = GetKeyContext(pCertficateContext);
+                var context = GetKeyContext(pCertificateContext);
                 // CERT_NCRYPT_KEY_SPEC marks an NCrypt key handle, the only kind
                 // SafeNCryptKeyHandle can wrap. The PKCS12_ALWAYS_CNG_KSP import flag asks for
                 // that kind.
@@ -226,7 +226,7 @@ namespace Welmeno.CardManager.Card.Util
 
                 hKey = context.handle;
                 // Copied here, before the certificate context is freed in finally.
-                Certificate = GetCertificate(pCertficateContext);
+                Certificate = GetCertificate(pCertificateContext);
             }
             catch (Exception)
             {
@@ -234,9 +234,9 @@ namespace Welmeno.CardManager.Card.Util
             }
             finally
             {
-                if (pCertficateContext != IntPtr.Zero)
+                if (pCertificateContext != IntPtr.Zero)
                 {
-                    Win32.Win32Native.CertFreeCertificateContext(pCertficateContext);
+                    Win32.Win32Native.CertFreeCertificateContext(pCertificateContext);
                 }
             }
             // ownsHandle is false, so disposing this wrapper does not free the key.

@@ -32,7 +32,7 @@ namespace SyncCCM
             // Settings must load first because InitializeLocalization reads
             // AppSettings.AppLanguage. A missing or invalid appsettings.xml throws
             // AppSettingsException here, which stops the application from starting.
-            InicializeAppSettings();
+            InitializeAppSettings();
             InitializeLocalization();
         }
 
@@ -40,7 +40,7 @@ namespace SyncCCM
 
         #region Settings initialization
 
-        private static void InicializeAppSettings()
+        private static void InitializeAppSettings()
         {
             // Relative path, so the file is resolved against the process working directory.
             var settingsProvider = new AppSettingsProvider("appsettings.xml");

@@ -266,7 +266,7 @@ namespace Welmeno.CardManager.Card.Win32.CNG
 
         #endregion
 
-        #region Symetric encryption
+        #region Symmetric encryption
 
         /// <summary>
         /// Encrypts a block of data. Depending on the settings of the associated key object, encryption may be
