@@ -192,7 +192,7 @@ namespace Welmeno.CardManager.Infrastructure.Logging
 
 				//Maximum archive file size in bytes. Old archive
 				// files are deleted if their count is too high (see MaxArchiveFiles)
-				ArchiveAboveSize = 2*1024*1024, // 2 megabytes
+				ArchiveAboveSize = Constants.LogArchiveAboveSize, // 2 megabytes
 
 				//Name of the archive file. Use {#} or {####} for the
 				//sequence of archive files. Mutually exclusive to
@@ -200,7 +200,7 @@ namespace Welmeno.CardManager.Infrastructure.Logging
 				ArchiveFileName = logDirectory + "/" + "cardmanager_{#}.log",
 
 				//The maximum number of archive files that should be kept.
-				MaxArchiveFiles = 5,
+				MaxArchiveFiles = Constants.LogMaxArchiveFiles,
 
 				//Layout used to format log messages.
 				Layout = "${longdate} [${threadid}] ${pad:padding=-5:inner=${level:uppercase=true}} ${logger} - ${message} ${exception:format=tostring}",

@@ -47,7 +47,7 @@ namespace Welmeno.CardManager.Security.Cryptography.X509Certificates
     /// <param name="cert">Certifikát k validaci</param>
     /// <param name="daysBeforeExpire">Look up in days</param>
     /// <returns>True pokud se certifikát brzo vyprší</returns>
-    public static bool IsNearByExpiration(this X509Certificate2 cert, int daysBeforeExpire = 21)
+    public static bool IsNearByExpiration(this X509Certificate2 cert, int daysBeforeExpire = Constants.CertificateDaysBeforeExpire)
     {
       DateTime now = DateTime.Now;
       // A certificate outside its validity window (not yet valid or already expired) is never
