@@ -218,20 +218,20 @@ namespace Welmeno.CardManager.Card.Win32.MD
             _card.hSCardCtx = _cardContext.DangerousGetHandle();
             _card.hScard = _cardHandle.DangerousGetHandle();
 
-            int num = cardAcquireContextDelegate(ref _card, 0u);
-            if (num != 0)
+            int hr = cardAcquireContextDelegate(ref _card, 0u);
+            if (hr != 0)
             {
-                throw new MinidriverException(num);
+                throw new MinidriverException(hr);
             }
         }
 
         void CardDeleteContext()
         {
             PFN_CARD_DELETE_CONTEXT pFN_CARD_DELETE_CONTEXT = Marshal.GetDelegateForFunctionPointer<PFN_CARD_DELETE_CONTEXT>(_card.pfnCardDeleteContext);
-            int num = pFN_CARD_DELETE_CONTEXT(ref _card);
-            if (num != 0)
+            int hr = pFN_CARD_DELETE_CONTEXT(ref _card);
+            if (hr != 0)
             {
-                throw new MinidriverException(num);
+                throw new MinidriverException(hr);
             }
         }
 
@@ -287,25 +287,25 @@ namespace Welmeno.CardManager.Card.Win32.MD
                 throw new ArgumentOutOfRangeException(nameof(expectedLen));
             }
             byte[] array = null;
-            IntPtr intPtr = Marshal.AllocHGlobal(expectedLen);
+            IntPtr buffer = Marshal.AllocHGlobal(expectedLen);
             try
             {
                 PFN_CARD_GET_PROPERTY pFN_CARD_GET_PROPERTY = Marshal.GetDelegateForFunctionPointer<PFN_CARD_GET_PROPERTY>(_card.pfnCardGetProperty);
-                int num = 0;
-                int num2 = pFN_CARD_GET_PROPERTY(ref _card, property, intPtr, expectedLen, out num, flags);
-                if (num2 != 0)
+                int dataLen = 0;
+                int hr = pFN_CARD_GET_PROPERTY(ref _card, property, buffer, expectedLen, out dataLen, flags);
+                if (hr != 0)
                 {
-                    throw new MinidriverException(num2);
+                    throw new MinidriverException(hr);
                 }
                 // For example expectedLen 24 and reported 16 returns 16 bytes; reported 0 or 30
                 // returns 24.
-                int num3 = num > 0 && num < expectedLen ? num : expectedLen;
-                array = new byte[num3];
-                Marshal.Copy(intPtr, array, 0, num3);
+                int length = dataLen > 0 && dataLen < expectedLen ? dataLen : expectedLen;
+                array = new byte[length];
+                Marshal.Copy(buffer, array, 0, length);
             }
             finally
             {
-                Marshal.FreeHGlobal(intPtr);
+                Marshal.FreeHGlobal(buffer);
             }
             return array;
         }
@@ -333,27 +333,27 @@ namespace Welmeno.CardManager.Card.Win32.MD
         {
             ThrowIfDisposed();
             ThrowIfNotSupported(_card.pfnCardGetProperty);
-            int num = Marshal.SizeOf(structure);
-            IntPtr intPtr = Marshal.AllocHGlobal(num);
+            int size = Marshal.SizeOf(structure);
+            IntPtr buffer = Marshal.AllocHGlobal(size);
             try
             {
                 PFN_CARD_GET_PROPERTY pFN_CARD_GET_PROPERTY = Marshal.GetDelegateForFunctionPointer<PFN_CARD_GET_PROPERTY>(_card.pfnCardGetProperty);
-                Marshal.StructureToPtr(structure, intPtr, false);
-                int num2 = 0;
-                int num3 = pFN_CARD_GET_PROPERTY(ref _card, property, intPtr, num, out num2, flags);
-                if (num3 != 0)
+                Marshal.StructureToPtr(structure, buffer, false);
+                int dataLen = 0;
+                int hr = pFN_CARD_GET_PROPERTY(ref _card, property, buffer, size, out dataLen, flags);
+                if (hr != 0)
                 {
-                    throw new MinidriverException(num3);
+                    throw new MinidriverException(hr);
                 }
-                if (num2 != num)
+                if (dataLen != size)
                 {
                     throw new MinidriverException(ERROR_INVALID_DATA);
                 }
-                structure = Marshal.PtrToStructure<T>(intPtr);
+                structure = Marshal.PtrToStructure<T>(buffer);
             }
             finally
             {
-                Marshal.FreeHGlobal(intPtr);
+                Marshal.FreeHGlobal(buffer);
             }
             return structure;
         }
@@ -367,53 +367,53 @@ namespace Welmeno.CardManager.Card.Win32.MD
             ThrowIfDisposed();
             ThrowIfNotSupported(_card.pfnCardGetProperty);
             List<T> list = new List<T>();
-            int num = Marshal.SizeOf<T>();
-            int num2 = 1;
-            IntPtr intPtr = Marshal.AllocHGlobal(num2);
+            int itemSize = Marshal.SizeOf<T>();
+            int bufferSize = 1;
+            IntPtr buffer = Marshal.AllocHGlobal(bufferSize);
             try
             {
                 PFN_CARD_GET_PROPERTY pFN_CARD_GET_PROPERTY = Marshal.GetDelegateForFunctionPointer<PFN_CARD_GET_PROPERTY>(_card.pfnCardGetProperty);
-                int num3 = 0;
-                int num4 = pFN_CARD_GET_PROPERTY(ref _card, property, intPtr, num2, out num3, flags);
+                int dataLen = 0;
+                int hr = pFN_CARD_GET_PROPERTY(ref _card, property, buffer, bufferSize, out dataLen, flags);
                 // Both PC/SC and Win32 forms of the two expected errors are folded into one code
                 // each, so callers only test for unsupported feature and the resize path only
                 // tests one value.
-                if (num4 == SCARD_E_INVALID_PARAMETER)
+                if (hr == SCARD_E_INVALID_PARAMETER)
                 {
-                    num4 = SCARD_E_UNSUPPORTED_FEATURE;
+                    hr = SCARD_E_UNSUPPORTED_FEATURE;
                 }
-                else if (num4 == SCARD_E_INSUFFICIENT_BUFFER)
+                else if (hr == SCARD_E_INSUFFICIENT_BUFFER)
                 {
-                    num4 = ERROR_INSUFFICIENT_BUFFER;
+                    hr = ERROR_INSUFFICIENT_BUFFER;
                 }
-                if (num4 == ERROR_INSUFFICIENT_BUFFER)
+                if (hr == ERROR_INSUFFICIENT_BUFFER)
                 {
-                    num2 = num3;
-                    Marshal.FreeHGlobal(intPtr);
-                    intPtr = Marshal.AllocHGlobal(num2);
-                    num3 = 0;
-                    num4 = pFN_CARD_GET_PROPERTY(ref _card, property, intPtr, num2, out num3, flags);
+                    bufferSize = dataLen;
+                    Marshal.FreeHGlobal(buffer);
+                    buffer = Marshal.AllocHGlobal(bufferSize);
+                    dataLen = 0;
+                    hr = pFN_CARD_GET_PROPERTY(ref _card, property, buffer, bufferSize, out dataLen, flags);
                 }
-                if (num4 != 0)
+                if (hr != 0)
                 {
-                    throw new MinidriverException(num4);
+                    throw new MinidriverException(hr);
                 }
                 // For example a 48-byte reply with 16-byte elements gives 3 items; 50 bytes is
                 // rejected.
-                if (num3 != num2 || num3 % num != 0)
+                if (dataLen != bufferSize || dataLen % itemSize != 0)
                 {
                     throw new MinidriverException(ERROR_INVALID_DATA);
                 }
-                int num5 = num3 / num;
-                for (int i = 0; i < num5; ++i)
+                int count = dataLen / itemSize;
+                for (int i = 0; i < count; ++i)
                 {
-                    T item = Marshal.PtrToStructure<T>(IntPtr.Add(intPtr, i * num));
+                    T item = Marshal.PtrToStructure<T>(IntPtr.Add(buffer, i * itemSize));
                     list.Add(item);
                 }
             }
             finally
             {
-                Marshal.FreeHGlobal(intPtr);
+                Marshal.FreeHGlobal(buffer);
             }
             return list.ToArray();
         }
@@ -430,20 +430,20 @@ namespace Welmeno.CardManager.Card.Win32.MD
             {
                 throw new ArgumentNullException(nameof(data));
             }
-            IntPtr intPtr = Marshal.AllocHGlobal(data.Length);
+            IntPtr buffer = Marshal.AllocHGlobal(data.Length);
             try
             {
-                Marshal.Copy(data, 0, intPtr, data.Length);
+                Marshal.Copy(data, 0, buffer, data.Length);
                 PFN_CARD_SET_PROPERTY pFN_CARD_SET_PROPERTY = Marshal.GetDelegateForFunctionPointer<PFN_CARD_SET_PROPERTY>(_card.pfnCardSetProperty);
-                int num = pFN_CARD_SET_PROPERTY(ref _card, property, intPtr, data.Length, flags);
-                if (num != 0)
+                int hr = pFN_CARD_SET_PROPERTY(ref _card, property, buffer, data.Length, flags);
+                if (hr != 0)
                 {
-                    throw new MinidriverException(num);
+                    throw new MinidriverException(hr);
                 }
             }
             finally
             {
-                Marshal.FreeHGlobal(intPtr);
+                Marshal.FreeHGlobal(buffer);
             }
         }
 
@@ -478,8 +478,8 @@ namespace Welmeno.CardManager.Card.Win32.MD
             PFN_CARD_CHANGE_AUTHENTICATOR_EX pFN_CARD_CHANGE_AUTHENTICATOR_EX = Marshal.GetDelegateForFunctionPointer<PFN_CARD_CHANGE_AUTHENTICATOR_EX>(_card.pfnCardChangeAuthenticatorEx);
             attemptsRemaining = -1;
             CardAuthStatus result;
-            int num = pFN_CARD_CHANGE_AUTHENTICATOR_EX(ref _card, flags, authenticatingPinId, authenticatingPinData, (authenticatingPinData != null) ? authenticatingPinData.Length : 0, targetPinId, targetPinData, (targetPinData != null) ? targetPinData.Length : 0, retryCount, out attemptsRemaining);
-            switch (num)
+            int hr = pFN_CARD_CHANGE_AUTHENTICATOR_EX(ref _card, flags, authenticatingPinId, authenticatingPinData, (authenticatingPinData != null) ? authenticatingPinData.Length : 0, targetPinId, targetPinData, (targetPinData != null) ? targetPinData.Length : 0, retryCount, out attemptsRemaining);
+            switch (hr)
             {
                 case SCARD_W_WRONG_CHV:
                 case SCARD_W_CHV_BLOCKED:
@@ -488,7 +488,7 @@ namespace Welmeno.CardManager.Card.Win32.MD
                         // blocked versus failed; otherwise zero remaining attempts counts as
                         // blocked.
                         if (attemptsRemaining == -1)
-                            result = (num == SCARD_W_CHV_BLOCKED) ? CardAuthStatus.KeyNotFoundOrCredentialsEmptyOrAuthenticationNotAllowed : CardAuthStatus.KeyNotFoundOrCredentialsNotEmptyOrAuthenticationFailed;
+                            result = (hr == SCARD_W_CHV_BLOCKED) ? CardAuthStatus.KeyNotFoundOrCredentialsEmptyOrAuthenticationNotAllowed : CardAuthStatus.KeyNotFoundOrCredentialsNotEmptyOrAuthenticationFailed;
                         else
                             result = (attemptsRemaining == 0) ? CardAuthStatus.KeyNotFoundOrCredentialsEmptyOrAuthenticationNotAllowed : CardAuthStatus.KeyNotFoundOrCredentialsNotEmptyOrAuthenticationFailed;
                         break;
@@ -509,8 +509,8 @@ namespace Welmeno.CardManager.Card.Win32.MD
 
                 default:
                     {
-                        if (num != 0)
-                            throw new MinidriverException(num);
+                        if (hr != 0)
+                            throw new MinidriverException(hr);
 
                         result = CardAuthStatus.OK;
                         break;
@@ -524,10 +524,10 @@ namespace Welmeno.CardManager.Card.Win32.MD
             ThrowIfDisposed();
             ThrowIfNotSupported(_card.pfnCardCreateFile);
             PFN_CARD_CREATE_FILE pFN_CARD_CREATE_FILE = Marshal.GetDelegateForFunctionPointer<PFN_CARD_CREATE_FILE>(_card.pfnCardCreateFile);
-            int num = pFN_CARD_CREATE_FILE(ref _card, directoryName, fileName, initialCreationSize, accessCondition);
-            if (num != 0)
+            int hr = pFN_CARD_CREATE_FILE(ref _card, directoryName, fileName, initialCreationSize, accessCondition);
+            if (hr != 0)
             {
-                throw new MinidriverException(num);
+                throw new MinidriverException(hr);
             }
         }
 
@@ -540,10 +540,10 @@ namespace Welmeno.CardManager.Card.Win32.MD
             ThrowIfDisposed();
             ThrowIfNotSupported(_card.pfnCardReadFile);
             PFN_CARD_READ_FILE card_READ_FILE = Marshal.GetDelegateForFunctionPointer<PFN_CARD_READ_FILE>(_card.pfnCardReadFile);
-            int num = card_READ_FILE(ref _card, directoryName, fileName, flags, out data, out dataLen);
-            if (num != 0)
+            int hr = card_READ_FILE(ref _card, directoryName, fileName, flags, out data, out dataLen);
+            if (hr != 0)
             {
-                throw new MinidriverException(num);
+                throw new MinidriverException(hr);
             }
         }
 
@@ -552,10 +552,10 @@ namespace Welmeno.CardManager.Card.Win32.MD
             ThrowIfDisposed();
             ThrowIfNotSupported(_card.pfnCardWriteFile);
             PFN_CARD_WRITE_FILE card_WRITE_FILE = Marshal.GetDelegateForFunctionPointer<PFN_CARD_WRITE_FILE>(_card.pfnCardWriteFile);
-            int num = card_WRITE_FILE(ref _card, directoryName, fileName, flags, data, dataLen);
-            if (num != 0)
+            int hr = card_WRITE_FILE(ref _card, directoryName, fileName, flags, data, dataLen);
+            if (hr != 0)
             {
-                throw new MinidriverException(num);
+                throw new MinidriverException(hr);
             }
         }
 
@@ -563,19 +563,19 @@ namespace Welmeno.CardManager.Card.Win32.MD
         {
             ThrowIfDisposed();
             byte[] array;
-            IntPtr intPtr = IntPtr.Zero;
+            IntPtr buffer = IntPtr.Zero;
             try
             {
                 // The buffer is copied before release; a zero-length file gives an empty array.
-                CardReadFile(directoryName, fileName, flags, out intPtr, out int num);
-                array = new byte[num];
-                Marshal.Copy(intPtr, array, 0, num);
+                CardReadFile(directoryName, fileName, flags, out buffer, out int dataLen);
+                array = new byte[dataLen];
+                Marshal.Copy(buffer, array, 0, dataLen);
             }
             finally
             {
-                if (intPtr != IntPtr.Zero)
+                if (buffer != IntPtr.Zero)
                 {
-                    CspFreeDelegate(intPtr);
+                    CspFreeDelegate(buffer);
                 }
             }
             return array;
@@ -584,15 +584,15 @@ namespace Welmeno.CardManager.Card.Win32.MD
         void CardWriteFile(string directoryName, string fileName, uint flags, byte[] data)
         {
             ThrowIfDisposed();
-            IntPtr intPtr = Marshal.AllocHGlobal(data.Length);
+            IntPtr buffer = Marshal.AllocHGlobal(data.Length);
             try
             {
-                Marshal.Copy(data, 0, intPtr, data.Length);
-                CardWriteFile(directoryName, fileName, flags, intPtr, data.Length);
+                Marshal.Copy(data, 0, buffer, data.Length);
+                CardWriteFile(directoryName, fileName, flags, buffer, data.Length);
             }
             finally
             {
-                Marshal.FreeHGlobal(intPtr);
+                Marshal.FreeHGlobal(buffer);
             }
         }
 
@@ -602,23 +602,23 @@ namespace Welmeno.CardManager.Card.Win32.MD
             ThrowIfNotSupported(_card.pfnCardGetChallengeEx);
             PFN_CARD_GET_CHALLENGE_EX pFN_CARD_GET_CHALLENGE_EX = Marshal.GetDelegateForFunctionPointer<PFN_CARD_GET_CHALLENGE_EX>(_card.pfnCardGetChallengeEx);
             byte[] result;
-            IntPtr intPtr = IntPtr.Zero;
+            IntPtr challenge = IntPtr.Zero;
             try
             {
-                int num2;
-                int num = pFN_CARD_GET_CHALLENGE_EX(ref _card, pinId, out intPtr, out num2, flags);
-                if (num != 0)
+                int challengeLen;
+                int hr = pFN_CARD_GET_CHALLENGE_EX(ref _card, pinId, out challenge, out challengeLen, flags);
+                if (hr != 0)
                 {
-                    throw new MinidriverException(num);
+                    throw new MinidriverException(hr);
                 }
-                result = new byte[num2];
-                Marshal.Copy(intPtr, result, 0, num2);
+                result = new byte[challengeLen];
+                Marshal.Copy(challenge, result, 0, challengeLen);
             }
             finally
             {
-                if (intPtr != IntPtr.Zero)
+                if (challenge != IntPtr.Zero)
                 {
-                    CspFreeDelegate(intPtr);
+                    CspFreeDelegate(challenge);
                 }
             }
             return result;
@@ -641,25 +641,25 @@ namespace Welmeno.CardManager.Card.Win32.MD
             sessionPin = null;
             attemptsRemaining = -1;
             CardAuthStatus result;
-            IntPtr intPtr = IntPtr.Zero;
+            IntPtr sessionPinBuffer = IntPtr.Zero;
             try
             {
-                int num2;
-                int num = pFN_CARD_AUTHENTICATE_EX(ref _card, pinId, flags, pinData, (pinData != null) ? pinData.Length : 0, out intPtr, out num2, out attemptsRemaining);
+                int sessionPinLen;
+                int hr = pFN_CARD_AUTHENTICATE_EX(ref _card, pinId, flags, pinData, (pinData != null) ? pinData.Length : 0, out sessionPinBuffer, out sessionPinLen, out attemptsRemaining);
                 // The session PIN is copied only on success, but the returned buffer is freed in
                 // every case.
-                if (num == 0 && intPtr != IntPtr.Zero)
+                if (hr == 0 && sessionPinBuffer != IntPtr.Zero)
                 {
-                    sessionPin = new byte[num2];
-                    Marshal.Copy(intPtr, sessionPin, 0, num2);
+                    sessionPin = new byte[sessionPinLen];
+                    Marshal.Copy(sessionPinBuffer, sessionPin, 0, sessionPinLen);
                 }
-                switch (num)
+                switch (hr)
                 {
                     case SCARD_W_WRONG_CHV:
                     case SCARD_W_CHV_BLOCKED:
                         {
                             if (attemptsRemaining == -1)
-                                result = (num == SCARD_W_CHV_BLOCKED) ? CardAuthStatus.KeyNotFoundOrCredentialsEmptyOrAuthenticationNotAllowed : CardAuthStatus.KeyNotFoundOrCredentialsNotEmptyOrAuthenticationFailed;
+                                result = (hr == SCARD_W_CHV_BLOCKED) ? CardAuthStatus.KeyNotFoundOrCredentialsEmptyOrAuthenticationNotAllowed : CardAuthStatus.KeyNotFoundOrCredentialsNotEmptyOrAuthenticationFailed;
                             else
                                 result = (attemptsRemaining == 0) ? CardAuthStatus.KeyNotFoundOrCredentialsEmptyOrAuthenticationNotAllowed : CardAuthStatus.KeyNotFoundOrCredentialsNotEmptyOrAuthenticationFailed;
                             break;
@@ -680,8 +680,8 @@ namespace Welmeno.CardManager.Card.Win32.MD
 
                     default:
                         {
-                            if (num != 0)
-                                throw new MinidriverException(num);
+                            if (hr != 0)
+                                throw new MinidriverException(hr);
 
                             result = CardAuthStatus.OK;
                             break;
@@ -690,9 +690,9 @@ namespace Welmeno.CardManager.Card.Win32.MD
             }
             finally
             {
-                if (intPtr != IntPtr.Zero)
+                if (sessionPinBuffer != IntPtr.Zero)
                 {
-                    CspFreeDelegate(intPtr);
+                    CspFreeDelegate(sessionPinBuffer);
                 }
             }
             return result;
@@ -703,10 +703,10 @@ namespace Welmeno.CardManager.Card.Win32.MD
             ThrowIfDisposed();
             ThrowIfNotSupported(_card.pfnCardDeauthenticateEx);
             PFN_CARD_DEAUTHENTICATE_EX pFN_CARD_DEAUTHENTICATE_EX = Marshal.GetDelegateForFunctionPointer<PFN_CARD_DEAUTHENTICATE_EX>(_card.pfnCardDeauthenticateEx);
-            int num = pFN_CARD_DEAUTHENTICATE_EX(ref _card, pinSet, flags);
-            if (num != 0)
+            int hr = pFN_CARD_DEAUTHENTICATE_EX(ref _card, pinSet, flags);
+            if (hr != 0)
             {
-                throw new MinidriverException(num);
+                throw new MinidriverException(hr);
             }
         }
 
@@ -722,20 +722,20 @@ namespace Welmeno.CardManager.Card.Win32.MD
             {
                 throw new ArgumentNullException(nameof(data));
             }
-            IntPtr intPtr = Marshal.AllocHGlobal(data.Length);
+            IntPtr buffer = Marshal.AllocHGlobal(data.Length);
             try
             {
-                Marshal.Copy(data, 0, intPtr, data.Length);
+                Marshal.Copy(data, 0, buffer, data.Length);
                 PFN_CARD_SET_CONTAINER_PROPERTY pFN_CARD_SET_CONTAINER_PROPERTY = Marshal.GetDelegateForFunctionPointer<PFN_CARD_SET_CONTAINER_PROPERTY>(_card.pfnCardSetContainerProperty);
-                int num = pFN_CARD_SET_CONTAINER_PROPERTY(ref _card, index, property, intPtr, data.Length, flags);
-                if (num != 0)
+                int hr = pFN_CARD_SET_CONTAINER_PROPERTY(ref _card, index, property, buffer, data.Length, flags);
+                if (hr != 0)
                 {
-                    throw new MinidriverException(num);
+                    throw new MinidriverException(hr);
                 }
             }
             finally
             {
-                Marshal.FreeHGlobal(intPtr);
+                Marshal.FreeHGlobal(buffer);
             }
         }
 
@@ -780,8 +780,8 @@ namespace Welmeno.CardManager.Card.Win32.MD
             bool? result = null;
             try
             {
-                uint num = CardGetPropertyAsDword("Welmeno Custom Reader Type", 0u);
-                result = (num == CUSTOM_PINPAD_READER);
+                uint readerType = CardGetPropertyAsDword("Welmeno Custom Reader Type", 0u);
+                result = (readerType == CUSTOM_PINPAD_READER);
             }
             catch (MinidriverException ex)
             {
@@ -798,20 +798,20 @@ namespace Welmeno.CardManager.Card.Win32.MD
         {
             ThrowIfDisposed();
             List<PIN_ID_INFO> list = new List<PIN_ID_INFO>();
-            uint num = CardGetPropertyAsDword("PIN List", 0u);
+            uint pinList = CardGetPropertyAsDword("PIN List", 0u);
             // Pin ids 1 to 7 are checked against the pin list bit set; 0 is never queried.
-            for (uint num2 = 1; num2 < 8u; ++num2)
+            for (uint pinId = 1; pinId < 8u; ++pinId)
             {
-                if (MdUtil.IsPinSet(num, num2))
+                if (MdUtil.IsPinSet(pinList, pinId))
                 {
                     PIN_INFO pin_INFO;
                     pin_INFO = default(PIN_INFO);
                     pin_INFO.dwVersion = 6u;
                     pin_INFO.PinCachePolicy.dwVersion = 6u;
-                    pin_INFO = CardGetPropertyAsStruct("PIN Information", pin_INFO, num2);
+                    pin_INFO = CardGetPropertyAsStruct("PIN Information", pin_INFO, pinId);
                     PIN_ID_INFO item;
                     item = default(PIN_ID_INFO);
-                    item.Id = (PIN_ID)num2;
+                    item.Id = (PIN_ID)pinId;
                     item.Info = pin_INFO;
                     list.Add(item);
                 }
@@ -1075,25 +1075,25 @@ namespace Welmeno.CardManager.Card.Win32.MD
         {
             // Mask of every bit above the three freshness flags (1, 2, 4); zero flags or any
             // higher bit is rejected before the card file is touched.
-            uint num = 4294967288u;
-            if (cfFlags == 0 || (cfFlags & num) != 0)
+            uint invalidFlagsMask = 4294967288u;
+            if (cfFlags == 0 || (cfFlags & invalidFlagsMask) != 0)
             {
                 throw new MinidriverException(SCARD_E_INVALID_PARAMETER);
             }
             CARD_CACHE_FILE_FORMAT structure;
-            IntPtr intPtr = IntPtr.Zero;
+            IntPtr buffer = IntPtr.Zero;
             try
             {
                 // The buffer comes from the minidriver and is released with the matching free
                 // callback in the finally block, even when the size check throws.
-                CardReadFile(null, "cardcf", 0u, out intPtr, out int num2);
+                CardReadFile(null, "cardcf", 0u, out buffer, out int dataLen);
                 // The cache file must be exactly one structure long; any other length is treated
                 // as corrupt rather than partly parsed.
-                if (num2 != Marshal.SizeOf<CARD_CACHE_FILE_FORMAT>())
+                if (dataLen != Marshal.SizeOf<CARD_CACHE_FILE_FORMAT>())
                 {
                     throw new MinidriverException(ERROR_INVALID_DATA);
                 }
-                structure = Marshal.PtrToStructure<CARD_CACHE_FILE_FORMAT>(intPtr);
+                structure = Marshal.PtrToStructure<CARD_CACHE_FILE_FORMAT>(buffer);
                 // Each requested counter wraps to zero after its maximum, e.g. a pin freshness of
                 // 255 becomes 0 and a container freshness of 65535 becomes 0, so the write never
                 // overflows.
@@ -1132,14 +1132,14 @@ namespace Welmeno.CardManager.Card.Win32.MD
                 }
                 // The updated structure is written back into the buffer the minidriver returned
                 // and the same length is written, so the file size never changes.
-                Marshal.StructureToPtr(structure, intPtr, false);
-                CardWriteFile(null, "cardcf", 0u, intPtr, num2);
+                Marshal.StructureToPtr(structure, buffer, false);
+                CardWriteFile(null, "cardcf", 0u, buffer, dataLen);
             }
             finally
             {
-                if (intPtr != IntPtr.Zero)
+                if (buffer != IntPtr.Zero)
                 {
-                    CspFreeDelegate(intPtr);
+                    CspFreeDelegate(buffer);
                 }
             }
         }
@@ -1170,12 +1170,12 @@ namespace Welmeno.CardManager.Card.Win32.MD
             using (SafeBCryptAlgorithmHandle safeBCryptAlgorithmHandle = BCrypt.BCryptOpenAlgorithmProvider("3DES", "Microsoft Primitive Provider", (uint)(BCryptOpenAlgorithmProviderFlags)0u))
             {
                 BCrypt.BCryptSetProperty(safeBCryptAlgorithmHandle, "ChainingMode", "ChainingModeECB", 0u);
-                int? num = (int?)BCrypt.BCryptGetPropertyAsDword(safeBCryptAlgorithmHandle, "ObjectLength", 0u);
-                if (num == null)
+                int? objectLength = (int?)BCrypt.BCryptGetPropertyAsDword(safeBCryptAlgorithmHandle, "ObjectLength", 0u);
+                if (objectLength == null)
                 {
                     throw new BCryptException(NTE_NOT_SUPPORTED);
                 }
-                using SafeUnmanagedMemoryHandle safeUnmanagedMemoryHandle = new SafeUnmanagedMemoryHandle(num.GetValueOrDefault());
+                using SafeUnmanagedMemoryHandle safeUnmanagedMemoryHandle = new SafeUnmanagedMemoryHandle(objectLength.GetValueOrDefault());
                 // The key blob is the header magic, version 1, key length and key bytes
                 // concatenated.
                 byte[] key2 = (from c in new byte[][]{
@@ -1244,29 +1244,29 @@ namespace Welmeno.CardManager.Card.Win32.MD
         {
             ThrowIfDisposed();
             List<CONTAINER_MAP_RECORD> list = new List<CONTAINER_MAP_RECORD>();
-            int num = Marshal.SizeOf<CONTAINER_MAP_RECORD>();
-            IntPtr intPtr = IntPtr.Zero;
+            int recordSize = Marshal.SizeOf<CONTAINER_MAP_RECORD>();
+            IntPtr buffer = IntPtr.Zero;
             try
             {
-                CardReadFile("mscp", "cmapfile", 0u, out intPtr, out int num2);
+                CardReadFile("mscp", "cmapfile", 0u, out buffer, out int dataLen);
                 // The map file must be a whole number of records; an empty file yields an empty
                 // array.
-                if (num2 % num != 0)
+                if (dataLen % recordSize != 0)
                 {
                     throw new MinidriverException(ERROR_INVALID_DATA);
                 }
-                int num3 = num2 / num;
-                for (int i = 0; i < num3; ++i)
+                int count = dataLen / recordSize;
+                for (int i = 0; i < count; ++i)
                 {
-                    CONTAINER_MAP_RECORD item = Marshal.PtrToStructure<CONTAINER_MAP_RECORD>(IntPtr.Add(intPtr, i * num));
+                    CONTAINER_MAP_RECORD item = Marshal.PtrToStructure<CONTAINER_MAP_RECORD>(IntPtr.Add(buffer, i * recordSize));
                     list.Add(item);
                 }
             }
             finally
             {
-                if (intPtr != IntPtr.Zero)
+                if (buffer != IntPtr.Zero)
                 {
-                    CspFreeDelegate(intPtr);
+                    CspFreeDelegate(buffer);
                 }
             }
             return list.ToArray();
@@ -1274,22 +1274,22 @@ namespace Welmeno.CardManager.Card.Win32.MD
 
         public byte FindContainerIndex(string containerName)
         {
-            int num = -1;
+            int index = -1;
             CONTAINER_MAP_RECORD[] containers = GetContainers();
             for (int i = 0; i < containers.Length; ++i)
             {
                 // Only records with flag bit 1 set are matched, by exact, case-sensitive name.
                 if ((containers[i].bFlags & 1) != 0 && !(containers[i].wszGuid != containerName))
                 {
-                    num = i;
+                    index = i;
                     break;
                 }
             }
-            if (num == -1)
+            if (index == -1)
             {
                 throw new MinidriverException(SCARD_E_NO_KEY_CONTAINER);
             }
-            return (byte)num;
+            return (byte)index;
         }
 
         byte[] UncompressCertificate(byte[] buffer)
@@ -1301,18 +1301,18 @@ namespace Welmeno.CardManager.Card.Win32.MD
                 using ZLibDeflateStream zLibDeflateStream = new ZLibDeflateStream(memoryStream2, CompressionMode.Decompress);
                 // Stored form is a two-byte header 1, 0, then the uncompressed length as a
                 // little-endian 16-bit value, then the deflate data.
-                int num = memoryStream2.ReadByte();
-                int num2 = memoryStream2.ReadByte();
+                int headerByte0 = memoryStream2.ReadByte();
+                int headerByte1 = memoryStream2.ReadByte();
                 // For example length bytes 0x34, 0x02 mean 0x34 + 0x02 * 256 = 564 bytes expected
                 // after decompression.
-                int num3 = memoryStream2.ReadByte() + memoryStream2.ReadByte() * 256;
-                if (num != 1 || num2 != 0)
+                int expectedLength = memoryStream2.ReadByte() + memoryStream2.ReadByte() * 256;
+                if (headerByte0 != 1 || headerByte1 != 0)
                 {
                     throw new MinidriverException(SCARD_E_INVALID_VALUE);
                 }
                 zLibDeflateStream.CopyTo(memoryStream);
                 result = memoryStream.ToArray();
-                if (num3 != result.Length)
+                if (expectedLength != result.Length)
                 {
                     throw new MinidriverException(SCARD_E_INVALID_VALUE);
                 }
@@ -1410,15 +1410,15 @@ namespace Welmeno.CardManager.Card.Win32.MD
         byte[] ExportCertStoreAsPkcs7(X509Certificate2Collection certificates)
         {
             byte[] array = certificates.Export(X509ContentType.Pkcs7);
-            int num = array.Length;
+            int length = array.Length;
             // Trims trailing bytes back to the last position where the final two bytes are 49, 0;
             // the scan stops at 8 bytes, so an export with no such pair keeps only its first 8
             // bytes.
-            while (num > 8 && (array[num - 2] != 49 || array[num - 1] != 0))
+            while (length > 8 && (array[length - 2] != 49 || array[length - 1] != 0))
             {
-                --num;
+                --length;
             }
-            return array.Take(num).ToArray();
+            return array.Take(length).ToArray();
         }
 
         public CUSTOM_CP_CARD_FEATUTE ReadCardFeatures()
