@@ -1167,7 +1167,7 @@ namespace Welmeno.CardManager.Card.Win32.MD
                 throw new ArgumentOutOfRangeException(nameof(challenge));
             }
             byte[] result;
-            using (SafeBCryptAlgorithmHandle safeBCryptAlgorithmHandle = BCrypt.BCryptOpenAlgorithmProvider("3DES", "Microsoft Primitive Provider", (uint)(BCryptOpenAlgorithmProviderFlags)0u))
+            using (SafeBCryptAlgorithmHandle safeBCryptAlgorithmHandle = BCrypt.BCryptOpenAlgorithmProvider("3DES", "Microsoft Primitive Provider", (uint)BCryptOpenAlgorithmProviderFlags.None))
             {
                 BCrypt.BCryptSetProperty(safeBCryptAlgorithmHandle, "ChainingMode", "ChainingModeECB", 0u);
                 int? objectLength = (int?)BCrypt.BCryptGetPropertyAsDword(safeBCryptAlgorithmHandle, "ObjectLength", 0u);
