@@ -10,6 +10,6 @@ namespace Welmeno.CardManager.Card.Setting
         /// </summary>
         DefaultWindows,
         Czech,
-        CypriilicSerbian
+        CyrillicSerbian
     }
 }

@@ -47,7 +47,7 @@ namespace Welmeno.CardManager.Infrastructure
 			// Configure card library
 			new AssemblyConfig()
 				.SetCardFamilyFiltr(supportedCardFamily)
-				.SetPinLanguageId(PinLanguageId.CypriilicSerbian)
+				.SetPinLanguageId(PinLanguageId.CyrillicSerbian)
 				.UseLogging(new NLogLoggerFactory());
 		}
 
