@@ -50,98 +50,98 @@ namespace Welmeno.CardManager.ViewModels
             OpenOperationalFileCommand?.RaiseCanExecuteChanged();
         }
         
-        private RelayCommand? asx;
+        private RelayCommand? cancelButtonCommand;
 
         #region CancelButtonCommand
         public RelayCommand? CancelButtonCommand
         {
-            get { return asx; }
+            get { return cancelButtonCommand; }
             set
             {
                 // Setting the same instance again raises no PropertyChanged, so bindings are not
                 // refreshed needlessly.
-                if (Equals(asx, value))
+                if (Equals(cancelButtonCommand, value))
                 {
                     return;
                 }
 
-                asx = value;
+                cancelButtonCommand = value;
                 RaisePropertyChanged(nameof(CancelButtonCommand));
             }
         }
         #endregion
 
-        private AsyncRelayCommand? asy;
+        private AsyncRelayCommand? sendDiagnosticsCommand;
 
         #region SendDiagnosticsCommand
         public AsyncRelayCommand? SendDiagnosticsCommand
         {
-            get { return asy; }
+            get { return sendDiagnosticsCommand; }
             set
             {
-                if (Equals(asy, value))
+                if (Equals(sendDiagnosticsCommand, value))
                 {
                     return;
                 }
 
-                asy = value;
+                sendDiagnosticsCommand = value;
                 RaisePropertyChanged(nameof(SendDiagnosticsCommand));
             }
         }
         #endregion
 
-        private RelayCommand<string>? asz;
+        private RelayCommand<string>? openFileCommand;
 
         #region OpenFileCommand
         public RelayCommand<string>? OpenFileCommand
         {
-            get { return asz; }
+            get { return openFileCommand; }
             set
             {
-                if (Equals(asz, value))
+                if (Equals(openFileCommand, value))
                 {
                     return;
                 }
 
-                asz = value;
+                openFileCommand = value;
                 RaisePropertyChanged(nameof(OpenFileCommand));
             }
         }
         #endregion
 
-        private RelayCommand? ata;
+        private RelayCommand? openDiagnosticFileCommand;
 
         #region OpenDiagnosticFileCommand
         public RelayCommand? OpenDiagnosticFileCommand
         {
-            get { return ata; }
+            get { return openDiagnosticFileCommand; }
             set
             {
-                if (Equals(ata, value))
+                if (Equals(openDiagnosticFileCommand, value))
                 {
                     return;
                 }
 
-                ata = value;
+                openDiagnosticFileCommand = value;
                 RaisePropertyChanged(nameof(OpenDiagnosticFileCommand));
             }
         }
         #endregion
 
-        private RelayCommand? atb;
+        private RelayCommand? openOperationalFileCommand;
 
         #region OpenOperationalFileCommand
         public RelayCommand? OpenOperationalFileCommand
         {
-            get { return atb; }
+            get { return openOperationalFileCommand; }
             set
             {
-                if (Equals(atb, value))
+                if (Equals(openOperationalFileCommand, value))
                 {
                     return;
                 }
 
-                atb = value;
+                openOperationalFileCommand = value;
                 RaisePropertyChanged(nameof(OpenOperationalFileCommand));
             }
         }

@@ -10,22 +10,22 @@ namespace Welmeno.CardManager.ViewModels
     /// </summary>
     public class ReportDiagnosticsViewModelProperties : INotifyPropertyChanged
     {
-        private string atl;
+        private string viewTitle;
 
         #region ViewTitle
         public string ViewTitle
         {
-            get { return atl; }
+            get { return viewTitle; }
             set
             {
                 // Uses ordinal comparison, so a change in letter case alone still counts as a new
                 // value and notifies the view.
-                if (string.Equals(atl, value, StringComparison.Ordinal))
+                if (string.Equals(viewTitle, value, StringComparison.Ordinal))
                 {
                     return;
                 }
 
-                atl = value;
+                viewTitle = value;
                 RaisePropertyChanged(nameof(ViewTitle));
             }
         }
@@ -33,20 +33,20 @@ namespace Welmeno.CardManager.ViewModels
 
 
 
-        private string atm;
+        private string cancelButtonText;
 
         #region CancelButtonText
         public string CancelButtonText
         {
-            get { return atm; }
+            get { return cancelButtonText; }
             set
             {
-                if (string.Equals(atm, value, StringComparison.Ordinal))
+                if (string.Equals(cancelButtonText, value, StringComparison.Ordinal))
                 {
                     return;
                 }
 
-                atm = value;
+                cancelButtonText = value;
                 RaisePropertyChanged(nameof(CancelButtonText));
             }
         }
@@ -54,20 +54,20 @@ namespace Welmeno.CardManager.ViewModels
 
 
 
-        private string atn;
+        private string sendDiagnosticsButtonText;
 
         #region SendDiagnosticsButtonText
         public string SendDiagnosticsButtonText
         {
-            get { return atn; }
+            get { return sendDiagnosticsButtonText; }
             set
             {
-                if (string.Equals(atn, value, StringComparison.Ordinal))
+                if (string.Equals(sendDiagnosticsButtonText, value, StringComparison.Ordinal))
                 {
                     return;
                 }
 
-                atn = value;
+                sendDiagnosticsButtonText = value;
                 RaisePropertyChanged(nameof(SendDiagnosticsButtonText));
             }
         }
@@ -75,22 +75,22 @@ namespace Welmeno.CardManager.ViewModels
 
 
 
-        private ReportFilesProperties ato;
+        private ReportFilesProperties reportFilesProperties;
 
         #region ReportFilesProperties
         public ReportFilesProperties ReportFilesProperties
         {
-            get { return ato; }
+            get { return reportFilesProperties; }
             set
             {
                 // Uses object.Equals, which means reference equality unless ReportFilesProperties
                 // overrides Equals. Changing fields inside the same instance raises nothing here.
-                if (object.Equals(ato, value))
+                if (object.Equals(reportFilesProperties, value))
                 {
                     return;
                 }
 
-                ato = value;
+                reportFilesProperties = value;
                 RaisePropertyChanged(nameof(ReportFilesProperties));
             }
         }

@@ -25,39 +25,39 @@ namespace Welmeno.CardManager.ViewModels
             CancelCommand = new RelayCommand(Cancel, CanCancel);
         }
 
-        private string atu;
+        private string windowTitle;
 
         #region WindowTitle
         public string WindowTitle
         {
-            get { return atu; }
+            get { return windowTitle; }
             set
             {
-                if (string.Equals(atu, value, StringComparison.Ordinal))
+                if (string.Equals(windowTitle, value, StringComparison.Ordinal))
                 {
                     return;
                 }
 
-                atu = value;
+                windowTitle = value;
                 RaisePropertyChanged(nameof(WindowTitle));
             }
         }
         #endregion
 
-        private string atv;
+        private string instructionText;
 
         #region InstructionText
         public string InstructionText
         {
-            get { return atv; }
+            get { return instructionText; }
             set
             {
-                if (string.Equals(atv, value, StringComparison.Ordinal))
+                if (string.Equals(instructionText, value, StringComparison.Ordinal))
                 {
                     return;
                 }
 
-                atv = value;
+                instructionText = value;
                 RaisePropertyChanged(nameof(InstructionText));
             }
         }
@@ -94,60 +94,60 @@ namespace Welmeno.CardManager.ViewModels
         }
         #endregion
 
-        private string atw;
+        private string attemptsRemainingImage;
 
         #region AttemptsRemainingImage
         public string AttemptsRemainingImage
         {
-            get { return atw; }
+            get { return attemptsRemainingImage; }
             set
             {
-                if (string.Equals(atw, value, StringComparison.Ordinal))
+                if (string.Equals(attemptsRemainingImage, value, StringComparison.Ordinal))
                 {
                     return;
                 }
 
-                atw = value;
+                attemptsRemainingImage = value;
                 RaisePropertyChanged(nameof(AttemptsRemainingImage));
             }
         }
         #endregion
 
-        private ActualSpeInput atx;
+        private ActualSpeInput actualInput;
 
         #region ActualInput
         public ActualSpeInput ActualInput
         {
-            get { return atx; }
+            get { return actualInput; }
             set
             {
                 // SpeMode and ActualSpeInput are compared with ==, which is value equality for
                 // enums or any type that overloads it.
-                if (atx == value)
+                if (actualInput == value)
                 {
                     return;
                 }
 
-                atx = value;
+                actualInput = value;
                 RaisePropertyChanged(nameof(ActualInput));
             }
         }
         #endregion
 
-        private bool aty;
+        private bool readerWithoutDisplay;
 
         #region ReaderWithoutDisplay
         public bool ReaderWithoutDisplay
         {
-            get { return aty; }
+            get { return readerWithoutDisplay; }
             set
             {
-                if (aty == value)
+                if (readerWithoutDisplay == value)
                 {
                     return;
                 }
 
-                aty = value;
+                readerWithoutDisplay = value;
                 RaisePropertyChanged(nameof(ReaderWithoutDisplay));
             }
         }
@@ -157,324 +157,324 @@ namespace Welmeno.CardManager.ViewModels
         /// The authentication PIN field starts out visible, like both new-PIN fields below, so the
         /// dialog shows all three until the caller hides the ones not needed.
         /// </summary>
-        private bool aua = true;
+        private bool authPinVisible = true;
 
         #region AuthPinVisible
         public bool AuthPinVisible
         {
-            get { return aua; }
+            get { return authPinVisible; }
             set
             {
-                if (aua == value)
+                if (authPinVisible == value)
                 {
                     return;
                 }
 
-                aua = value;
+                authPinVisible = value;
                 RaisePropertyChanged(nameof(AuthPinVisible));
             }
         }
         #endregion
 
-        private string auc;
+        private string authPinValue;
 
         #region AuthPinValue
         public string AuthPinValue
         {
-            get { return auc; }
+            get { return authPinValue; }
             set
             {
-                if (string.Equals(auc, value, StringComparison.Ordinal))
+                if (string.Equals(authPinValue, value, StringComparison.Ordinal))
                 {
                     return;
                 }
 
-                auc = value;
+                authPinValue = value;
                 RaisePropertyChanged(nameof(AuthPinValue));
             }
         }
         #endregion
 
-        private string atz;
+        private string authPinName;
 
         #region AuthPinName
         public string AuthPinName
         {
-            get { return atz; }
+            get { return authPinName; }
             set
             {
-                if (string.Equals(atz, value, StringComparison.Ordinal))
+                if (string.Equals(authPinName, value, StringComparison.Ordinal))
                 {
                     return;
                 }
 
-                atz = value;
+                authPinName = value;
                 RaisePropertyChanged(nameof(AuthPinName));
             }
         }
         #endregion
 
-        private string aub;
+        private string authPinLabel;
 
         #region AuthPinLabel
         public string AuthPinLabel
         {
-            get { return aub; }
+            get { return authPinLabel; }
             set
             {
-                if (string.Equals(aub, value, StringComparison.Ordinal))
+                if (string.Equals(authPinLabel, value, StringComparison.Ordinal))
                 {
                     return;
                 }
 
-                aub = value;
+                authPinLabel = value;
                 RaisePropertyChanged(nameof(AuthPinLabel));
             }
         }
         #endregion
 
-        private bool aud;
+        private bool authPinArrowVisible;
 
         #region AuthPinArrowVisible
         public bool AuthPinArrowVisible
         {
-            get { return aud; }
+            get { return authPinArrowVisible; }
             set
             {
-                if (aud == value)
+                if (authPinArrowVisible == value)
                 {
                     return;
                 }
 
-                aud = value;
+                authPinArrowVisible = value;
                 RaisePropertyChanged(nameof(AuthPinArrowVisible));
             }
         }
         #endregion
 
-        private bool auf = true;
+        private bool newPinVisible = true;
 
         #region NewPinVisible
         public bool NewPinVisible
         {
-            get { return auf; }
+            get { return newPinVisible; }
             set
             {
-                if (auf == value)
+                if (newPinVisible == value)
                 {
                     return;
                 }
 
-                auf = value;
+                newPinVisible = value;
                 RaisePropertyChanged(nameof(NewPinVisible));
             }
         }
         #endregion
 
-        private string aug;
+        private string newPinLabel;
 
         #region NewPinLabel
         public string NewPinLabel
         {
-            get { return aug; }
+            get { return newPinLabel; }
             set
             {
-                if (string.Equals(aug, value, StringComparison.Ordinal))
+                if (string.Equals(newPinLabel, value, StringComparison.Ordinal))
                 {
                     return;
                 }
 
-                aug = value;
+                newPinLabel = value;
                 RaisePropertyChanged(nameof(NewPinLabel));
             }
         }
         #endregion
 
-        private string auh;
+        private string newPinValue;
 
         #region NewPinValue
         public string NewPinValue
         {
-            get { return auh; }
+            get { return newPinValue; }
             set
             {
-                if (string.Equals(auh, value, StringComparison.Ordinal))
+                if (string.Equals(newPinValue, value, StringComparison.Ordinal))
                 {
                     return;
                 }
 
-                auh = value;
+                newPinValue = value;
                 RaisePropertyChanged(nameof(NewPinValue));
             }
         }
         #endregion
 
-        private string aue;
+        private string newPinName;
 
         #region NewPinName
         public string NewPinName
         {
-            get { return aue; }
+            get { return newPinName; }
             set
             {
-                if (string.Equals(aue, value, StringComparison.Ordinal))
+                if (string.Equals(newPinName, value, StringComparison.Ordinal))
                 {
                     return;
                 }
 
-                aue = value;
+                newPinName = value;
                 RaisePropertyChanged(nameof(NewPinName));
             }
         }
         #endregion
 
-        private bool aui;
+        private bool newPinArrowVisible;
 
         #region NewPinArrowVisible
         public bool NewPinArrowVisible
         {
-            get { return aui; }
+            get { return newPinArrowVisible; }
             set
             {
-                if (aui == value)
+                if (newPinArrowVisible == value)
                 {
                     return;
                 }
 
-                aui = value;
+                newPinArrowVisible = value;
                 RaisePropertyChanged(nameof(NewPinArrowVisible));
             }
         }
         #endregion
 
-        private bool auj = true;
+        private bool newPin2Visible = true;
 
         #region NewPin2Visible
         public bool NewPin2Visible
         {
-            get { return auj; }
+            get { return newPin2Visible; }
             set
             {
-                if (auj == value)
+                if (newPin2Visible == value)
                 {
                     return;
                 }
 
-                auj = value;
+                newPin2Visible = value;
                 RaisePropertyChanged(nameof(NewPin2Visible));
             }
         }
         #endregion
 
-        private string auk;
+        private string newPin2Label;
 
         #region NewPin2Label
         public string NewPin2Label
         {
-            get { return auk; }
+            get { return newPin2Label; }
             set
             {
-                if (string.Equals(auk, value, StringComparison.Ordinal))
+                if (string.Equals(newPin2Label, value, StringComparison.Ordinal))
                 {
                     return;
                 }
 
-                auk = value;
+                newPin2Label = value;
                 RaisePropertyChanged(nameof(NewPin2Label));
             }
         }
         #endregion
 
-        private string aul;
+        private string newPin2Value;
 
         #region NewPin2Value
         public string NewPin2Value
         {
-            get { return aul; }
+            get { return newPin2Value; }
             set
             {
-                if (string.Equals(aul, value, StringComparison.Ordinal))
+                if (string.Equals(newPin2Value, value, StringComparison.Ordinal))
                 {
                     return;
                 }
 
-                aul = value;
+                newPin2Value = value;
                 RaisePropertyChanged(nameof(NewPin2Value));
             }
         }
         #endregion
 
-        private bool aum;
+        private bool newPin2ArrowVisible;
 
         #region NewPin2ArrowVisible
         public bool NewPin2ArrowVisible
         {
-            get { return aum; }
+            get { return newPin2ArrowVisible; }
             set
             {
-                if (aum == value)
+                if (newPin2ArrowVisible == value)
                 {
                     return;
                 }
 
-                aum = value;
+                newPin2ArrowVisible = value;
                 RaisePropertyChanged(nameof(NewPin2ArrowVisible));
             }
         }
         #endregion
 
-        private string aun;
+        private string attemptsRemainingText;
 
         #region AttemptsRemainingText
         public string AttemptsRemainingText
         {
-            get { return aun; }
+            get { return attemptsRemainingText; }
             set
             {
-                if (string.Equals(aun, value, StringComparison.Ordinal))
+                if (string.Equals(attemptsRemainingText, value, StringComparison.Ordinal))
                 {
                     return;
                 }
 
-                aun = value;
+                attemptsRemainingText = value;
                 RaisePropertyChanged(nameof(AttemptsRemainingText));
             }
         }
         #endregion
 
-        private bool auo;
+        private bool attemptsRemainingTextVisible;
 
         #region AttemptsRemainingTextVisible
         public bool AttemptsRemainingTextVisible
         {
-            get { return auo; }
+            get { return attemptsRemainingTextVisible; }
             set
             {
-                if (auo == value)
+                if (attemptsRemainingTextVisible == value)
                 {
                     return;
                 }
 
-                auo = value;
+                attemptsRemainingTextVisible = value;
                 RaisePropertyChanged(nameof(AttemptsRemainingTextVisible));
             }
         }
         #endregion
 
-        private RelayCommand? aup;
+        private RelayCommand? cancelCommand;
 
         #region CancelCommand
         public RelayCommand? CancelCommand
         {
-            get { return aup; }
+            get { return cancelCommand; }
             set
             {
-                if (object.Equals(aup, value))
+                if (object.Equals(cancelCommand, value))
                 {
                     return;
                 }
 
-                aup = value;
+                cancelCommand = value;
                 RaisePropertyChanged(nameof(CancelCommand));
             }
         }
@@ -498,58 +498,58 @@ namespace Welmeno.CardManager.ViewModels
             return CanCancelInput;
         }
 
-        private bool auq;
+        private bool canCancelInput;
 
         #region CanCancelInput
         public bool CanCancelInput
         {
-            get { return auq; }
+            get { return canCancelInput; }
             set
             {
-                if (auq == value)
+                if (canCancelInput == value)
                 {
                     return;
                 }
 
-                auq = value;
+                canCancelInput = value;
                 RaisePropertyChanged(nameof(CanCancelInput));
             }
         }
         #endregion
 
-        private SpeCancelRequestDelegate? aur;
+        private SpeCancelRequestDelegate? cancelRequestDelegate;
 
         #region CancelRequestDelegate
         public SpeCancelRequestDelegate? CancelRequestDelegate
         {
-            get { return aur; }
+            get { return cancelRequestDelegate; }
             set
             {
-                if (object.Equals(aur, value))
+                if (object.Equals(cancelRequestDelegate, value))
                 {
                     return;
                 }
 
-                aur = value;
+                cancelRequestDelegate = value;
                 RaisePropertyChanged(nameof(CancelRequestDelegate));
             }
         }
         #endregion
 
-        private IDialogViewHost? aus;
+        private IDialogViewHost? host;
 
         #region Host
         public IDialogViewHost? Host
         {
-            get { return aus; }
+            get { return host; }
             set
             {
-                if (object.Equals(aus, value))
+                if (object.Equals(host, value))
                 {
                     return;
                 }
 
-                aus = value;
+                host = value;
                 RaisePropertyChanged(nameof(Host));
             }
         }
@@ -562,39 +562,39 @@ namespace Welmeno.CardManager.ViewModels
         {
         }
 
-        private string aut;
+        private string text;
 
         #region Text
         public string Text
         {
-            get { return aut; }
+            get { return text; }
             set
             {
-                if (string.Equals(aut, value, StringComparison.Ordinal))
+                if (string.Equals(text, value, StringComparison.Ordinal))
                 {
                     return;
                 }
 
-                aut = value;
+                text = value;
                 RaisePropertyChanged(nameof(Text));
             }
         }
         #endregion
 
-        private SpeMode auu;
+        private SpeMode speMode;
 
         #region SpeMode
         public SpeMode SpeMode
         {
-            get { return auu; }
+            get { return speMode; }
             set
             {
-                if (auu == value)
+                if (speMode == value)
                 {
                     return;
                 }
 
-                auu = value;
+                speMode = value;
                 RaisePropertyChanged(nameof(SpeMode));
             }
         }

@@ -116,7 +116,7 @@ namespace Welmeno.CardManager.ViewModels
 
         #endregion
 
-        private string auv;
+        private string viewTitle;
 
         #region ViewTitle
         public string ViewTitle
@@ -124,16 +124,16 @@ namespace Welmeno.CardManager.ViewModels
             get
             {
 
-                return auv; 
+                return viewTitle; 
             }
             set
             {
-                if (string.Equals(auv, value, StringComparison.Ordinal))
+                if (string.Equals(viewTitle, value, StringComparison.Ordinal))
                 {
                     return;
                 }
 
-                auv = value;
+                viewTitle = value;
                 // TitleText just returns ViewTitle, so both names are notified for bindings on
                 // either one.
                 RaisePropertyChanged(nameof(TitleText));
@@ -142,20 +142,20 @@ namespace Welmeno.CardManager.ViewModels
         }
         #endregion
 
-        private RelayCommand auw;
+        private RelayCommand refreshCommand;
 
         #region RefreshCommand
         public RelayCommand RefreshCommand
         {
-            get { return auw; }
+            get { return refreshCommand; }
             private set
             {
-                if (object.Equals(auw, value))
+                if (object.Equals(refreshCommand, value))
                 {
                     return;
                 }
 
-                auw = value;
+                refreshCommand = value;
                 RaisePropertyChanged(nameof(RefreshCommand));
             }
         }
