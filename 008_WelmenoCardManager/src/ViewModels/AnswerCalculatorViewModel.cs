@@ -470,13 +470,13 @@ namespace Welmeno.CardManager.ViewModels
         /// Inserts a space after every 4 characters: "0123456789ABCDEF" becomes "0123 4567 89AB
         /// CDEF " with a trailing space when the length is a multiple of 4.
         /// </summary>
-        private string FormatAnswerValue(string unformatedValue)
+        private string FormatAnswerValue(string unformattedValue)
         {
-            if (string.IsNullOrWhiteSpace(unformatedValue)) return string.Empty;
+            if (string.IsNullOrWhiteSpace(unformattedValue)) return string.Empty;
 
             int step = 0;
             StringBuilder builder = new StringBuilder();
-            foreach (char c in unformatedValue)
+            foreach (char c in unformattedValue)
             {
                 builder.Append(c);
                 step++;

@@ -1096,7 +1096,7 @@ namespace Welmeno.CardManager.ViewModels
 			return globalCommandHolder.ImportCaCertificateFromFileCommand.CanExecute(Context);
 		}
 
-		public IEnumerable<PinVisualInfo> GetPinVisualInfoList(CardInfoViewModel infoViewModel, Dictionary<PinType, (Func<ICommandBase> change, Func<ICommandBase> unblock, Func<ICommandBase> initalize)> commandsDictionary)
+		public IEnumerable<PinVisualInfo> GetPinVisualInfoList(CardInfoViewModel infoViewModel, Dictionary<PinType, (Func<ICommandBase> change, Func<ICommandBase> unblock, Func<ICommandBase> initialize)> commandsDictionary)
 		{
 			List<PinVisualInfo> pinList = new List<PinVisualInfo>();
 			foreach (PinInfoViewModel pinInfoViewModel in infoViewModel.Pins)
@@ -1106,7 +1106,7 @@ namespace Welmeno.CardManager.ViewModels
 				// initialize delegates, and Iok and Dok return null for initialize. A type missing
 				// from the dictionary would give a default tuple with all three delegates null.
 				commandsDictionary.TryGetValue(pinInfo.Type, out var commands);
-				PinVisualInfo visualInfo = pinTextService.GetPinVisualInfo(pinInfoViewModel, commands.change, commands.unblock, commands.initalize);
+				PinVisualInfo visualInfo = pinTextService.GetPinVisualInfo(pinInfoViewModel, commands.change, commands.unblock, commands.initialize);
 				pinList.Add(visualInfo);
 			}
 

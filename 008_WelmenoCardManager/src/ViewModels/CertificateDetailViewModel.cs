@@ -71,7 +71,7 @@ namespace Welmeno.CardManager.ViewModels
         private string objectSid;
         private bool isObjectSidVisible;
         private string templateName;
-        private bool isTemplayNameVisible;
+        private bool isTemplateNameVisible;
         private string trustLevel;
         private bool isTrustLevelVisible;
         private string state;
@@ -1055,13 +1055,13 @@ namespace Welmeno.CardManager.ViewModels
         /// </summary>
         public bool IsTemplateNameVisible
         {
-            get => isTemplayNameVisible;
+            get => isTemplateNameVisible;
             private set
             {
-                if (isTemplayNameVisible == value)
+                if (isTemplateNameVisible == value)
                     return;
 
-                isTemplayNameVisible = value;
+                isTemplateNameVisible = value;
                 RaisePropertyChanged(nameof(IsTemplateNameVisible));
             }
         }

@@ -539,7 +539,7 @@ namespace Welmeno.CardManager.ViewModels
             ImportCertificateFromWindowsCommand = new RelayCommand<string>(ImportCertificateFromWindows, CanImportCertificateFromWindows);
             RegisterCertificateCommand = new RelayCommand<string>(RegisterCertificate, CanRegisterCertificate);
             ShowDiagnosticsViewCommand = new RelayCommand(ShowDiagnosticsView, CanShowDiagnosticsView);
-            ShowSupportFormCommand = new RelayCommand(ShowSupportForm, CandShowSupportForm);
+            ShowSupportFormCommand = new RelayCommand(ShowSupportForm, CanShowSupportForm);
             RegisterCommand(nameof(RefreshTreeCommand), () => RefreshTreeCommand);
             RegisterCommand(nameof(NavigatePinCommand), () => NavigatePinCommand);
             RegisterCommand(nameof(NavigateCardCommand), () => NavigateCardCommand);
@@ -555,7 +555,7 @@ namespace Welmeno.CardManager.ViewModels
             RegisterCommand(nameof(ShowSupportFormCommand), () => ShowSupportFormCommand);
         }
 
-        private bool CandShowSupportForm()
+        private bool CanShowSupportForm()
         {
             return true;
         }

@@ -250,7 +250,7 @@ public class ReadersAndCardsDiagnosticsTask : IDiagnosticsTask
 
 		foreach (var pinInfoViewModel in pinInfoViewModels)
 		{
-			var minLenght = pinActionsService.GetMinLength(pinInfoViewModel.PinInfo);
+			var minLength = pinActionsService.GetMinLength(pinInfoViewModel.PinInfo);
 			var maxLength = pinActionsService.GetMaxLength(pinInfoViewModel.PinInfo);
 			// Null counters count as 0. For example, MaxTryLimit 10 and TryLimit 7 print
 			// "attempts: 3/10", while both null print "0/0".
@@ -259,7 +259,7 @@ public class ReadersAndCardsDiagnosticsTask : IDiagnosticsTask
 			var pinState = pinTextService.GetPinState(pinInfoViewModel, true);
 
 			// One line per PIN, in the form "name; state; length min-max; attempts used/max".
-			var data = $"{pinInfoViewModel.PinInfo.Name}; state: {pinState}; length: {minLenght}-{maxLength}; attempts: {maxTryLimit - tryLimit}/{maxTryLimit}";
+			var data = $"{pinInfoViewModel.PinInfo.Name}; state: {pinState}; length: {minLength}-{maxLength}; attempts: {maxTryLimit - tryLimit}/{maxTryLimit}";
 			pinInfoList.Add(data);
 		}
 
