@@ -208,7 +208,7 @@ public partial class App : Application
         InstallComponents(Container);
 
         WriteDebugInfo("Provedena instalace komponent do DI containeru");
-        LogContainerRegisteredComponens();
+        LogContainerRegisteredComponents();
 
         Logger?.Info($"{nameof(CardManager)} start - {nameof(InitializeCompositionRoot)} - started successfully");
     }
@@ -244,7 +244,7 @@ public partial class App : Application
             );
     }
 
-    private void LogContainerRegisteredComponens()
+    private void LogContainerRegisteredComponents()
     {
     }
 

@@ -71,7 +71,7 @@ namespace Welmeno.CardManager
 
             if (!firstInstance)
             {
-                ShowSecondnstance();
+                ShowSecondInstance();
                 return;
             }
 
@@ -135,7 +135,7 @@ namespace Welmeno.CardManager
             return true;
         }
 
-        private void ShowSecondnstance()
+        private void ShowSecondInstance()
         {
             MessageBox.Show("Aplikace je již spuštěna, nelze spustit druhou instanci.");
         }

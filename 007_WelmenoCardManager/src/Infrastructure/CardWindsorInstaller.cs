@@ -67,16 +67,16 @@ namespace Welmeno.CardManager.Infrastructure
 			{
 				// Determine supported card family form configration file
 				// Helpula for development
-				var supportedCofigurationParam = ConfigurationManager.AppSettings["SupportedCardFamily"];
+				var supportedConfigurationParam = ConfigurationManager.AppSettings["SupportedCardFamily"];
 
 				// If that param dont exist, determine supported card family by application type
-				if(string.IsNullOrEmpty(supportedCofigurationParam))
+				if(string.IsNullOrEmpty(supportedConfigurationParam))
 				{
 					return defaultCardFamily;
 				}
 
 				// Parse supported card family from configration file param
-				if(Enum.TryParse(supportedCofigurationParam,
+				if(Enum.TryParse(supportedConfigurationParam,
 				                 true,
 				                 out CardFamily supportedCardFamilyFromFile))
 				{
