@@ -1577,7 +1577,7 @@ namespace Welmeno.CardManager.ViewModels
         private void Initialize()
         {
             // BusyIndicator delay
-            BusyIndicatorDelay = TimeSpan.FromMilliseconds(300);
+            BusyIndicatorDelay = TimeSpan.FromMilliseconds(Constants.DefaultBusyIndicatorDelayMilliseconds);
             BusyTitle = localizationService.GetLocalizedText("ProgressIndicator_DefaultMessage");
             // The title comes from the skin's resource dictionary (Application_Title).
             WindowTitle = localizationService.GetLocalizedText("Application_Title");
@@ -1758,7 +1758,7 @@ namespace Welmeno.CardManager.ViewModels
         {
             try
             {
-                var file = await DiagnosticsService.ExportToTextFileAsync(textContent, "cardmanager.txt")
+                var file = await DiagnosticsService.ExportToTextFileAsync(textContent, Constants.DefaultUiExportDiagnosticFileName)
                     .ConfigureAwait(true);
 
                 var message = string.Format(localizationService.GetLocalizedText("Messages_Info_DiagnosticsSaved"), file);

@@ -244,7 +244,7 @@ public class CardActionsService : ICardActionsService
     /// GUID characters. The length is always at least 48, so Substring never throws.
     /// </summary>
     private string GenerateKeyName() => 
-        $"imp{DateTime.Now:yyyyMMdd}-{Guid.NewGuid()}".Substring(0, 39);
+        $"imp{DateTime.Now:yyyyMMdd}-{Guid.NewGuid()}".Substring(0, Constants.MaxKeyContainerNameLength);
 
     #region Exception handlers
 

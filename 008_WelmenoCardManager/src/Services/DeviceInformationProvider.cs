@@ -41,7 +41,7 @@ namespace Welmeno.CardManager.Services
         {
             return new DeviceInfo
             {
-                AppId = "Card_Manager_Win",
+                AppId = Constants.ApplicationIdentifier,
                 AppVersion = appVersionProvider.GetExeVersion(),
                 OsVersion = Environment.OSVersion.VersionString,
                 DeviceId = Environment.MachineName,

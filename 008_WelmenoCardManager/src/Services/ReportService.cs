@@ -231,10 +231,10 @@ public class ReportService : IReportService
         var properties = new ReportFilesProperties()
         {
             ApplicationLogFilePath = applicationLogFilePath,
-            DiagnosticFilePath = Path.Combine(tempDir, "cardmanager-diag.log"),
+            DiagnosticFilePath = Path.Combine(tempDir, Constants.DiagnosticFileName),
             MiniDriverLogFilePaths = GetMiniDriverLogFiles(tempDir),
             ExtraLogFilePaths = GetConfiguredExtraLogFiles(),
-            OperationalZipFilePath = Path.Combine(tempDir, "cardmanager-logs.zip"),
+            OperationalZipFilePath = Path.Combine(tempDir, Constants.OperationalZipFileName),
         };
         return properties;
     }

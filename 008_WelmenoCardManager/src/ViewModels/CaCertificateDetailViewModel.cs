@@ -710,7 +710,7 @@ namespace Welmeno.CardManager.ViewModels
 
 			// This check sits behind the early exit above. So the 21-day near-expiration warning
 			// appears only when verification already failed, never for a valid result.
-			if (cert.IsNearByExpiration(21))
+			if (cert.IsNearByExpiration(Constants.CertificateDaysBeforeExpire))
 			{
 				yield return new CertificateAdditionalInfo
 				{

@@ -1224,7 +1224,7 @@ namespace Welmeno.CardManager.ViewModels
 
             // Warns when expiry is within 21 days; this check runs only when the chain result is
             // already invalid.
-            if (cert.IsNearByExpiration(21))
+            if (cert.IsNearByExpiration(Constants.CertificateDaysBeforeExpire))
             {
                 yield return new CertificateAdditionalInfo
                 {

@@ -455,7 +455,7 @@ namespace Welmeno.CardManager.ViewModels
             {
                 // ConfigureAwait(true) keeps the continuation on the UI thread, which the dialog
                 // calls below need.
-                var fileName = await diagnosticsService.ExportToTextFileAsync(textContent, "cardmanager.txt").ConfigureAwait(true);
+                var fileName = await diagnosticsService.ExportToTextFileAsync(textContent, Constants.DefaultUiExportDiagnosticFileName).ConfigureAwait(true);
 
                 var msg = string.Format(localizationService.GetLocalizedText("Messages_Info_DiagnosticsSaved"), fileName);
                 Logger.Debug(msg);

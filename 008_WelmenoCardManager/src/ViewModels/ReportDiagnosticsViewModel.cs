@@ -425,7 +425,7 @@ public class ReportDiagnosticsViewModel : ViewModelBase, IReportDiagnosticsViewM
             if (attachmentsList != null && attachmentsList.Any())
             {
                 var zippedData = zipArchiveService.Compress(attachmentsList);
-                await supportServiceClient.AddAttachment(ticketId, "logs.zip", zippedData)
+                await supportServiceClient.AddAttachment(ticketId, Constants.AttachmentsZipFileName, zippedData)
                     .ConfigureAwait(true);
             }
 

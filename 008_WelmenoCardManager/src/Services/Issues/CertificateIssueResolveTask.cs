@@ -149,7 +149,7 @@ namespace Welmeno.CardManager.Services.Issues
                 }
 
                 // certificate is near by expiration
-                if (new System.Security.Cryptography.X509Certificates.X509Certificate2(certificate.RawCertificate).IsNearByExpiration(21))
+                if (new System.Security.Cryptography.X509Certificates.X509Certificate2(certificate.RawCertificate).IsNearByExpiration(Constants.CertificateDaysBeforeExpire))
                 {
                     // Fires when the certificate expires within 21 days; the certificate is parsed
                     // from the raw bytes on every pass.
