@@ -43,7 +43,7 @@ namespace Welmeno.CardManager.Controls
 			new UIPropertyMetadata(OnImageSourceUriChanged)
 		);
 
-		public static object GetImageSourceUri(DependencyObject obj) => (object)obj.GetValue(ImageSourceUriProperty);
+		public static object GetImageSourceUri(DependencyObject obj) => obj.GetValue(ImageSourceUriProperty);
 		public static void SetImageSourceUri(DependencyObject obj, object value) => obj.SetValue(ImageSourceUriProperty, value);
 
 		public static readonly DependencyProperty ImageSourceKeyProperty = DependencyProperty.RegisterAttached(

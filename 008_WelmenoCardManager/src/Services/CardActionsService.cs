@@ -276,8 +276,7 @@ public class CardActionsService : ICardActionsService
                 break;
         }
 
-        // The cast selects the logger overload that takes an Exception.
-        Logger.Error(message, (Exception)exc);
+        Logger.Error(message, exc);
         dialogBoxService.Show(mainWindowContext.MainWindow, message, messageBoxImage: MessageBoxImage.Warning);
     }
 
@@ -316,7 +315,7 @@ public class CardActionsService : ICardActionsService
     [SkipLogging]
     public void HandleException(ApplicationException exc, MessageBoxImage messageBoxImage = MessageBoxImage.Error)
     {
-        Logger.Error(exc.Message, (Exception) exc);
+        Logger.Error(exc.Message, exc);
         dialogBoxService.Show(mainWindowContext.MainWindow, exc.Message, messageBoxImage: messageBoxImage);
     }
 
