@@ -327,7 +327,7 @@ public class ReportDiagnosticsViewModel : ViewModelBase, IReportDiagnosticsViewM
     protected override void RaisePropertyChanged(string? propertyName = null)
     {
         base.RaisePropertyChanged(propertyName);
-        Commands?.RaiseCanExecutedChanged();
+        Commands?.RaiseCanExecuteChanged();
     }
 
     /// <summary>

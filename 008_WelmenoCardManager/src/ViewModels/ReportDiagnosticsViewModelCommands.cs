@@ -41,7 +41,7 @@ namespace Welmeno.CardManager.ViewModels
         /// Asks every assigned command to re-query CanExecute. The null-conditional calls let this
         /// run before any command has been set.
         /// </summary>
-        public void RaiseCanExecutedChanged()
+        public void RaiseCanExecuteChanged()
         {
             CancelButtonCommand?.RaiseCanExecuteChanged();
             SendDiagnosticsCommand?.RaiseCanExecuteChanged();
