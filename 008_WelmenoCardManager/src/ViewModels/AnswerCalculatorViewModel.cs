@@ -541,7 +541,7 @@ namespace Welmeno.CardManager.ViewModels
         /// removing spaces; null counts as invalid. The regexes anchor only the start, so the
         /// length checks supply the upper bound.
         /// </summary>
-        public bool ValidateImputs(string key, string challenge, out bool keyIsValid, out bool challengeIsValid)
+        public bool ValidateInputs(string key, string challenge, out bool keyIsValid, out bool challengeIsValid)
         {
             var keyFormatVal = "^[0-9a-fA-F]{48}";
             var challengeFormatVal = "^[0-9a-fA-F]{16}";

@@ -14,6 +14,6 @@ namespace Welmeno.CardManager.ViewModels
         /// <summary>
         /// The out flags say which of the two inputs is invalid.
         /// </summary>
-        bool ValidateImputs(string key, string challenge, out bool keyIsValid, out bool challengeIsValid);
+        bool ValidateInputs(string key, string challenge, out bool keyIsValid, out bool challengeIsValid);
     }
 }

@@ -70,7 +70,7 @@ namespace Welmeno.CardManager.Views
 
             // The out flags report each field on its own, so one border can turn red while the
             // other stays black.
-            isValid = viewModel.ValidateImputs(KeyValue.Text,
+            isValid = viewModel.ValidateInputs(KeyValue.Text,
                                                           ChallengeValue.Text,
                                                           out keyValid, out challengeValid);
 
