@@ -61,7 +61,7 @@ public partial class ReportDiagnosticsView : UserControl, IReportDiagnosticsView
         }
         // The range spans the whole document, so loading replaces any existing content.
         var range = new TextRange(this.eulaRichTextBox.Document.ContentStart, this.eulaRichTextBox.Document.ContentEnd);
-        range.Load(stream!, System.Windows.DataFormats.Rtf);                
+        range.Load(stream, System.Windows.DataFormats.Rtf);                
     }
 
     /// <summary>
