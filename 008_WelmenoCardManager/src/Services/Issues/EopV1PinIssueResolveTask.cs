@@ -80,7 +80,7 @@ namespace Welmeno.CardManager.Services.Issues
         /// When this is true, IsPinMapItemMatch always returns true and every PinMap entry is
         /// reported for every supported card.
         /// </summary>
-        private const bool DebugOuput = false;
+        private const bool DebugOutput = false;
         private const string NavigatePinCommandName = "NavigatePinCommand";
         private const string NavigateCardCommandName = "NavigateCardCommand";
         private const string UnblockPinObjectCommandName = "UnblockPinObjectCommand";
@@ -225,8 +225,8 @@ namespace Welmeno.CardManager.Services.Issues
 			IsPinStateMatch(ref match, PinType.PUK, cardInfo, pinMapItem.PUKState);
 			IsPinStateMatch(ref match, PinType.PIN, cardInfo, pinMapItem.PINState);
 			IsPinStateMatch(ref match, PinType.QPIN, cardInfo, pinMapItem.QPINState);
-			// When set, the DebugOuput constant forces a match no matter what the checks found.
-			return match || DebugOuput;
+			// When set, the DebugOutput constant forces a match no matter what the checks found.
+			return match || DebugOutput;
 		}
 
 		/// <summary>

@@ -21,7 +21,7 @@ namespace Welmeno.CardManager.Services.Issues
     /// </summary>
     public class EopV2PinIssueResolveTask : IIssueResolveTask
     {
-        private const bool DebugOuput = false;
+        private const bool DebugOutput = false;
         private const string NavigatePinCommandName = "NavigatePinCommand";
         private const string NavigateCardCommandName = "NavigateCardCommand";
         private const string ChangePinObjectCommandName = "ChangePinObjectCommand";

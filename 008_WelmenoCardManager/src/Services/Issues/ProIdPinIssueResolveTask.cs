@@ -36,7 +36,7 @@ internal class PinMapItem
 
 public class ProIdPinIssueResolveTask : IIssueResolveTask
 {
-    private const bool DebugOuput = false;
+    private const bool DebugOutput = false;
     private const string NavigatePinCommandName = "NavigatePinCommand";
     private const string NavigateCardCommandName = "NavigateCardCommand";
     private const string InitializePinObjectCommandName = "InitializePinObjectCommand";

@@ -11,7 +11,7 @@ namespace Welmeno.CardManager.Services.Issues;
 [LoggingAspect]
 public class ReaderIssueResolveTask : IIssueResolveTask
 {
-    private const bool DebugOuput = true;
+    private const bool DebugOutput = true;
     private readonly IMainWindowContext mainWindowContext;
 
     public ILogger Logger { get; set; }
