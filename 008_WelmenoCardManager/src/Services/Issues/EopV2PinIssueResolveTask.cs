@@ -146,6 +146,8 @@ namespace Welmeno.CardManager.Services.Issues
         private void ExpandCommandParameter(IssueResolveInfo resolveInfo, CardInfo cardInfo, PinType pinType)
         {
             var pinInfo = pinActionsService.GetPinObjectInfo(cardInfo, pinType);
+            if (pinInfo == null)
+                return;
             var pinId = navigationIdGeneratorService.GetPinInfoId(pinInfo, cardInfo);
             // The placeholder is built from the enum name, which for each PIN type is the card's
             // own upper-case name, so PinType.Iok gives "#IOK#". Replace is ordinal and
