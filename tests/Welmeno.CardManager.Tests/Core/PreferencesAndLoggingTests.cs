@@ -109,6 +109,28 @@ public sealed class PreferencesAndLoggingTests : IDisposable
         Assert.Equal(debugWritten, text.Contains($"DEBUG Core.Test - debug {marker}"));
     }
 
+    [Fact]
+    public void LoggingTurnedOffTwice_IsOnAgainWhenALevelIsChosen()
+    {
+        var service = container.Resolve<ILoggingSettingService>();
+        LogManager.Configuration = new NLog.Config.LoggingConfiguration(); // Dispose puts the saved one back
+        try
+        {
+            service.ApplyNewLogLevel(new UserPreferences { LogInfo = false, LogDebug = false });
+            service.ApplyNewLogLevel(new UserPreferences { LogInfo = false, LogDebug = false });
+            service.ApplyNewLogLevel(new UserPreferences { LogInfo = true, LogDebug = false });
+
+            Assert.True(LogManager.IsLoggingEnabled());
+        }
+        finally
+        {
+            while (!LogManager.IsLoggingEnabled())
+            {
+                LogManager.EnableLogging();
+            }
+        }
+    }
+
     private static string ReadShared(string path)
     {
         using var reader = new StreamReader(new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete));

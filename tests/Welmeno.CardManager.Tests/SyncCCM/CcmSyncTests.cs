@@ -95,6 +95,24 @@ public class CcmSyncTests : IAsyncLifetime
     }
 }
 
+/// <summary>The card library's log, written through SyncCCM's NLog logger.</summary>
+public class SyncCcmLogTests
+{
+    [Fact]
+    public void InfoIsWrittenAtInfoLevel()
+    {
+        var target = new NLog.Targets.MemoryTarget { Layout = "${level}|${message}" };
+        var nlog = new NLog.LogFactory(); // its own, not LogManager's
+        var configuration = new NLog.Config.LoggingConfiguration(nlog);
+        configuration.AddRule(NLog.LogLevel.Info, NLog.LogLevel.Fatal, target);
+        nlog.Configuration = configuration;
+
+        new NLogLogger(nlog.GetLogger("SyncCCM.Test")).Info("card synchronized");
+
+        Assert.Equal(["Info|card synchronized"], target.Logs);
+    }
+}
+
 public class SyncCcmWindowTests
 {
     /// <summary>WPF looks a relative StartupUri up, lower-cased and as .baml, in the assembly's "g" resources.</summary>

@@ -3,6 +3,7 @@ using Welmeno.CardManager.Card.Info;
 using Welmeno.CardManager.Card.Util;
 using Welmeno.CardManager.Card.Win32.MD;
 using Welmeno.CardManager.Card.Win32.PCSC;
+using Welmeno.CardManager.Extensions;
 using Welmeno.CardManager.Services;
 using Xunit;
 
@@ -10,7 +11,8 @@ namespace Welmeno.CardManager.Tests.UI;
 
 /// <summary>
 /// Rules 008 applies to the card data read from a card: which PIN to unblock next, whether a PFX
-/// fits the card, and which errors a card read is retried after.
+/// fits the card, which actions a PIN offers, when a PIN counts as blocked, and which errors a card
+/// read is retried after.
 /// </summary>
 public class CardRulesTests
 {
@@ -64,6 +66,7 @@ public class CardRulesTests
     [InlineData("RSA", 4096u, Free, "nepodporuje")]
     [InlineData("ECC", 2048u, Free, "nepodporuje")]
     [InlineData("RSA", 2048u, Free & ~KeyContainerFlags.Empty, "obsazeny")]
+    [InlineData("RSA", 2048u, (Free & ~KeyContainerFlags.Empty) | KeyContainerFlags.Key_Exists, "obsazeny")]
     public void PfxImportNeedsAFreeContainerOfTheKeysAlgorithmAndLength(string algorithm, uint length, KeyContainerFlags flags, string? error)
     {
         var card = Card();
@@ -79,6 +82,22 @@ public class CardRulesTests
     public void PfxImportIsNotCheckedOnAnUnknownCard()
     {
         new PfxImportValidatorService().EnsureCanImportPfx(Card(CardFamily.Undefined), RsaPfx(2048));
+    }
+
+    [Fact]
+    public void APinTypeMissingFromTheFamilysTableHasNoActions()
+    {
+        var card = Card(CardFamily.EopV2);
+
+        Assert.Empty(new PinTypeActionsProvider().GetAllowedPinActions(card, Pin(card, PinType.AdminPin, blocked: false)));
+    }
+
+    [Fact]
+    public void ABlockedWinMspsAdminPinNoPsPinMayUnblockIsBlocked()
+    {
+        var card = Card(CardFamily.WinMSPS);
+
+        Assert.True(card.GetIsPinBlocked(Pin(card, PinType.Admin, blocked: true)));
     }
 
     [Fact]

@@ -48,12 +48,24 @@ public class IssueListTests
     [InlineData("no card", nameof(StringResources.ReaderIssueResolveTask_CardNotFound))]
     [InlineData("blocked PIN", nameof(StringResources.ProIdPinIssueResolveTask_PinMap_03))]
     [InlineData("expiring certificate", nameof(StringResources.CertificateIssueResolveTask_CertificateNearByExpiration))]
-    public async Task TheIssueOfTheCardsStateIsListed(string state, string expectedIssue)
+    // no issue: the PIN objects the card has are valid
+    [InlineData("EopV1 card", null)]
+    [InlineData("EopV2 card without PIN", null)]
+    [InlineData("ProId card without PIN", null)]
+    public async Task TheIssueOfTheCardsStateIsListed(string state, string? expectedIssue)
     {
         var readers = new Dictionary<string, (ReaderInfo?, CardInfo?)>();
         if (state == "no card") readers["Reader"] = (Reader(false), null);
         if (state == "blocked PIN") readers["Reader"] = (Reader(true), ProIdCard(pinBlocked: true));
         if (state == "expiring certificate") readers["Reader"] = (Reader(true), ProIdCard(false, DateTime.Now.AddDays(10)));
+        if (state.StartsWith("EopV") || state.StartsWith("ProId"))
+        {
+            var card = ProIdCard(false);
+            if (state.StartsWith("EopV1")) (card.Family, card.Type) = (CardFamily.EOP, CardType.TCOSV2);
+            if (state.StartsWith("EopV2")) (card.Family, card.Type) = (CardFamily.EpassportFolder, CardType.V2);
+            if (state.EndsWith("without PIN")) card.Pins.RemoveAll(p => p.Type == PinType.PIN);
+            readers["Reader"] = (Reader(true), card);
+        }
         var cards = new CardsInReaders(readers);
         var window = CardsInReaders.MainWindow(await cards.ReadTree());
         var localization = new Localization();
@@ -69,6 +81,11 @@ public class IssueListTests
         }));
 
         var issues = (await service.GetIssueResolveAsync(CancellationToken.None)).ToList();
+        if (expectedIssue == null)
+        {
+            Assert.Empty(issues);
+            return;
+        }
 
         var format = "^" + Regex.Replace(Regex.Escape(StringResources.ResourceManager.GetString(expectedIssue)!), @"\\\{\d+}", ".*") + "$";
         var issue = Assert.Single(issues, i => Regex.IsMatch(i.Message, format, RegexOptions.Singleline));
@@ -87,6 +104,14 @@ public class IssueListTests
             string.Join("|", items.Select(i => $"{i.TextItemType}:{i.Text}")));
         var link = Assert.IsType<ActionResourceTextItem>(items[1]);
         Assert.Equal(("NavigateCardCommand", "#12#"), (link.CommandName, link.CommandParameter));
+    }
+
+    [Fact]
+    public void BoldBeforeALinkIsBold()
+    {
+        var items = new ResourceTextService().Parse("{bold text=\"Blocked\"} PIN of {action command=\"NavigateCardCommand\" text=\"card 12\"}");
+
+        Assert.Equal("Bold:Blocked|Text: PIN of |Action:card 12", string.Join("|", items.Select(i => $"{i.TextItemType}:{i.Text}")));
     }
 }
 

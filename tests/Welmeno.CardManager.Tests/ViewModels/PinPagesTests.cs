@@ -1,6 +1,7 @@
 using Castle.MicroKernel.Registration;
 using Castle.Windsor;
 using FluentValidation;
+using System.Text.RegularExpressions;
 using Welmeno.CardManager.Card;
 using Welmeno.CardManager.Card.Info;
 using Welmeno.CardManager.Card.Win32.MD;
@@ -91,6 +92,44 @@ public class PinPagesTests
         page.Run(new NavigationContext { ObjectContext = new PinInfoViewModel { CardInfo = card, PinInfo = pin } });
 
         Assert.Equal(("PIN state valid (cannot be changed here)", "1 of 3 attempts used (2 remaining)"), (page.StateTextValue, page.AttemptsRemainingTextValue));
+    }
+
+    /// <summary>
+    /// The new-PIN box of the change page and of the unblock page passes each typed character through the
+    /// filter Run builds: letters, digits and the listed signs, nothing else.
+    /// </summary>
+    [Theory]
+    [InlineData(NavigationParameterNames.ChangePin)]
+    [InlineData(NavigationParameterNames.UnblockedPin)]
+    public void TheNewPinFilterRejectsACharacterOutsideTheAllowedSet(string page)
+    {
+        var card = new CardInfo { Family = CardFamily.PKCS15, Type = CardType.MCOS304, SerialNumber = "42", Pins = new() };
+        var (pin, puk) = (new PinInfo(card) { Type = PinType.PIN }, new PinInfo(card) { Type = PinType.PUK });
+        card.Pins.AddRange([puk, pin]);
+        var window = Window();
+        T No<T>() where T : class => Fake.Of<T>(Nothing);
+        var run = new NavigationContext
+        {
+            ObjectContext = new CardInfoViewModel { CardInfo = card, ReaderInfo = new ReaderInfo { Name = "R" } },
+            Params = new Dictionary<string, object> { [NavigationParameterNames.ChangePin] = pin, [NavigationParameterNames.UnblockedPin] = pin, [NavigationParameterNames.UnblockedByPin] = puk },
+        };
+        Regex filter;
+        if (page == NavigationParameterNames.ChangePin)
+        {
+            var change = new ChangePinViewModel(window, No<IDialogBoxService>(), PinActions(window, null!), No<INavigationService>(), No<ISpeEventUiHandlingService>(), new Localization(), No<IDispatcherProvider>());
+            change.Run(run);
+            filter = change.ValidPinValidationRegex;
+        }
+        else
+        {
+            var unblock = new UnblockPinViewModel(window, No<INavigationService>(), No<IDialogBoxService>(), PinActions(window, null!), No<IDispatcherProvider>(), No<IUnblockPinObjectChainService>(), No<ISpeEventUiHandlingService>(), new Localization());
+            unblock.Run(run);
+            filter = unblock.ValidUnblockedPinValidationRegex;
+        }
+
+        Assert.Matches(filter, "aZ9*");
+        Assert.DoesNotMatch(filter, "#");
+        Assert.DoesNotMatch(filter, "é");
     }
 
     [Fact]
