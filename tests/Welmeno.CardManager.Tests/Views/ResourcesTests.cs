@@ -15,8 +15,8 @@ public class ResourcesTests
     /// beside it) stands in the resx beside it.
     /// </summary>
     [Theory]
-    [InlineData("008_WelmenoCardManager/src/Resources", "Unknown |unlocked ")]
-    [InlineData("006_UI/src/Welmeno/CardManager/UI/Resources", "")]
+    [InlineData("Welmeno.CardManager.UI/src/Resources", "Unknown |unlocked ")]
+    [InlineData("Welmeno.CardManager.UI.ProId/src/Welmeno/CardManager/UI/Resources", "")]
     public void EveryDesignerKeyIsInTheResx(string folder, string extraKeys)
     {
         var dir = Path.Combine(FindRepoRoot(), folder);
@@ -40,12 +40,12 @@ public class ResourcesTests
     /// assembly the URI names.
     /// </summary>
     [Theory]
-    [InlineData("008_WelmenoCardManager/src/Resources/TitleImages.cs")]
-    [InlineData("008_WelmenoCardManager/src/Resources/PinPadDialogImages.cs")]
-    [InlineData("006_UI/src/Welmeno/CardManager/UI/Themes/ProId/TitleImages.cs")]
-    [InlineData("006_UI/src/Welmeno/CardManager/UI/Themes/ProId/TreeImages.cs")]
-    [InlineData("006_UI/src/Welmeno/CardManager/UI/Themes/ProId/StatusImages.cs")]
-    [InlineData("006_UI/src/Welmeno/CardManager/UI/Themes/ProId/CommonImages.cs")]
+    [InlineData("Welmeno.CardManager.UI/src/Resources/TitleImages.cs")]
+    [InlineData("Welmeno.CardManager.UI/src/Resources/PinPadDialogImages.cs")]
+    [InlineData("Welmeno.CardManager.UI.ProId/src/Welmeno/CardManager/UI/Themes/ProId/TitleImages.cs")]
+    [InlineData("Welmeno.CardManager.UI.ProId/src/Welmeno/CardManager/UI/Themes/ProId/TreeImages.cs")]
+    [InlineData("Welmeno.CardManager.UI.ProId/src/Welmeno/CardManager/UI/Themes/ProId/StatusImages.cs")]
+    [InlineData("Welmeno.CardManager.UI.ProId/src/Welmeno/CardManager/UI/Themes/ProId/CommonImages.cs")]
     public void EveryPackUriNamesAProjectFile(string holder)
     {
         var root = FindRepoRoot();
@@ -70,7 +70,7 @@ public class ResourcesTests
     public void LicencePageAndUserGuideStandBesideTheProgram()
     {
         var root = FindRepoRoot();
-        var output = Path.Combine(root, "007_WelmenoCardManager",
+        var output = Path.Combine(root, "Welmeno.CardManager",
             Path.GetRelativePath(Path.Combine(root, "tests", "Welmeno.CardManager.Tests"), AppContext.BaseDirectory));
         var licencePath = typeof(AboutApplicationViewModel).GetMethod("CreateLicenseFilePath", BindingFlags.Instance | BindingFlags.NonPublic)!;
         var cultures = typeof(CultureInfoStrings).GetFields().Where(f => f.Name.EndsWith("Specific"))

@@ -30,7 +30,7 @@ public class XamlBindingTests
         var root = ResourcesTests.FindRepoRoot();
         var errors = new List<string>();
         var checkedCount = 0;
-        foreach (var file in new[] { "007_WelmenoCardManager", "008_WelmenoCardManager" }
+        foreach (var file in new[] { "Welmeno.CardManager", "Welmeno.CardManager.UI" }
                      .SelectMany(part => Directory.EnumerateFiles(Path.Combine(root, part, "src"), "*.xaml", SearchOption.AllDirectories)))
         {
             var xaml = XDocument.Load(file).Root!;
