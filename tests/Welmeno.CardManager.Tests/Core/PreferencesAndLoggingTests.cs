@@ -42,7 +42,7 @@ public sealed class PreferencesAndLoggingTests : IDisposable
         container.Register(Component.For<IFileStore>().ImplementedBy<FileStore>().LifestyleTransient());
         container.Register(Component.For<IFileStoreProvider>().ImplementedBy<FileStoreProvider>());
         container.Register(Component.For<IJsonConvertService>().ImplementedBy<JsonConvertService>());
-        container.Register(Component.For<ILoggingSettingService, ILoggingSettingExtendedService>().ImplementedBy<LogginsSettingService>());
+        container.Register(Component.For<ILoggingSettingService, ILoggingSettingExtendedService>().ImplementedBy<LoggingSettingService>());
         container.Register(Component.For<IUserPreferencesService>().ImplementedBy<UserPreferencesService>());
         container.Register(Component.For<NLogFluentApiLoggingFactory>());
 
@@ -107,6 +107,28 @@ public sealed class PreferencesAndLoggingTests : IDisposable
         var text = File.Exists(factory.GetLogFileWithPath()) ? ReadShared(factory.GetLogFileWithPath()) : string.Empty;
         Assert.Equal(infoWritten, text.Contains($"INFO  Core.Test - info {marker}"));
         Assert.Equal(debugWritten, text.Contains($"DEBUG Core.Test - debug {marker}"));
+    }
+
+    [Fact]
+    public void LoggingTurnedOffTwice_IsOnAgainWhenALevelIsChosen()
+    {
+        var service = container.Resolve<ILoggingSettingService>();
+        LogManager.Configuration = new NLog.Config.LoggingConfiguration(); // Dispose puts the saved one back
+        try
+        {
+            service.ApplyNewLogLevel(new UserPreferences { LogInfo = false, LogDebug = false });
+            service.ApplyNewLogLevel(new UserPreferences { LogInfo = false, LogDebug = false });
+            service.ApplyNewLogLevel(new UserPreferences { LogInfo = true, LogDebug = false });
+
+            Assert.True(LogManager.IsLoggingEnabled());
+        }
+        finally
+        {
+            while (!LogManager.IsLoggingEnabled())
+            {
+                LogManager.EnableLogging();
+            }
+        }
     }
 
     private static string ReadShared(string path)
