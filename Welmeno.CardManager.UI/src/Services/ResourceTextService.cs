@@ -56,7 +56,7 @@ namespace Welmeno.CardManager.Services
                 var nextBold = boldRegex.Match(resourceText, start);
                 if (nextAction.Success && (!nextBold.Success || nextAction.Index <= nextBold.Index))
                 {
-                    var match = actionRegex.Match(resourceText, start);
+                    var match = nextAction;
                     var index = match.Index;
                     var length = match.Length;
                     var commandName = match.Groups["commandName"].Value;
