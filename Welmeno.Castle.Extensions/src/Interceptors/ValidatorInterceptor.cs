@@ -46,7 +46,7 @@ public class ValidatorInterceptor : AttributeBasedInterceptorBase
 
         // The generic helper is called through reflection so that IValidator<T>.Validate gets a
         // correctly typed request.
-        var validateMethod = this.GetType().GetMethod("ValidateTyped", BindingFlags.Static | BindingFlags.NonPublic);
+        var validateMethod = typeof(ValidatorInterceptor).GetMethod("ValidateTyped", BindingFlags.Static | BindingFlags.NonPublic);
         var validateResult = validateMethod?.MakeGenericMethod(request.GetType()).Invoke(null, new object[] { validator, request });
 
         // The validator is released after use, so transient validators do not stay tracked by the

@@ -1,8 +1,11 @@
 using System.Collections.Concurrent;
 using Castle.Core.Logging;
+using Castle.DynamicProxy;
+using Castle.MicroKernel;
 using Castle.MicroKernel.Registration;
 using Castle.Windsor;
 using FluentValidation;
+using FluentValidation.Results;
 using Welmeno.Castle.Extensions;
 using Welmeno.Castle.Extensions.Aspects;
 using Welmeno.Castle.Extensions.Interceptors;
@@ -45,6 +48,13 @@ public class CastleExtensionsTests
     public class OrderValidator : AbstractValidator<Order>
     {
         public OrderValidator() => RuleFor(o => o.Name).NotEmpty().WithMessage("Name is required");
+    }
+
+    /// <summary>An interceptor that only changes the exception, as CreateValidationException invites.</summary>
+    public class ValidationExceptionInterceptor(IKernel kernel) : ValidatorInterceptor(kernel)
+    {
+        protected override Exception CreateValidationException(ValidationResult validationResult) =>
+            new ValidationException(validationResult.Errors);
     }
 
     private sealed class RecordingLogger(string name, ConcurrentQueue<string> lines) : LevelFilteredLogger(name, LoggerLevel.Debug)
@@ -106,5 +116,16 @@ public class CastleExtensionsTests
         var error = Assert.Throws<ArgumentException>(() => service.Place(new Order("")));
         Assert.Equal("Name is required", error.Message);
         Assert.Equal("noted pen", service.Note("pen"));
+    }
+
+    [Fact]
+    public void ValidationAspect_ADerivedInterceptorStillValidates()
+    {
+        var (container, _) = CreateContainer();
+        var service = new ProxyGenerator().CreateInterfaceProxyWithTarget<IOrderService>(
+            new OrderService(), new ValidationExceptionInterceptor(container.Kernel));
+
+        Assert.Equal("placed pen", service.Place(new Order("pen")));
+        Assert.Throws<ValidationException>(() => service.Place(new Order("")));
     }
 }
