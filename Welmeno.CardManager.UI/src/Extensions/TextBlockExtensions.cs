@@ -22,8 +22,8 @@ namespace Welmeno.CardManager.Extensions
         }
 
         /// <summary>
-        /// Each item becomes one inline: plain run, hyperlink bound to a named command, or bold
-        /// run.
+        /// Each item becomes one inline: plain run, hyperlink bound to a named command, bold run,
+        /// or line break.
         /// </summary>
         private static IList<Inline> CreateInformationTextBlockContent(IEnumerable<ResourceTextItem> resource, INamedCommandResolver namedCommandResolver)
         {
@@ -60,6 +60,10 @@ namespace Welmeno.CardManager.Extensions
                         }
 
                         result.Add(new Run(item.Text) { FontWeight = System.Windows.FontWeights.Bold });
+                        break;
+
+                    case ResourceTextItemType.LineBreak:
+                        result.Add(new LineBreak());
                         break;
 
                     default:
